@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Xml;
+using System.Collections.Generic;
 
 namespace CPTester
 {
@@ -290,6 +291,22 @@ namespace CPTester
             }
 
             SaveDoc(xdoc);
+        }
+
+        public string[] GetProfileAccessCodes()
+        {
+            List<string> codes = new List<string>();
+            XmlDocument xdoc = OpenSettingsFile();
+            XmlNode sn = xdoc == null ? null : xdoc.DocumentElement.SelectSingleNode("DEFAULT_PROFILE_SETTINGS");
+            if (sn != null)
+            {
+                foreach (XmlNode access in sn.SelectNodes("access"))
+                {
+                    if (access.Attributes.Count > 0)
+                        codes.Add(access.Attributes[0].InnerText + "|" + access.InnerText);
+                }
+            }
+            return codes.ToArray();
         }
 
         public void AddAccessCode(string code, string folder)

@@ -13,6 +13,7 @@ namespace CPTester
         EC_CHECK,
         EC_LIST,
         EC_SELECTION,
+        EC_NONE,
     }
 
     #endregion

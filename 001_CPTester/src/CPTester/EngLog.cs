@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using System.Xml;
 using System.Collections;
 using System.Collections.Generic;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 
 namespace CPTester
 {
@@ -2600,7 +2600,7 @@ namespace CPTester
 				byte[] vector = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
 				crc.Update(vector);
 			}
-			crc.Update(data, 0, counter);
+			crc.Update(new ArraySegment<byte>(data, 0, counter));
 			string check = crc.Value.ToString("X08");
 
 			return (check != bish);

@@ -883,8 +883,8 @@ namespace CPTester
 					return;
 				}
 				
-				FormMain.mGenSetAccess.SetConfigString("MP65", "Vcc", comboBoxV.SelectedIndex.ToString());
-				FormMain.mGenSetAccess.SetConfigString("MP65", "IPA", textBoxIP.Text);
+				FormMain.mGenSetAccess.SetConfigString("MP65", "Vcc", comboBoxV.SelectedIndex.ToString(), false);
+				FormMain.mGenSetAccess.SetConfigString("MP65", "IPA", textBoxIP.Text, false);
 				// All three values are saved even with USB on, so a previously typed IP is kept.
 				FormMain.mGenSetAccess.SetConfigString("MP65", "USB", usb.Checked ? "1" : "0", true );
 				this.DialogResult = DialogResult.OK;

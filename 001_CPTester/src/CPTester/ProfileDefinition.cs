@@ -12,6 +12,14 @@ namespace CPTester
 {
   public class ProfileDefinition
 	{
+		// Flags of autoSelectionMatch (<AutoSelectMatch> in the profile).
+		public static class MatchingMode
+		{
+			public const int MatchBINOnly = 0;
+			public const int MatchRegularExpression = 1;
+			public const int MatchResponseToData = 2;
+		}
+
 		public enum SequenceMode
 		{
 			AlwaysComplete,

@@ -1794,7 +1794,7 @@ namespace CPTester
         /// Converts a string of hex digits into binary. If opLen is given the result is
         /// padded with 'pad' or truncated to that length.
         /// </summary>
-        public static byte[] Hex2Binary(string src, int opLen, string pad)
+        public static byte[] Hex2Binary(string src, int opLen = 0, string pad = "00")
         {
             int srcLength = src.Length;
             int byteCount = 0;

@@ -3,7 +3,7 @@ using System.Xml;
 using System.IO;
 using System.Collections;
 using ICSharpCode.SharpZipLib.Zip;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using CPTester;

@@ -558,7 +558,7 @@ namespace CardSim
 
 					b = new byte[sourceSize];
 					ByteCopy(b, 0, source, 0, sourceSize);
-					security.Des(b, out cryptogram, sessionKeyCrypt, Crypto.DESFlags.DES_MAC);
+					security.Des(b, out cryptogram, sessionKeyCrypt, Crypto.DESFlags.DES_CRYPTOGRAM);
 
 					iad[0] = 0x06;
 					iad[1] = 0x01;
@@ -672,7 +672,7 @@ namespace CardSim
 					b = new byte[sourceSize];
 					ByteCopy(b, 0, source, 0, sourceSize);
 					if (moreCrypto)
-						security.Des(b, out cryptogram, sessionKeyCrypt, Crypto.DESFlags.DES_MAC);
+						security.Des(b, out cryptogram, sessionKeyCrypt, Crypto.DESFlags.DES_CRYPTOGRAM);
 					else
 						security.Des(b, out cryptogram, sessionKeyCrypt, Crypto.DESFlags.DES_CRYPTOGRAM);
 				}
