@@ -87,7 +87,8 @@ namespace PDFProcessor
             appPath = lastSlash >= 0 ? htmlfile.Substring(0, lastSlash) : Directory.GetCurrentDirectory();
             appPath = appPath + @"\IronTemp";
 
-            if (!Directory.Exists(appPath))
+            // The access rule is Windows-only; elsewhere the folder is only created.
+            if (!Directory.Exists(appPath) && Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
                 Directory.CreateDirectory(appPath);
 
@@ -109,6 +110,7 @@ namespace PDFProcessor
                 myDirInfo.SetAccessControl(dSecurity);
 
             }
+            Directory.CreateDirectory(appPath);
             IronPdf.Installation.TempFolderPath = appPath;
 
 
