@@ -352,41 +352,6 @@ namespace CardSim
 
 namespace MCLRBA { }
 
-namespace TickleSharp
-{
-	public class TclTk
-	{
-		protected IntPtr ip;
-		protected static Dictionary<string, TclTkInterface.Tcl_CmdProc> cbProcs;
-		protected static string GetStringFromSuppliedIntPtr(IntPtr obj) => throw new NotImplementedException();
-		public int Eval(string script) => throw new NotImplementedException();
-		public string Result => throw new NotImplementedException();
-		public int CreateCommand(string name, TclTkInterface.Tcl_CmdProc proc) => throw new NotImplementedException();
-		public string GetParam(IntPtr obj) => throw new NotImplementedException();
-		public byte[] GetByteParam(IntPtr obj) => throw new NotImplementedException();
-		public string[] GetListParam(IntPtr obj) => throw new NotImplementedException();
-		public string GetVar(string name) => throw new NotImplementedException();
-		public byte[] GetByteVar(string name) => throw new NotImplementedException();
-		public void SetVar(string name, string value) => throw new NotImplementedException();
-		public void SetVar(string name, byte[] value) => throw new NotImplementedException();
-		public void UnSetVar(string name) => throw new NotImplementedException();
-		public int SetTclResult(string value) => throw new NotImplementedException();
-		public int SetTclResult(byte[] value) => throw new NotImplementedException();
-		public int SetTclResult(int value) => throw new NotImplementedException();
-	}
-
-	public class TclTkInterface
-	{
-		public delegate int Tcl_CmdProc(int objc, IntPtr[] objv);
-		public delegate int Tcl_CallBackProc(int objc, IntPtr objv);
-		public static void Tcl_FindExecutable(string argv0) => throw new NotImplementedException();
-		public static IntPtr Tcl_CreateInterp() => throw new NotImplementedException();
-		public static int Tcl_Init(IntPtr interp) => throw new NotImplementedException();
-		public static int Tcl_DeleteInterp(IntPtr interp) => throw new NotImplementedException();
-		public static void InitCallback(Tcl_CallBackProc proc) => throw new NotImplementedException();
-	}
-}
-
 // global namespace, as Permissions.cs uses them
 public enum cpvAuths : uint
 {

@@ -56,10 +56,6 @@ namespace TickleSharp
 		internal static extern IntPtr Tcl_SetVar2Ex(IntPtr interp, [MarshalAs(UnmanagedType.LPUTF8Str)] string name, IntPtr part2, IntPtr value, int flags);
 		[DllImport(TclLib, CallingConvention = CallingConvention.Cdecl)]
 		internal static extern int Tcl_UnsetVar2(IntPtr interp, [MarshalAs(UnmanagedType.LPUTF8Str)] string name, IntPtr part2, int flags);
-		[DllImport(TclLib, CallingConvention = CallingConvention.Cdecl)]
-		static extern void Tcl_DbIncrRefCount(IntPtr obj, string file, int line);
-		[DllImport(TclLib, CallingConvention = CallingConvention.Cdecl)]
-		static extern void Tcl_DbDecrRefCount(IntPtr obj, string file, int line);
 
 		// Native Tcl does not see MONO_IOMAP: map '\' to '/' in the file name given to source and open.
 		const string PathFix = @"rename source ::tcl_source; rename open ::tcl_open
@@ -68,7 +64,6 @@ proc open {name args} {::tcl_open [string map {\\ /} $name] {*}$args}";
 
 		static Tcl_CallBackProc callback;
 		static readonly Tcl_ObjCmdProc trampoline = Trampoline;	// static: native code keeps its pointer
-		static readonly List<string> names = new List<string>();	// clientData of a command = index here
 
 		/// <summary>Tcl_Init, then (not on Windows) the backslash path mapping for source/open.</summary>
 		public static int Tcl_Init(IntPtr interp)
@@ -87,29 +82,13 @@ proc open {name args} {::tcl_open [string map {\\ /} $name] {*}$args}";
 
 		internal static void CreateObjCommand(IntPtr interp, string name)
 		{
-			int index = names.IndexOf(name);
-			if (index < 0) {
-				index = names.Count;
-				names.Add(name);
-			}
-			Tcl_CreateObjCommand(interp, name, trampoline, (IntPtr)index, IntPtr.Zero);
+			Tcl_CreateObjCommand(interp, name, trampoline, IntPtr.Zero, IntPtr.Zero);
 		}
 
 		static int Trampoline(IntPtr clientData, IntPtr interp, int objc, IntPtr objv)
 		{
-			IntPtr copy = IntPtr.Zero, nameObj = IntPtr.Zero;
 			try
 			{
-				// Called as ::name, after rename or via an alias: give the handler its registered name as objv[0].
-				string name = names[(int)clientData];
-				if (GetString(Marshal.ReadIntPtr(objv)) != name) {
-					IntPtr[] args = new IntPtr[objc];
-					Marshal.Copy(objv, args, 0, objc);
-					args[0] = nameObj = NewString(name);
-					Tcl_DbIncrRefCount(nameObj, "", 0);
-					objv = copy = Marshal.AllocHGlobal(objc * IntPtr.Size);
-					Marshal.Copy(args, 0, copy, objc);
-				}
 				return callback(objc, objv);
 			}
 			catch (Exception ex)
@@ -117,11 +96,6 @@ proc open {name args} {::tcl_open [string map {\\ /} $name] {*}$args}";
 				// Never let a managed exception unwind through Tcl's C frames.
 				Tcl_SetObjResult(interp, NewString(ex.Message));
 				return TCL_ERROR;
-			}
-			finally
-			{
-				if (nameObj != IntPtr.Zero) Tcl_DbDecrRefCount(nameObj, "", 0);
-				if (copy != IntPtr.Zero) Marshal.FreeHGlobal(copy);
 			}
 		}
 
