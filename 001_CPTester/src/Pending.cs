@@ -18,7 +18,6 @@ namespace CPTester
 		public enum SystemState { SS_READY, SS_CARD_IN, SS_TESTING, SS_TEST_DONE }
 		public enum MainScreenMode { SCREEN_LOG, SCREEN_TREE, SCREEN_CERT, SCREEN_EXTRA, SCREEN_REPORT }
 		public enum UserPermissions { NEW_BATCH, RESUME_BATCH, DELETE_BATCH, CARD_DATABASE_RECALL, CARD_DATABASE_DELETE, CARD_DATABASE_ARRANGE, DELETE_PROFILE, VIEW_ENGINEERS }
-		public class RemoteUnit { public bool active; public string m_sLogPath; }
 
 		public static FormMain currentInstance, mainForm;
 		public static CGeneralSettingsAccess mGenSetAccess;
@@ -46,7 +45,7 @@ namespace CPTester
 		public static bool banHyperlinks, writeGB2312, encryptSavedCards, encryptCardIndex, externalDebugActive;
 		public static bool initComplete, keepLivery, m_bRefresh, treeOpen;
 
-		public RemoteUnit currentRemoteUnit;
+		public RemoteDataView currentRemoteUnit;
 		public string currentProfile, CPVImportFileName, importedProfileFolder, tempProfileLocation;
 		public byte[] encKeyA, encKeyB;
 		public TreeView treeViewDetailedResults;
@@ -277,7 +276,6 @@ namespace CPTester
 		public void AddApplication(string description) => throw new NotImplementedException();
 		public int GetSelections() => throw new NotImplementedException();
 	}
-	public class FormCardDatabaseGroupControl : Form { public FormCardDatabaseGroupControl(CCardDatabase db) => throw new NotImplementedException(); }
 	public class ErrorDisplay : Form { public ErrorDisplay(string message, string details, string extra) => throw new NotImplementedException(); }
 	public class CMessageFilter : IMessageFilter { public bool PreFilterMessage(ref Message m) => throw new NotImplementedException(); }
 	public class SoftDialog : Form

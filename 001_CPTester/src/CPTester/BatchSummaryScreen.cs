@@ -201,10 +201,8 @@ namespace CPTester
 			if (s == null)
 				s = tf.ReadLine(); // now found repeater command, etc
 
-			string basestring = s;
+			string basestring = string.Empty;
 
-			// The first line after REPEAT appears twice in basestring because it is both the start
-			// value and added again inside the loop.
 			while(!s.Contains("ENDREPEAT"))
 			{
 				basestring += "\n" + s;

@@ -416,9 +416,8 @@ namespace CPTester
                     OdbcCommand command = new OdbcCommand(SQLGetGroupList[0], connection);
                     connection.Open();
                     OdbcDataReader dr = command.ExecuteReader();
-                    // This only checks that the group list query returns any rows; the group
-                    // argument is never used.
-                    result = dr.HasRows;
+                    while (dr.Read())
+                        result |= dr.GetString(0).TrimEnd(' ') == group;
                     dr.Close();
                 }
             }

@@ -582,7 +582,7 @@ namespace CPTester
             
             // Only a single selected row is ever dragged (see ItemDrag), so the payload is that
             // one ListViewItem.
-            ListViewItem dragLVI = (ListViewItem)e.Data.GetData(DataFormats.Serializable);
+            ListViewItem dragLVI = (ListViewItem)e.Data.GetData(typeof(ListViewItem));
 
 
             ListViewItem.ListViewSubItem dsItem = dragLVI.SubItems[1];

@@ -914,6 +914,7 @@ namespace CPTester
 					}
 				if (result != DialogResult.Cancel)
 					FormMain.mGenSetAccess.SetConfigString ("Database", "StoreType", comboBoxDBase.SelectedIndex.ToString (), true);						
+				xmldatabase.Dispose ();
 				}
 		}
 
