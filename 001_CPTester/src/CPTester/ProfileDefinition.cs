@@ -440,7 +440,7 @@ namespace CPTester
 			}
 			else
 			{
-				begin = path.LastIndexOf('\\');
+				begin = path.LastIndexOfAny(new char[] { '\\', '/' });
 			}
 
 			// A dot that sits in a folder name, before the start, is not an extension.
