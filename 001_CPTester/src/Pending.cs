@@ -85,9 +85,6 @@ namespace CPTester
 		public string FetchSwipeData() => throw new NotImplementedException();
 		public string GetButtonTabTitle() => throw new NotImplementedException();
 		public SystemState GetCurrentState() => throw new NotImplementedException();
-		public string GetFileFromCyvetix(string name) => throw new NotImplementedException();
-		public void RecordDownload(string fileName) => throw new NotImplementedException();
-		public void InstallBIP(string bipFile, ref string results, bool flag, List<string> packages) => throw new NotImplementedException();
 		public void SearchDisposed() => throw new NotImplementedException();
 		public void SetCardReaderImage(int r1Mode) => throw new NotImplementedException();
 		public void SetCardReaderImage(int r1Mode, int r2Mode) => throw new NotImplementedException();
@@ -230,30 +227,6 @@ namespace CPTester
 		public string ReadLine() => throw new NotImplementedException();
 	}
 
-	public class MD5
-	{
-		public void Init() => throw new NotImplementedException();
-		public void Update(ushort v) => throw new NotImplementedException();
-		public void Update(uint v) => throw new NotImplementedException();
-		public void Update(byte[] data, int len) => throw new NotImplementedException();
-		public byte[] Final() => throw new NotImplementedException();
-	}
-
-	public class MD5_ts
-	{
-		public void init() => throw new NotImplementedException();
-		public void update(byte[] data, uint len) => throw new NotImplementedException();
-		public void final() => throw new NotImplementedException();
-		public void GetDigest(byte[] digest) => throw new NotImplementedException();
-	}
-
-	public class FormOutOfBox : Form { public uint GetSerialNum() => throw new NotImplementedException(); }
-	public class FormLicense : Form { public FormLicense(string installationCode, int messageIndex) => throw new NotImplementedException(); }
-	public class FormAuthCodeRequest : Form
-	{
-		public FormAuthCodeRequest(string installationCode, int messageIndex) => throw new NotImplementedException();
-		public string GetAuthCode() => throw new NotImplementedException();
-	}
 	public class FormListSelect : Form
 	{
 		public FormListSelect(string title, string[] items, object[] tags, int selectedIndex) => throw new NotImplementedException();
@@ -284,16 +257,6 @@ namespace CPTester
 	{
 		public SoftDialog(string message, string[] buttons) => throw new NotImplementedException();
 		public string GetResult() => throw new NotImplementedException();
-	}
-	public class DongleAuth : Form
-	{
-		public string ReturnValue;
-		public DongleAuth(string auth) => throw new NotImplementedException();
-	}
-	public class FormTextViewer : Form
-	{
-		public FormTextViewer(string title, string closeButtonText, object unknown1, object unknown2, bool unknown3, int unknown4, object unknown5) => throw new NotImplementedException();
-		public void LoadText(FileInfo file) => throw new NotImplementedException();
 	}
 	public class StageEditor { public static string LoadMessage(string text) => throw new NotImplementedException(); }
 	public class FormProfileEditor { public static void ModifyStagePath(DirectoryInfo root, string oldPath, string newPath, bool flag) => throw new NotImplementedException(); }
@@ -351,18 +314,3 @@ namespace CardSim
 }
 
 namespace MCLRBA { }
-
-// global namespace, as Permissions.cs uses them
-public enum cpvAuths : uint
-{
-	Gccpvr = 1, Contactless = 2, CardSim = 4, McCpv = 8, HostSim = 16, Manager = 32, NoContact = 64, CardLogin = 128, CountTests = 256,
-	TalderixLabTests = 512, FCpv = 1024, Vepar = 2048, Mobile = 4096, Pure = 8192, Eftpos = 16384, Nets = 32768, Dpas = 65536,
-	Fimeversion = 262144, Datacard = 524288, Cpt = 1048576, Cat = 2097152, Lite = 4194304, Nodongle = 8388608, Authorised = 16777216,
-	Expired = 33554432, Qc = 1073741824, Cancelled = 2147483648
-}
-
-public static class Validator
-{
-	public static byte[] BasicEncode(byte[] data) => throw new NotImplementedException();
-	public static byte[] BasicDecode(byte[] data) => throw new NotImplementedException();
-}

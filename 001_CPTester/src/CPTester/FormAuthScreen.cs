@@ -382,7 +382,6 @@ namespace CPTester
             this.Controls.Add(this.textBoxAuthCode);
             this.Controls.Add(this.textBoxInstallationCode);
             this.Controls.Add(this.label1);
-            this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Margin = new System.Windows.Forms.Padding(4, 4, 4, 4);
             this.Name = "FormAuthScreen";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;

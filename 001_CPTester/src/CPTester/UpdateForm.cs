@@ -264,7 +264,6 @@ namespace CPTester
             base.Controls.Add(this.buttonDownLoadS1);
             base.Controls.Add(this.groupBoxScripts);
             base.Controls.Add(this.groupBoxApp);
-            base.Icon = (Icon)componentResourceManager.GetObject("$this.Icon");
             base.Name = "UpdateForm";
             this.Text = "Software Updates";
             this.groupBoxApp.ResumeLayout(false);
