@@ -206,6 +206,8 @@ namespace CPTester
                 // The slash is not allowed in a file name. The default serial gives "0000_0000
                 // Authorisation Request  ddMMyy.rtf" with two spaces, because the format string
                 // starts with one. A second request on the same day overwrites the first.
+                // Under Mono the desktop folder may not exist yet.
+                Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
                 string outputPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\" +
                     serialNo.Replace('/', '_') + " Authorisation Request " + DateTime.Now.ToString(" ddMMyy") + ".rtf";
                 File.WriteAllText(outputPath, doc.Replace("$$VER", versions));

@@ -358,13 +358,16 @@ namespace CPTester
 
          // Binding to the relation name makes dataGridViewDevelopment list only the child rows of
          // the parent row currently selected in dataGridViewDevDetails.
+         // Mono gives the relation's list no columns while DevContainer is empty, so the grid is
+         // bound while the source still holds the child table and keeps its columns.
          BindingSource packageBindingSource = new BindingSource();
+         packageBindingSource.DataSource = packagetableDevChild;
+         dataGridViewDevelopment.DataSource = packageBindingSource;
          
          packageBindingSource.DataSource = bindingSourceDev;
          packageBindingSource.DataMember = "PackagerRelation";
          
          dataGridViewDevDetails.DataSource = bindingSourceDev;
-         dataGridViewDevelopment.DataSource = packageBindingSource;
 
 
          dataGridViewDevDetails.Columns["Package ID"].Visible = false;
