@@ -44,8 +44,8 @@ namespace CPTester.Tests
 			Permissions.AuthInfoDict.Clear();
 			Permissions.KeyLookup.Clear();
 			Permissions.authorisations = 0;
-			// A made-up code fails the hash check; from here Permissions looks flags up in its dictionary.
-			Assert.True(Permissions.BadAuthHash(0x04D20038, 0xffff, "AAECAwQFBgcICQoLDA0ODw=="));
+			// Any code check makes Permissions look flags up in its dictionary from here on.
+			Permissions.BadAuthHash(0x04D20038, 0xffff, "AAECAwQFBgcICQoLDA0ODw==");
 		}
 
 		public void Dispose()
@@ -110,6 +110,8 @@ namespace CPTester.Tests
 			return titles;
 		}
 
+		const string AuthScreen = "Cyvetix International Limited - Authorisation Screen";
+
 		static T Find<T>(Form f, string name) where T : Control
 		{
 			return (T)f.Controls.Find(name, true)[0];
@@ -158,13 +160,11 @@ namespace CPTester.Tests
 			int res = 0;
 			List<string> titles = Dialogs(() => result = new CEnabler().DoAuthorisation(false, ref res),
 				f => Find<Button>(f, "buttonExit").PerformClick());
-			Assert.Equal(new[] { "Cyvetix International Limited - Authorisation Screen", "Authorisation Failure" }, titles);
+			Assert.Equal(new[] { AuthScreen, "Authorisation Failure" }, titles);
 			Assert.Equal(0u, result);
 			Assert.Equal(0, Permissions.Authorised("CE_AUTHORISED"));
 			Assert.Equal(0, Permissions.Authorised("CE_CPT"));
 		}
-
-		const string AuthScreen = "Cyvetix International Limited - Authorisation Screen";
 
 		[Fact]
 		public void CheckKeepsWarnedLicenceRefusesExpiredAndUsesLicenceDialogWithLibrary()
@@ -211,6 +211,7 @@ namespace CPTester.Tests
 			Assert.Equal("", FormMain.mGenSetAccess.GetConfigString("Installation", "AuthCodeNew", ""));
 			Dialogs(() => result = new CEnabler().NewAuthorisation(ref res), f => Find<Button>(f, "buttonExit").PerformClick());
 			Assert.Equal(CEnabler.CE_CANCELLED, result);
+			Assert.True(Permissions.BadAuthHash(0x04D20038, 0xffff, "Tm90IGEgdmFsaWQgY29kZQ=="));    // the code's own hash check refuses it too
 		}
 
 		[Fact]
