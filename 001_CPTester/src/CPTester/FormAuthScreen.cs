@@ -206,6 +206,8 @@ namespace CPTester
                 // The slash is not allowed in a file name. The default serial gives "0000_0000
                 // Authorisation Request  ddMMyy.rtf" with two spaces, because the format string
                 // starts with one. A second request on the same day overwrites the first.
+                // Under Mono the desktop folder may not exist yet.
+                Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
                 string outputPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\" +
                     serialNo.Replace('/', '_') + " Authorisation Request " + DateTime.Now.ToString(" ddMMyy") + ".rtf";
                 File.WriteAllText(outputPath, doc.Replace("$$VER", versions));
@@ -382,7 +384,6 @@ namespace CPTester
             this.Controls.Add(this.textBoxAuthCode);
             this.Controls.Add(this.textBoxInstallationCode);
             this.Controls.Add(this.label1);
-            this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Margin = new System.Windows.Forms.Padding(4, 4, 4, 4);
             this.Name = "FormAuthScreen";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
