@@ -13,8 +13,6 @@ namespace CPTester
 {
 	public partial class FormMain : Form
 	{
-		public const int FIND_CASE = 1;
-		public const int FIND_WORD = 2;
 		public enum SystemState { SS_READY, SS_CARD_IN, SS_TESTING, SS_TEST_DONE }
 		public enum MainScreenMode { SCREEN_LOG, SCREEN_TREE, SCREEN_CERT, SCREEN_EXTRA, SCREEN_REPORT }
 		public enum UserPermissions { NEW_BATCH, RESUME_BATCH, DELETE_BATCH, CARD_DATABASE_RECALL, CARD_DATABASE_DELETE, CARD_DATABASE_ARRANGE, DELETE_PROFILE, VIEW_ENGINEERS }
@@ -75,8 +73,6 @@ namespace CPTester
 		public void Pause(int ms) => throw new NotImplementedException();
 		public void SetPromptIcon2(int icon) => throw new NotImplementedException();
 		public void SetProgress(int percent) => throw new NotImplementedException();
-		public void AddResultString(string text, byte[] data, Color colour) => throw new NotImplementedException();
-		public void AddResultString(string text, byte[] data, Color colour, bool newLine) => throw new NotImplementedException();
 		public void AppHelp(Control owner, string page) => throw new NotImplementedException();
 		public void AddExportMenu(string menu, string script, string filter) => throw new NotImplementedException();
 		public void ShowExtraTab(string title, string filename, string bookmark) => throw new NotImplementedException();
@@ -84,14 +80,10 @@ namespace CPTester
 		public void ClearSwipeBuffer() => throw new NotImplementedException();
 		public string FetchSwipeData() => throw new NotImplementedException();
 		public string GetButtonTabTitle() => throw new NotImplementedException();
-		public SystemState GetCurrentState() => throw new NotImplementedException();
 		public string GetFileFromCyvetix(string name) => throw new NotImplementedException();
 		public void RecordDownload(string fileName) => throw new NotImplementedException();
 		public void InstallBIP(string bipFile, ref string results, bool flag, List<string> packages) => throw new NotImplementedException();
 		public void SearchDisposed() => throw new NotImplementedException();
-		public void SetCardReaderImage(int r1Mode) => throw new NotImplementedException();
-		public void SetCardReaderImage(int r1Mode, int r2Mode) => throw new NotImplementedException();
-		public string getVariableinProfile(string name) => throw new NotImplementedException();
 	}
 
 	public abstract class CCardReader
@@ -178,36 +170,6 @@ namespace CPTester
 		public void SetPermision(int grade, string permissions) => throw new NotImplementedException();
 	}
 
-	public class ResultsFile
-	{
-		public void Save() => throw new NotImplementedException();
-		public void SetSavePath(string path) => throw new NotImplementedException();
-		public void InsertFailNode(string info) => throw new NotImplementedException();
-		public void InsertWarningNode(string info) => throw new NotImplementedException();
-		public void InsertPassNode(string info) => throw new NotImplementedException();
-		public void InsertNANode(string info) => throw new NotImplementedException();
-		public void AddResultsNode(string name, string info) => throw new NotImplementedException();
-		public void InsertICS(string a, string b, string c) => throw new NotImplementedException();
-		public string[] InsertICS(XmlNode node) => throw new NotImplementedException();
-		public void AppendICS(string a, string b, string c) => throw new NotImplementedException();
-		public string GetCurrentICSXML() => throw new NotImplementedException();
-		public void AmendICS(string args) => throw new NotImplementedException();
-		public void CreateApplication(bool contactless) => throw new NotImplementedException();
-		public void InsertAID(string aid) => throw new NotImplementedException();
-		public void AddCardId(string pan) => throw new NotImplementedException();
-	}
-
-	public class HTML_Search
-	{
-		public string pathName;
-		public HTML_Search(string path) => throw new NotImplementedException();
-		public static int Find(string what, StreamReader reader, int start) => throw new NotImplementedException();
-		public static int Find(string what, Stream stream, int start) => throw new NotImplementedException();
-		public void Reset() => throw new NotImplementedException();
-		public void RemoveHighlight() => throw new NotImplementedException();
-		public int FindString(int begin, string substr, int findSwitches) => throw new NotImplementedException();
-	}
-
 	public class MemoryTextBox
 	{
 		public MemoryTextBox(ComboBox box, string key, int maxEntries) => throw new NotImplementedException();
@@ -280,11 +242,6 @@ namespace CPTester
 	public class FormCardDatabaseGroupControl : Form { public FormCardDatabaseGroupControl(CCardDatabase db) => throw new NotImplementedException(); }
 	public class ErrorDisplay : Form { public ErrorDisplay(string message, string details, string extra) => throw new NotImplementedException(); }
 	public class CMessageFilter : IMessageFilter { public bool PreFilterMessage(ref Message m) => throw new NotImplementedException(); }
-	public class SoftDialog : Form
-	{
-		public SoftDialog(string message, string[] buttons) => throw new NotImplementedException();
-		public string GetResult() => throw new NotImplementedException();
-	}
 	public class DongleAuth : Form
 	{
 		public string ReturnValue;
@@ -298,7 +255,6 @@ namespace CPTester
 	public class StageEditor { public static string LoadMessage(string text) => throw new NotImplementedException(); }
 	public class FormProfileEditor { public static void ModifyStagePath(DirectoryInfo root, string oldPath, string newPath, bool flag) => throw new NotImplementedException(); }
 
-	public partial class EngLog { public string[] GetScenario() => throw new NotImplementedException(); }
 	public partial class PVT_Utility { public void LoadTests(string tableSource) => throw new NotImplementedException(); }
 
 	public static class Tag { public const uint TAG_SESSION = 0, TAG_SLAVE = 1; }

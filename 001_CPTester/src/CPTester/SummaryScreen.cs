@@ -182,7 +182,7 @@ namespace CPTester
 		public SummaryScreen(WebBrowser display, PictureBox cardImage, RichTextBox banner)
 		{
 			pathName = FormMain.m_sHtmlPath + "\\TESTCERT.html";
-			Livery = "default.png";
+			Livery = "Default.png";
 			RearLivery = "DefaultBack.jpg";
 			embossingTextColor = Color.DarkGray;
 			rearTextColor = Color.Black;
@@ -428,7 +428,7 @@ namespace CPTester
 
 			// The livery file is reloaded on every build so earlier embossing is not drawn on top
 			// of itself.
-			cardFront = new Bitmap(FormMain.m_sLiveriesPath +"\\"+ Livery);
+			cardFront = new Bitmap((FormMain.m_sLiveriesPath +"\\"+ Livery).Replace('\\', Path.DirectorySeparatorChar));
 			cardFront.SetResolution(71, 71);
 
 			Graphics g = Graphics.FromImage(cardFront);
@@ -454,15 +454,15 @@ namespace CPTester
 				g.DrawString(frontCVC, f, s, p);
 			}
 			
-			g.DrawImage(Image.FromFile(FormMain.m_sHtmlPath + "\\Chip.png", true), new Rectangle(68, 96, 60, 57));
+			g.DrawImage(Image.FromFile((FormMain.m_sHtmlPath + "\\Chip.png").Replace('\\', Path.DirectorySeparatorChar), true), new Rectangle(68, 96, 60, 57));
 			// Pass takes precedence over the red chip, so only one stamp is drawn.
 			if ((imageFlags & SUMMARY_PASS) != 0)
 			{
-				g.DrawImage(Image.FromFile(FormMain.m_sHtmlPath + "\\pass_stamp.png", true), new Rectangle(0, 0, 156, 113));
+				g.DrawImage(Image.FromFile((FormMain.m_sHtmlPath + "\\pass_stamp.png").Replace('\\', Path.DirectorySeparatorChar), true), new Rectangle(0, 0, 156, 113));
 			}
 			else if ((imageFlags & SUMMARY_RED_CHIP) != 0)
 			{
-				g.DrawImage(Image.FromFile(FormMain.m_sHtmlPath + "\\fail_stamp.png", true), new Rectangle(0, 0, (int) (45.0  * 3), (int) (35.0  * 3)));
+				g.DrawImage(Image.FromFile((FormMain.m_sHtmlPath + "\\fail_stamp.png").Replace('\\', Path.DirectorySeparatorChar), true), new Rectangle(0, 0, (int) (45.0  * 3), (int) (35.0  * 3)));
 			}
 
 			image.Image = cardFront;
@@ -473,7 +473,7 @@ namespace CPTester
 			// FlipCardImage does nothing.
 			if (rearPAN.Length > 0 || CVC2.Length > 0)
 			{
-				cardRear = new Bitmap(FormMain.m_sLiveriesPath +"\\"+ RearLivery);
+				cardRear = new Bitmap((FormMain.m_sLiveriesPath +"\\"+ RearLivery).Replace('\\', Path.DirectorySeparatorChar));
 				g = Graphics.FromImage(cardRear);
 				s = new SolidBrush(rearTextColor);
 				p = new PointF(50, 178);

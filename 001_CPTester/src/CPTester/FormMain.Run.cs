@@ -1,0 +1,168 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+
+namespace CPTester
+{
+	/// <summary>
+	/// Running a scenario on the card in currentReader, and what the reader and the Tcl commands
+	/// ask of the main form while it runs.
+	/// </summary>
+	public partial class FormMain
+	{
+		// findSwitches of HTML_Search.FindString / EngLog.FindString / SummaryScreen.FindString
+		public const int FIND_CASE = 1;
+		public const int FIND_WORD = 2;
+
+		// The pictures of reader 1 and reader 2 (promptImageList1 / 2), placed by the window
+		public PictureBox pictureBoxReader1, pictureBoxReader2;
+
+		SystemState systemState = SystemState.SS_READY;
+
+		/// <summary>
+		/// Runs the stages of the scenario (currentProfile is its path) on the card: clears the
+		/// last card's results, opens the engineering log, runs each stage's settings and then its
+		/// script, stops as the scenario's mode says, then writes the log, the certificate (pass
+		/// or fail in summary.Decision) and the test report (html\testreport.htm, and the RTF, PDF
+		/// and XML forms the scripts asked for).
+		/// </summary>
+		public void RunScenario(ProfileDefinition profile)
+		{
+			SetCurrentState(SystemState.SS_TESTING);
+			tcl.ClearTree();
+			TclInterpreter.ClearReport();
+			TclInterpreter.ClearHistory();
+			summary.EmptyList();
+			summary.errorStringAddCounter = 0;
+			summary.frontCVC = summary.rearPAN = summary.CVC2 = string.Empty;
+			summary.Embossing(summary.SUMMARY_YELLOW_CHIP, defaultEmbossing[0], defaultEmbossing[1], defaultEmbossing[2], defaultEmbossing[3], defaultEmbossing[4]);
+			if (!keepLivery)
+			{
+				summary.SetLivery(profile.livery, profile.embossingColour);
+			}
+			summary.SetHeading(profile.name);
+			engineeringLog.Open();
+
+			bool passed = false;
+			bool first = true;
+			foreach (string stagePath in profile.sequence)
+			{
+				// A stage whose script is missing has said so as it loaded, and is left out
+				StageDefinition stage = new StageDefinition(stagePath);
+				if (stage.testScript.Length == 0)
+				{
+					continue;
+				}
+				if (!first)
+				{
+					engineeringLog.InsertSeparator();
+				}
+				first = false;
+				engineeringLog.SetCurrentStage(stage);
+				summary.SetStageName(stage.name);
+				int errors = summary.errorStringAddCounter;
+				tcl.Command(stage.criteriaScript);
+				string result = tcl.RunScript(m_sTclPath + "\\" + stage.testScript);
+				// "CK..." is the script's checksum failure: the stage has not run
+				if (result.StartsWith("CK"))
+				{
+					summary.AddErrorString(result.Substring(2));
+				}
+				summary.ClearList();
+				passed = summary.errorStringAddCounter == errors;
+				if ((profile.mode == ProfileDefinition.SequenceMode.StopOnFail && !passed) ||
+					(profile.mode == ProfileDefinition.SequenceMode.StopOnPass && passed))
+				{
+					break;
+				}
+			}
+			// Stop on pass passes on the stage that passed, and shows that stage alone
+			bool stopOnPass = profile.mode == ProfileDefinition.SequenceMode.StopOnPass;
+			if (!stopOnPass)
+			{
+				passed = summary.errorStringAddCounter == 0;
+			}
+			summary.SetOverallPassFail(passed ? SummaryScreen.TestDecisionState.PASS : SummaryScreen.TestDecisionState.FAIL, stopOnPass && passed);
+
+			engineeringLog.Close();
+			engineeringLog.LoadLog();
+			TclInterpreter.HighLightTreeLinks();
+			summary.LoadScreen(false);
+			TclInterpreter.BuildReport(tcl, m_sHtmlPath + "\\testreport.htm", 0);
+			if (TclInterpreter.GetReportDataItem("TRTF").Length > 0)
+			{
+				TclInterpreter.BuildReport(tcl, m_sHtmlPath + "\\testreport.rtf", 1);
+			}
+			if (mGenSetAccess.GetConfigInt("PDFReport", "NoPDF", 0) == 0)
+			{
+				TclInterpreter.BuildReport(tcl, m_sHtmlPath + "\\testreport_pdf.htm", 2);
+			}
+			TclInterpreter.BuildReport(tcl, m_sHtmlPath + "\\testreport.xml", 3);
+			SetCurrentState(SystemState.SS_TEST_DONE);
+		}
+
+		public SystemState GetCurrentState()
+		{
+			return systemState;
+		}
+
+		void SetCurrentState(SystemState state)
+		{
+			systemState = state;
+			if (currentReader != null)
+			{
+				currentReader.SetReaderState(state);
+			}
+		}
+
+		/// <summary>
+		/// With the card held (holdcard), card traffic and log text go to the results tree, a line
+		/// each, in the colour given; data is shown in hex after the text.
+		/// </summary>
+		public void AddResultString(string text, byte[] data, Color colour)
+		{
+			AddResultString(text, data, colour, true);
+		}
+
+		/// <summary>
+		/// newLine false adds the text to the last line.
+		/// </summary>
+		public void AddResultString(string text, byte[] data, Color colour, bool newLine)
+		{
+			TreeNodeCollection lines = treeViewDetailedResults.Nodes;
+			TreeNode line = (newLine || lines.Count == 0) ? lines.Add(string.Empty) : lines[lines.Count - 1];
+			line.Text += text.TrimEnd('\n') + (data != null ? " " + Utilities.MakeHexString(data, 0, true) : string.Empty);
+			line.ForeColor = colour;
+		}
+
+		/// <summary>
+		/// Shows reader 1 in its mode (-1 none, 1 ready, 2 card in or testing, 3 test done).
+		/// </summary>
+		public void SetCardReaderImage(int r1Mode)
+		{
+			pictureBoxReader1.Image = ReaderImage(promptImageList1, r1Mode);
+		}
+
+		public void SetCardReaderImage(int r1Mode, int r2Mode)
+		{
+			SetCardReaderImage(r1Mode);
+			pictureBoxReader2.Image = ReaderImage(promptImageList2, r2Mode);
+		}
+
+		// The reader's picture for a mode is the file its prompt image list names in the html folder
+		static Image ReaderImage(string[] images, int mode)
+		{
+			if (mode < 0 || images == null || string.IsNullOrEmpty(images[mode]))
+			{
+				return null;
+			}
+			return Image.FromFile((m_sHtmlPath + "\\" + images[mode]).Replace('\\', Path.DirectorySeparatorChar));
+		}
+
+		public string getVariableinProfile(string name)
+		{
+			return new ProfileDefinition(currentProfile).getVariableinProfile(name);
+		}
+	}
+}
