@@ -6,6 +6,7 @@ using Xunit;
 
 namespace CPTester.Tests
 {
+	[Collection("Program")]
 	public class TclBindingTests
 	{
 		static Tcl tcl;

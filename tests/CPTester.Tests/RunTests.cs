@@ -1,0 +1,305 @@
+// Running a scenario on a card (issue 6): the results file, finding text in the result pages, the
+// test report's tokens, the Tcl SoftDialog, and whole runs of the shipped scenario.
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
+using System.Windows.Forms;
+using System.Xml;
+using Xunit;
+
+namespace CPTester.Tests
+{
+	[Collection("Program")]
+	public class RunTests
+	{
+		const string Pan = "4761739001010010";
+		const string Waits = "a run needs UserLogin (users), CCardReader (readers) and ProfileDefinition.Load's FormMain helpers, not yet in this branch";
+		// The records of the shipped test card: Track 2 Equivalent Data, PAN and expiry date
+		const string Track2 = "<prim><tag>57</tag><value>" + Pan + "D49121010000000000000F</value></prim>";
+		const string Records = Track2 + "<prim><tag>5A</tag><value>" + Pan + "</value></prim><prim><tag>5F24</tag><value>491231</value></prim>";
+
+		// The program as its start-up leaves it, behind the licence check: the shipped data files
+		// in a folder of their own, the settings, the language, the engineering log, the
+		// certificate and the Tcl interpreter, on a main form whose start-up is not run.
+		static FormMain Start(string genset = "")
+		{
+			string app = ToolRunner.TempFolder();
+			foreach (string dir in new[] { "scripts", "html", "Liveries", "LocalProfiles" })
+			{
+				foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, dir), "*", SearchOption.AllDirectories))
+				{
+					string copy = app + file.Substring(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/').Length);
+					Directory.CreateDirectory(Path.GetDirectoryName(copy));
+					File.Copy(file, copy);
+				}
+			}
+			Directory.CreateDirectory(app + "/Log");
+			File.WriteAllText(app + "/genset.xml", "<CPTSettings><Installation><Location>Test Lab</Location></Installation>"
+				+ "<DEFAULT_PROFILE_SETTINGS><defaultprofiledirectory>**APP**LocalProfiles</defaultprofiledirectory></DEFAULT_PROFILE_SETTINGS>"
+				+ genset + "</CPTSettings>");
+			FormMain.m_sAppPath = app;
+			FormMain.m_sHtmlPath = app + "/html";
+			FormMain.m_sTclPath = app + "/scripts";
+			FormMain.m_sLogPath = app + "/Log";
+			FormMain.m_sLiveriesPath = app + "/Liveries";
+			FormMain.mGenSetAccess = new CGeneralSettingsAccess(app + "/genset.xml");
+			FormMain.productName = "CPT";
+			FormMain.swVersion = "3.53.1";
+			FormMain.lang = new Language();
+			FormMain.defaultEmbossing = new[] { "", "", "", "", "" };
+			FormMain.keepLivery = false;
+			FormMain.currentReader = null;
+
+			FormMain form = (FormMain)FormatterServices.GetUninitializedObject(typeof(FormMain));
+			GC.SuppressFinalize(form);
+			FormMain.currentInstance = FormMain.mainForm = form;
+			form.treeViewDetailedResults = new TreeView();
+			form.pictureBoxReader1 = new PictureBox();
+			form.pictureBoxReader2 = new PictureBox();
+			form.encKeyA = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 };
+			form.encKeyB = new byte[] { 8, 7, 6, 5, 4, 3, 2, 1 };
+			form.currentProfile = app + "\\LocalProfiles\\Profiles\\Payment.xrm";
+			form.scriptVersions = new ScriptVersions();
+
+			TabControl tabs = new TabControl();
+			TabPage page = new TabPage();
+			WebBrowser certificate = new WebBrowser();
+			tabs.TabPages.Add(page);
+			page.Controls.Add(certificate);
+			FormMain.summary = new SummaryScreen(certificate, new PictureBox(), new RichTextBox());
+			FormMain.engineeringLog = new EngLog(new WebBrowser());
+			FormMain.tcl = new TclInterpreter(form);
+			return form;
+		}
+
+		[Fact]
+		public void TheScriptsResultsAndTheStageIcsGoToTheResultsFile()
+		{
+			FormMain form = Start();
+			FormMain.engineeringLog.results = new ResultsFile();	// as EngLog.Open leaves it
+			StageDefinition stage = new StageDefinition(FormMain.mGenSetAccess.GetDefaultProfileDirectory() + "\\Terminals\\pay.xrt");
+			FormMain.engineeringLog.SetCurrentStage(stage);
+			FormMain.tcl.Command(stage.criteriaScript);
+
+			FormMain.tcl.Command("SetCPVRecordMode ICS; SetCPVRecordMode ICS {-amd termType 21}");
+			FormMain.tcl.Command("SetReportData XMLFAIL {AIP 1800}; SetReportData XMLPASS {PAN read}; SetReportData XMLNA {no PIN}; SetReportData PAN " + Pan);
+			string file = FormMain.m_sLogPath + "\\results.xml";
+			FormMain.engineeringLog.SetResultsPath(file);
+			FormMain.engineeringLog.results.Save();
+
+			XmlDocument doc = new XmlDocument();
+			doc.Load(file);
+			Assert.Equal(Pan, doc.DocumentElement.GetAttribute("card"));
+			XmlNode application = doc.SelectSingleNode("/results/application[@interface='contact']");
+			Assert.Equal("Payment", application.SelectSingleNode("ICS/@reference").Value);
+			Assert.Equal("pay.tcl", application.SelectSingleNode("ICS/@script").Value);
+			Assert.Equal("A0000000031010", application.SelectSingleNode("ICS/item[tclVar='aid']/value").InnerText);
+			Assert.Equal("21", application.SelectSingleNode("ICS/item[tclVar='termType']/value").InnerText);
+			Assert.Equal("0826", application.SelectSingleNode("ICS/item[tclVar='txnCurrency']/value").InnerText);
+			Assert.Equal(new[] { "fail:AIP 1800", "pass:PAN read", "na:no PIN" },
+				application.SelectNodes("fail|pass|na").Cast<XmlNode>().Select(n => n.Name + ":" + n.InnerText));
+			Assert.StartsWith("<ICS reference=\"Payment\" script=\"pay.tcl\">", FormMain.engineeringLog.results.GetCurrentICSXML());
+			Assert.Contains("<item><tclVar>termType</tclVar><value>21</value></item>", FormMain.engineeringLog.results.GetCurrentICSXML());
+		}
+
+		[Fact]
+		public void FindMarksTheNextMatchInThePageText()
+		{
+			string file = Path.Combine(ToolRunner.TempFolder(), "page.htm");
+			string page = "<html><body><p class=\"card\">Card card CARD cards</p><p>&lt;snd&gt; 00 A4</p></body></html>";
+			File.WriteAllText(file, page);
+			HTML_Search finder = new HTML_Search(file);
+			int text = page.IndexOf("Card");
+
+			// not the class name in the tag; any case unless FIND_CASE; whole words with FIND_WORD
+			Assert.Equal(text, finder.FindString(0, "card", 0));
+			Assert.Contains("<a name=\"highlight\"></a><span style=\"background-color: yellow\">Card</span> card", File.ReadAllText(file));
+			Assert.Equal(text + 5, finder.FindString(text + 1, "card", FormMain.FIND_CASE));
+			Assert.Equal(text + 10, finder.FindString(0, "CARD", FormMain.FIND_CASE | FormMain.FIND_WORD));
+			Assert.Equal(0, finder.FindString(text + 11, "card", FormMain.FIND_WORD));
+			Assert.Equal(page, File.ReadAllText(file));
+			Assert.Equal(page.IndexOf("&lt;snd"), finder.FindString(0, "<snd>", 0));
+
+			// the page written again keeps what was written
+			File.WriteAllText(file, "<html><body>new</body></html>");
+			finder.Reset();
+			finder.RemoveHighlight();
+			Assert.Equal("<html><body>new</body></html>", File.ReadAllText(file));
+
+			// the engineering log's bookmarks, found by byte offset after a partial match
+			Start();
+			File.WriteAllText(FormMain.m_sHtmlPath + "/ENGLOG.html", "<pre>name=name=\"BR1\" <a name=\"250\">x</a> nam</pre>");
+			Assert.True(FormMain.engineeringLog.Contains("BR1", false));
+			Assert.True(FormMain.engineeringLog.Contains("250", false));
+			Assert.False(FormMain.engineeringLog.Contains("nam", false));
+		}
+
+		[Fact]
+		public void TheReportFillsTheShippedTemplatesTokens()
+		{
+			FormMain form = Start();
+			File.WriteAllText(FormMain.m_sTclPath + "/emv.xml", "<ScriptManifest><Header><title>EMV</title><version>4.3.1</version><created>01-06-2018</created></Header></ScriptManifest>");
+			form.scriptVersions = new ScriptVersions();
+			FormMain.engineeringLog.results = new ResultsFile();
+			TclInterpreter.ClearReport();
+			FormMain.tcl.Command("SetReportData HTMERR {Bad AIP<br>}; SetReportData HTMOBS {<i>Seen</i><br>}; SetReportData AID A0000000031010;"
+				+ "SetReportData STG S1; SetReportData STG S2; SetReportData STG S1; SetReportData PAN 476173******0010; SetReportData LOG \"one\n{G}two{B}\"");
+
+			string report = FormMain.m_sHtmlPath + "\\testreport.htm";
+			TclInterpreter.BuildReport(FormMain.tcl, report, 0, "tester");
+			string html = File.ReadAllText(report);
+			Assert.Contains("<h1>CPT - Test Report</h1>", html);
+			Assert.Contains("Serial 0/0, Test Lab - version 3.53.1, scripts EMV 4.3.1 - user tester - ", html);
+			Assert.Contains("Scenario Payment - card 476173******0010", html);
+			Assert.Contains("Stages: S1<br>S2</p>", html);
+			Assert.Contains("Applications: A0000000031010</p>", html);
+			Assert.Contains("<h2>Errors</h2>\nBad AIP<br>", html.Replace("\r", ""));
+			Assert.Contains("<h2>Observations</h2>\n<i>Seen</i><br>", html.Replace("\r", ""));
+			Assert.Contains("one\n<br><span class=\"g\">two</span>\n<br>", html.Replace("\r", ""));
+			Assert.DoesNotContain("@@", html);
+			Assert.Equal(report, TclInterpreter.reportFinder.pathName);
+
+			// no XML report without a template named by the script
+			TclInterpreter.BuildReport(FormMain.tcl, FormMain.m_sHtmlPath + "\\testreport.xml", 3, "tester");
+			Assert.False(File.Exists(FormMain.m_sHtmlPath + "/testreport.xml"));
+		}
+
+		[Fact]
+		public void SoftDialogAnswersWithTheButtonPressed()
+		{
+			Start();
+			Timer press = new Timer { Interval = 100 };
+			press.Tick += delegate
+			{
+				foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f is SoftDialog).ToList())
+				{
+					press.Stop();
+					Assert.Contains(Controls(open), c => c.Text == "Retry the card?");
+					((Button)Controls(open).First(c => c.Text == "No")).PerformClick();
+				}
+			};
+			press.Start();
+			Assert.Equal("No", FormMain.tcl.Command("SoftDialog {Retry the card?} Yes|No|Later"));
+		}
+
+		// A card image with the records given, in the simulator reader
+		static void Insert(string records)
+		{
+			string card = FormMain.m_sAppPath + "/card.xml";
+			File.WriteAllText(card, "<cardsim><chip><atr><cold>3B6800000073C84013009000</cold></atr><application id=\"A0000000031010\" select=\"hex\">"
+				+ "<fci><prim><tag>84</tag><value>A0000000031010</value></prim></fci><gpo><aip>1800</aip><afl>01010100</afl></gpo>"
+				+ "<file sfi=\"1\"><record id=\"1\">" + records + "</record></file><getdata><prim><tag>9F36</tag><value>0001</value></prim></getdata>"
+				+ "</application></chip></cardsim>");
+			CSimReader reader = new CSimReader(false);
+			reader.InsertCard(card);
+			FormMain.currentReader = new CardReaderSet(reader, null, 1);
+		}
+
+		static string[] Tree()
+		{
+			return Nodes(FormMain.currentInstance.treeViewDetailedResults.Nodes).Select(n => n.Text).ToArray();
+		}
+
+		static TreeNode[] Nodes(TreeNodeCollection nodes)
+		{
+			return nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodes(n.Nodes))).ToArray();
+		}
+
+		[Fact(Skip = Waits)]
+		public void TheShippedScenarioPassesAGoodCardAndFailsABadOne()
+		{
+			FormMain form = Start("<GENERAL><Privacy>1</Privacy><MaskBegin>6</MaskBegin><MaskEnd>4</MaskEnd></GENERAL>");
+			FormMain.userlogin = new UserLogin();	// the operator, as the log-in leaves it
+			Insert(Records);
+			form.RunScenario(new ProfileDefinition(form.currentProfile));
+
+			Assert.Equal(SummaryScreen.TestDecisionState.PASS, FormMain.summary.Decision);
+			Assert.Equal(FormMain.SystemState.SS_TEST_DONE, form.GetCurrentState());
+			Assert.Equal(new[] { "Card Test", "Payment A0000000031010", "ATR 3B6800000073C84013009000", "Application A0000000031010 selected",
+				"AIP 1800 AFL 08010100" }, Tree().Take(5));
+			Assert.StartsWith("Record 1/1 70", Tree()[5]);
+			Assert.Contains("PAN 476173******0010", Tree());
+			Assert.Contains("Expiry date 491231", Tree());
+			string log = File.ReadAllText(FormMain.m_sHtmlPath + "/ENGLOG.html");
+			Assert.Contains("card 476173******0010", log);
+			Assert.Single(log.Split(new[] { "&lt;atr&gt;" }, StringSplitOptions.None).Skip(1));
+			Assert.Equal(3, log.Split(new[] { "&lt;snd&gt;" }, StringSplitOptions.None).Length - 1);
+			Assert.Equal(3, log.Split(new[] { "&lt;rcv&gt;" }, StringSplitOptions.None).Length - 1);
+			Assert.Contains("Read Record 1/1 - 9000", log);
+			Assert.Contains("5A 08 47 61 73 XX XX XX 00 10", log.Replace("\n            ", ""));
+			Assert.Contains("57 13 47 61 73 XX XX XX 00 10 D4", log.Replace("\n            ", ""));
+			string report = File.ReadAllText(FormMain.m_sHtmlPath + "/testreport.htm");
+			Assert.Contains("Scenario Payment - card 476173******0010", report);
+			Assert.DoesNotContain(Pan, report);
+			Assert.True(File.Exists(FormMain.m_sHtmlPath + "/TESTCERT.html"));
+			Assert.True(File.Exists(FormMain.m_sLogPath + "/CPTLog.enc"));
+
+			// Track 2 with another PAN, and privacy set to hide all personal data
+			FormMain.tcl.SetVar("privacyMode", "2");
+			Insert(Records.Replace(Track2, Track2.Replace(Pan + "D", "4761739001010011D")));
+			form.RunScenario(new ProfileDefinition(form.currentProfile));
+			Assert.Equal(SummaryScreen.TestDecisionState.FAIL, FormMain.summary.Decision);
+			Assert.Contains("Track 2 Equivalent Data (57) does not hold the PAN", FormMain.summary.longErrorList);
+			report = File.ReadAllText(FormMain.m_sHtmlPath + "/testreport.htm").Replace("\r", "");
+			Assert.Contains("<h2>Errors</h2>\nTrack 2 Equivalent Data (57) does not hold the PAN<br>", report);
+			Assert.Contains("card ****************", report);
+		}
+
+		[Fact(Skip = Waits)]
+		public void TheScenarioModeDecidesWhichStagesRunAndTheVerdict()
+		{
+			FormMain form = Start();
+			FormMain.userlogin = new UserLogin();
+			string root = FormMain.mGenSetAccess.GetDefaultProfileDirectory();
+			ProfileDefinition profile = new ProfileDefinition();
+			profile.sequence.Add(root + "\\Terminals\\pay.xrt");
+			profile.sequence.Add(root + "\\Analysers\\anal.xra");
+			string expired = Records.Replace("491231", "200101");	// the payment stage passes, the analyser fails
+			string noPan = Track2 + "<prim><tag>5F24</tag><value>491231</value></prim>";	// the payment stage fails, the analyser passes
+
+			foreach (var run in new[] {
+				new { mode = ProfileDefinition.SequenceMode.AlwaysComplete, card = noPan, analysed = true, pass = false },
+				new { mode = ProfileDefinition.SequenceMode.StopOnFail, card = noPan, analysed = false, pass = false },
+				new { mode = ProfileDefinition.SequenceMode.StopOnFail, card = expired, analysed = true, pass = false },
+				new { mode = ProfileDefinition.SequenceMode.StopOnPass, card = expired, analysed = false, pass = true },
+				new { mode = ProfileDefinition.SequenceMode.StopOnPass, card = noPan, analysed = true, pass = true } })
+			{
+				profile.mode = run.mode;
+				Insert(run.card);
+				form.RunScenario(profile);
+				Assert.Equal(run.analysed, Tree().Contains("Analyser"));
+				Assert.Equal(run.pass ? SummaryScreen.TestDecisionState.PASS : SummaryScreen.TestDecisionState.FAIL, FormMain.summary.Decision);
+			}
+			// stop on pass shows the stage that passed alone
+			Assert.Equal(string.Empty, FormMain.summary.longErrorList);
+
+			// a stage whose script is missing says so in a box titled with its name, and the others run
+			File.WriteAllText(root + "/Terminals/missing.xrt", "<cpt_test_stage><type>G</type><script>missing.tcl</script></cpt_test_stage>");
+			profile.sequence.Insert(1, root + "\\Terminals\\missing.xrt");
+			profile.mode = ProfileDefinition.SequenceMode.AlwaysComplete;
+			Insert(Records);
+			int said = 0;
+			Timer close = new Timer { Interval = 100 };
+			close.Tick += delegate
+			{
+				foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.Text == "missing").ToList())
+				{
+					said++;
+					open.Close();
+				}
+			};
+			close.Start();
+			form.RunScenario(profile);
+			close.Stop();
+			Assert.Equal(1, said);
+			Assert.Contains("Analyser", Tree());
+			Assert.Equal(SummaryScreen.TestDecisionState.PASS, FormMain.summary.Decision);
+		}
+
+		static Control[] Controls(Control parent)
+		{
+			return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c))).ToArray();
+		}
+	}
+}
