@@ -23,7 +23,8 @@ namespace CPTester
 		/// <summary>
 		/// Runs the stages of the scenario (currentProfile is its path) on the card: clears the
 		/// last card's results, opens the engineering log, runs each stage's settings and then its
-		/// script, stops as the scenario's mode says, then writes the log, the certificate (pass
+		/// script, stops as the scenario's mode says (stop on fail: after a stage that reported a
+		/// failure; stop on pass: after one that did not; any other: after the last), then writes the log, the certificate (pass
 		/// or fail in summary.Decision) and the test report (html\testreport.htm, and the RTF, PDF
 		/// and XML forms the scripts asked for).
 		/// </summary>
@@ -62,6 +63,8 @@ namespace CPTester
 				engineeringLog.SetCurrentStage(stage);
 				summary.SetStageName(stage.name);
 				int errors = summary.errorStringAddCounter;
+				// the stage's settings, after those its layout zaps are gone
+				StageDefinition.RunZapList(stage.testScript);
 				tcl.Command(stage.criteriaScript);
 				string result = tcl.RunScript(m_sTclPath + "\\" + stage.testScript);
 				// "CK..." is the script's checksum failure: the stage has not run
