@@ -24,9 +24,9 @@ namespace CPTester
 		/// Runs the stages of the scenario (currentProfile is its path) on the card: clears the
 		/// last card's results, opens the engineering log, runs each stage's settings and then its
 		/// script, stops as the scenario's mode says (stop on fail: after a stage that reported a
-		/// failure; stop on pass: after one that did not; any other: after the last), then writes the log, the certificate (pass
-		/// or fail in summary.Decision) and the test report (html\testreport.htm, and the RTF, PDF
-		/// and XML forms the scripts asked for).
+		/// failure; stop on pass: after one that did not; any other: after the last), then writes
+		/// the log, the certificate (pass or fail in summary.Decision) and the test report
+		/// (html\testreport.htm, and the RTF, PDF and XML forms the scripts asked for).
 		/// </summary>
 		public void RunScenario(ProfileDefinition profile)
 		{
