@@ -11,58 +11,10 @@ using System.Xml;
 
 namespace CPTester
 {
-	public partial class FormMain : Form
+	// Members of FormMain that later issues join to the window (readers, test run, CPV, updates,
+	// find/export/replay, scenarios).
+	public partial class FormMain
 	{
-		public const int FIND_CASE = 1;
-		public const int FIND_WORD = 2;
-		public enum SystemState { SS_READY, SS_CARD_IN, SS_TESTING, SS_TEST_DONE }
-		public enum MainScreenMode { SCREEN_LOG, SCREEN_TREE, SCREEN_CERT, SCREEN_EXTRA, SCREEN_REPORT }
-		public enum UserPermissions { NEW_BATCH, RESUME_BATCH, DELETE_BATCH, CARD_DATABASE_RECALL, CARD_DATABASE_DELETE, CARD_DATABASE_ARRANGE, DELETE_PROFILE, VIEW_ENGINEERS }
-		public class RemoteUnit { public bool active; public string m_sLogPath; }
-
-		public static FormMain currentInstance, mainForm;
-		public static CGeneralSettingsAccess mGenSetAccess;
-		public static Language lang;
-		public static ArrayList cardReader = new ArrayList();
-		public static int[] selectedReaders = { -1, -1, -1, -1 };
-		public static CardReaderSet[] readerSets = new CardReaderSet[2];
-		public static CardReaderSet currentReader;
-		public static CCardReader dongledReader;
-		public static TclInterpreter tcl;
-		public static TclUtil tclUtil;
-		public static EngLog engineeringLog;
-		public static SummaryScreen summary;
-		public static Crypto crypt;
-		public static UserLogin userlogin;
-		public static PVT_Utility pvtUtility;
-		public static CEventLog eventLog;
-		public static ProfileEventLog peventLog;
-		public static Dictionary<int, string> SpecList;
-		public static string[] defaultEmbossing;
-		public static DateTime expiryDate;
-		public static string productName, swVersion, swVersionShown, companyName, authcodesAddress, LicenseRichText, temporaryBannerText;
-		public static string m_sAppPath, m_sHtmlPath, m_sTclPath, m_sLogPath, m_sBatchPath, m_sSpecPath, m_sLiveriesPath;
-		public static string m_sDefaultValuesPath, m_sKeyPath, m_sDesKeyPath, msMelveRelDir, msLastCardFile;
-		public static bool banHyperlinks, writeGB2312, encryptSavedCards, encryptCardIndex, externalDebugActive;
-		public static bool initComplete, keepLivery, m_bRefresh, treeOpen;
-
-		public RemoteUnit currentRemoteUnit;
-		public string currentProfile, CPVImportFileName, importedProfileFolder, tempProfileLocation;
-		public byte[] encKeyA, encKeyB;
-		public TreeView treeViewDetailedResults;
-		public TabControl tabControl1;
-		public bool holdcard, suspendReaderPolling, usingSwipeReader, xmlTemplateDefined;
-		public string[] promptImageList1, promptImageList2;
-		public ScriptVersions scriptVersions;
-		public HTML_Search extraFinder;
-		public Label labelBatchInfo;
-		public WebBrowser webBrowserReport;
-
-		public static string ConvertStringForXML(string s, bool flag) => throw new NotImplementedException();
-		public static string UnConvertStringForXML(string s) => throw new NotImplementedException();
-		public static string RemoveHyperlinks(string s) => throw new NotImplementedException();
-		public static string DeTokenHTML(string s) => throw new NotImplementedException();
-		public static Color GetColorFromText(string s) => throw new NotImplementedException();
 		public static bool GetGPRICS(string location) => throw new NotImplementedException();
 		public static bool LoadPVTUtility(bool showDialog, string tableSource, string preChoice) => throw new NotImplementedException();
 		public static CCardReader OpenCardReader(CCardReader.SupportedReaders type, string reason) => throw new NotImplementedException();
@@ -72,17 +24,13 @@ namespace CPTester
 		public void EnsureTreeInitialised() => throw new NotImplementedException();
 		public void RunImportedXMLFile(string path) => throw new NotImplementedException();
 		public void UpdateProfileButtons(string oldPath, string newPath) => throw new NotImplementedException();
-		public void Pause(int ms) => throw new NotImplementedException();
 		public void SetPromptIcon2(int icon) => throw new NotImplementedException();
-		public void SetProgress(int percent) => throw new NotImplementedException();
 		public void AddResultString(string text, byte[] data, Color colour) => throw new NotImplementedException();
 		public void AddResultString(string text, byte[] data, Color colour, bool newLine) => throw new NotImplementedException();
 		public void AppHelp(Control owner, string page) => throw new NotImplementedException();
 		public void AddExportMenu(string menu, string script, string filter) => throw new NotImplementedException();
 		public void ShowExtraTab(string title, string filename, string bookmark) => throw new NotImplementedException();
 		public WebBrowser GetExtraBrowser() => throw new NotImplementedException();
-		public void ClearSwipeBuffer() => throw new NotImplementedException();
-		public string FetchSwipeData() => throw new NotImplementedException();
 		public string GetButtonTabTitle() => throw new NotImplementedException();
 		public SystemState GetCurrentState() => throw new NotImplementedException();
 		public string GetFileFromCyvetix(string name) => throw new NotImplementedException();
@@ -200,7 +148,8 @@ namespace CPTester
 	public class HTML_Search
 	{
 		public string pathName;
-		public HTML_Search(string path) => throw new NotImplementedException();
+		// Only keeps the path, so the main window's summary and engineering log can be built.
+		public HTML_Search(string path) { pathName = path; }
 		public static int Find(string what, StreamReader reader, int start) => throw new NotImplementedException();
 		public static int Find(string what, Stream stream, int start) => throw new NotImplementedException();
 		public void Reset() => throw new NotImplementedException();
@@ -278,8 +227,6 @@ namespace CPTester
 		public int GetSelections() => throw new NotImplementedException();
 	}
 	public class FormCardDatabaseGroupControl : Form { public FormCardDatabaseGroupControl(CCardDatabase db) => throw new NotImplementedException(); }
-	public class ErrorDisplay : Form { public ErrorDisplay(string message, string details, string extra) => throw new NotImplementedException(); }
-	public class CMessageFilter : IMessageFilter { public bool PreFilterMessage(ref Message m) => throw new NotImplementedException(); }
 	public class SoftDialog : Form
 	{
 		public SoftDialog(string message, string[] buttons) => throw new NotImplementedException();
@@ -332,16 +279,6 @@ namespace CPTester
 			MINFO_612_LIBRARYWINDOW211, MINFO_613_LIBRARYWINDOW212, MINFO_614_LIBRARYWINDOW213, MINFO_615_LIBRARYWINDOW214,
 			MINFO_616_LIBRARYWINDOW215
 		}
-	}
-}
-
-namespace CPTester.Properties
-{
-	internal static class Resources
-	{
-		internal static Icon Perseval => throw new NotImplementedException();
-		internal static Bitmap Edit_UndoHS => throw new NotImplementedException();
-		internal static Bitmap database_read_only => throw new NotImplementedException();
 	}
 }
 

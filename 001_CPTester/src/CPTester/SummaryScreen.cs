@@ -428,7 +428,7 @@ namespace CPTester
 
 			// The livery file is reloaded on every build so earlier embossing is not drawn on top
 			// of itself.
-			cardFront = new Bitmap(FormMain.m_sLiveriesPath +"\\"+ Livery);
+			cardFront = new Bitmap((FormMain.m_sLiveriesPath +"\\"+ Livery).Replace('\\', Path.DirectorySeparatorChar));
 			cardFront.SetResolution(71, 71);
 
 			Graphics g = Graphics.FromImage(cardFront);
@@ -454,7 +454,7 @@ namespace CPTester
 				g.DrawString(frontCVC, f, s, p);
 			}
 			
-			g.DrawImage(Image.FromFile(FormMain.m_sHtmlPath + "\\Chip.png", true), new Rectangle(68, 96, 60, 57));
+			g.DrawImage(Image.FromFile((FormMain.m_sHtmlPath + "\\Chip.png").Replace('\\', Path.DirectorySeparatorChar), true), new Rectangle(68, 96, 60, 57));
 			// Pass takes precedence over the red chip, so only one stamp is drawn.
 			if ((imageFlags & SUMMARY_PASS) != 0)
 			{
