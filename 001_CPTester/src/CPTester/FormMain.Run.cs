@@ -11,10 +11,6 @@ namespace CPTester
 	/// </summary>
 	public partial class FormMain
 	{
-		// findSwitches of HTML_Search.FindString / EngLog.FindString / SummaryScreen.FindString
-		public const int FIND_CASE = 1;
-		public const int FIND_WORD = 2;
-
 		// The pictures of reader 1 and reader 2 (promptImageList1 / 2), placed by the window
 		public PictureBox pictureBoxReader1, pictureBoxReader2;
 
