@@ -56,6 +56,7 @@ namespace CPTester.Tests
 			Permissions.AuthInfoDict.Clear();
 			Permissions.KeyLookup.Clear();
 			Permissions.authorisations = 0;
+			typeof(Permissions).GetField("fNew", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 			Directory.Delete(app, true);
 		}
 
