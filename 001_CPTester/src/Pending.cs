@@ -58,11 +58,8 @@ namespace CPTester
 		public Label labelBatchInfo;
 		public WebBrowser webBrowserReport;
 
-		public static string ConvertStringForXML(string s, bool flag) => throw new NotImplementedException();
-		public static string UnConvertStringForXML(string s) => throw new NotImplementedException();
 		public static string RemoveHyperlinks(string s) => throw new NotImplementedException();
 		public static string DeTokenHTML(string s) => throw new NotImplementedException();
-		public static Color GetColorFromText(string s) => throw new NotImplementedException();
 		public static bool GetGPRICS(string location) => throw new NotImplementedException();
 		public static bool LoadPVTUtility(bool showDialog, string tableSource, string preChoice) => throw new NotImplementedException();
 		public static CCardReader OpenCardReader(CCardReader.SupportedReaders type, string reason) => throw new NotImplementedException();
@@ -254,24 +251,6 @@ namespace CPTester
 		public FormAuthCodeRequest(string installationCode, int messageIndex) => throw new NotImplementedException();
 		public string GetAuthCode() => throw new NotImplementedException();
 	}
-	public class FormListSelect : Form
-	{
-		public FormListSelect(string title, string[] items, object[] tags, int selectedIndex) => throw new NotImplementedException();
-		public FormListSelect(string title, string[] items, object[] tags, string[] toolTips, int selectedIndex, bool flag) => throw new NotImplementedException();
-		public object GetSelectedTag() => throw new NotImplementedException();
-		public int GetSelectedIndex() => throw new NotImplementedException();
-	}
-	public class FormTextEntry : Form
-	{
-		public FormTextEntry(string prompt, string title) => throw new NotImplementedException();
-		public string GetText() => throw new NotImplementedException();
-		public void SetText(string text) => throw new NotImplementedException();
-	}
-	public class FormBitField : Form
-	{
-		public FormBitField(string title, XmlNode definition, string value, bool wildcardAllowed) => throw new NotImplementedException();
-		public string GetHex() => throw new NotImplementedException();
-	}
 	public class FormSelectCPVApp : Form
 	{
 		public void AddApplication(string description) => throw new NotImplementedException();
@@ -295,8 +274,6 @@ namespace CPTester
 		public FormTextViewer(string title, string closeButtonText, object unknown1, object unknown2, bool unknown3, int unknown4, object unknown5) => throw new NotImplementedException();
 		public void LoadText(FileInfo file) => throw new NotImplementedException();
 	}
-	public class StageEditor { public static string LoadMessage(string text) => throw new NotImplementedException(); }
-	public class FormProfileEditor { public static void ModifyStagePath(DirectoryInfo root, string oldPath, string newPath, bool flag) => throw new NotImplementedException(); }
 
 	public partial class EngLog { public string[] GetScenario() => throw new NotImplementedException(); }
 	public partial class PVT_Utility { public void LoadTests(string tableSource) => throw new NotImplementedException(); }

@@ -102,9 +102,9 @@ namespace CPTester
                 string[] split = selection.Split('|');
                 
                 //Check for transformed scenarios. Only check to display missing in DPackage case
-                if (System.IO.File.Exists(FormMain.mGenSetAccess.GetDefaultProfileDirectory() + "\\profiles\\" + split[1]))
+                if (System.IO.File.Exists(FormMain.mGenSetAccess.GetDefaultProfileDirectory() + "\\Profiles\\" + split[1]))
 				{		
-                    split[1] = ProfileDefinition.GetProfileNameFromPath(FormMain.mGenSetAccess.GetDefaultProfileDirectory() + "\\profiles\\" + split[1]);
+                    split[1] = ProfileDefinition.GetProfileNameFromPath(FormMain.mGenSetAccess.GetDefaultProfileDirectory() + "\\Profiles\\" + split[1]);
 					ListViewItem item = new ListViewItem(split);
 					listView1.Items.Add(item);
 				}
@@ -564,9 +564,9 @@ namespace CPTester
 								string[] selectStr = stringLine.Split(',');
                                 //Check for transformed scenarios when importing from csv. 
 								//If missing prompt user that scenario was dropped on import.
-								if (System.IO.File.Exists(FormMain.mGenSetAccess.GetDefaultProfileDirectory() + "\\profiles\\" + selectStr[1]))
+								if (System.IO.File.Exists(FormMain.mGenSetAccess.GetDefaultProfileDirectory() + "\\Profiles\\" + selectStr[1]))
 								{
-									selectStr[1] = ProfileDefinition.GetProfileNameFromPath(FormMain.mGenSetAccess.GetDefaultProfileDirectory() + "\\profiles\\" + selectStr[1]);
+									selectStr[1] = ProfileDefinition.GetProfileNameFromPath(FormMain.mGenSetAccess.GetDefaultProfileDirectory() + "\\Profiles\\" + selectStr[1]);
 
 									ListViewItem item = new ListViewItem(selectStr);
 									this.listView1.Items.Add(item);

@@ -507,7 +507,7 @@ namespace CPTester
       foreach(String stage in sequence)
       {
         FileInfo info = new FileInfo(stage);
-				op.WriteLine("\t<stage><![CDATA[" + FormMain.ConvertStringForXML(info.FullName.Substring(defaultPathLength), true) + "]]></stage>");
+				op.WriteLine("\t<stage><![CDATA[" + FormMain.ConvertStringForXML(info.FullName.Substring(defaultPathLength).Replace('/', '\\'), true) + "]]></stage>");
       }
 
       // These values are written without escaping; text with < or & makes the file unreadable to

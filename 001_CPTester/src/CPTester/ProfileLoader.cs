@@ -67,7 +67,7 @@ namespace CPTester
             canReturnFolder = folderOK;
             hasReturnedFolder = false;
 
-            access = new accessList(FormMain.mGenSetAccess.GetDefaultProfileDirectory() + "\\profiles");
+            access = new accessList(FormMain.mGenSetAccess.GetDefaultProfileDirectory() + "\\Profiles");
 
             switch (extension)
             {
@@ -538,7 +538,7 @@ namespace CPTester
                     foreach (FileInfo fi in sDir.GetFiles("*.xrm"))
                     {
                         // Are any references to this profile in the General settings, if so they must be updated
-                        ((FormMain)this.Parent).UpdateProfileButtons(sPath + "\\" + fi.Name, dPath + "\\" + fi.Name);
+                        FormMain.currentInstance.UpdateProfileButtons(sPath + "\\" + fi.Name, dPath + "\\" + fi.Name);
                     }
                 }
                 return; 
@@ -896,8 +896,8 @@ namespace CPTester
                         if (newName != node.Text)
                         {
                             node.Text = newName;
-                            // The new file name always ends in ".xrm".
-                            string newFullName = fInfo.DirectoryName + "\\" + ProfileDefinition.ConvertNameToFile(newName) + ".xrm";
+                            // The file keeps its extension.
+                            string newFullName = fInfo.DirectoryName + "\\" + ProfileDefinition.ConvertNameToFile(newName) + fInfo.Extension;
                             fInfo.MoveTo(newFullName);
                         }
                     }

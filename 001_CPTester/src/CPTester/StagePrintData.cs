@@ -80,16 +80,20 @@ namespace CPTester
 
             if (xr.ReadToFollowing("header"))
             {
-                if (xr.ReadToFollowing("name"))
+                // Read within the header, so a header without name or suppression does not
+                // consume the pages.
+                XmlReader header = xr.ReadSubtree();
+                if (header.ReadToFollowing("name"))
                 {
-                    name = xr.ReadElementString("name");
+                    name = header.ReadElementString("name");
                 }
                 count = 0;
                 // null, true or yes is OK
-                if (xr.ReadToFollowing("suppression") && !int.TryParse(xr.ReadElementString("suppression"), out count))
+                if (header.ReadToFollowing("suppression") && !int.TryParse(header.ReadElementString("suppression"), out count))
                 {
                     count = 1;   // null, true or yes is OK
                 }
+                header.Close();
                 suppressionAllowed = count > 0;
             }
 
@@ -157,7 +161,9 @@ namespace CPTester
                     if (xr.ReadToFollowing("legend"))
                     {
                         item = StageEditor.LoadMessage(xr.ReadElementString("legend"));
-                        if (xr.ReadToFollowing("tclVar"))
+                        // ReadElementString leaves the reader on the next element when no
+                        // whitespace follows, and ReadToFollowing would skip that one.
+                        if (xr.IsStartElement("tclVar") || xr.ReadToFollowing("tclVar"))
                         {
                             string variable;
                             variable = xr.ReadElementString("tclVar");
@@ -181,7 +187,7 @@ namespace CPTester
                         type = EditorControlType.EC_TEXT;
                         // 99 matches no case, so an item with no type element stays EC_TEXT.
                         linepos = 99;
-                        if (xr.ReadToFollowing("type"))
+                        if (xr.IsStartElement("type") || xr.ReadToFollowing("type"))
                         {
                             text = xr.ReadElementString("type");
 
@@ -205,7 +211,7 @@ namespace CPTester
                             switch (type)
                             {
                                 case EditorControlType.EC_LIST:
-                                    if (xr.ReadToFollowing("table"))
+                                    if (xr.IsStartElement("table") || xr.ReadToFollowing("table"))
                                     {
                                         text = xr.ReadElementString("table");
                                         sr = File.OpenText(homeDir + text);
@@ -227,9 +233,10 @@ namespace CPTester
                                         }
                                         sr.Close();
                                     }
+                                    item += "|" + value;
                                     break;
                                 case EditorControlType.EC_SELECTION:
-                                    if (xr.ReadToFollowing("choices"))
+                                    if (xr.IsStartElement("choices") || xr.ReadToFollowing("choices"))
                                     {
                                         text = xr.ReadElementString("choices");
                                         string[] options = text.Split('|');
