@@ -16,6 +16,9 @@ namespace CPTester.Tests
 	[Collection("Program")]
 	public class ProfileTests : IDisposable
 	{
+		// ProfileLoader needs the user's grade (UserLogin, issue 10) and its tree images (the
+		// forms' resources, issue 4); until both are in, its tests are left out.
+		const string NeedsUserLogin = "needs UserLogin (issue 10) and ProfileLoader's image resources (issue 4)";
 		readonly Dictionary<FieldInfo, object> saved = new Dictionary<FieldInfo, object>();
 		readonly string dir, root;
 		// The history database outlives the test, so each test's scenarios get a folder of their own.
@@ -75,6 +78,54 @@ namespace CPTester.Tests
 		static void Click(Form form, string button)
 		{
 			typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Find<Button>(form, button), new object[] { EventArgs.Empty });
+		}
+
+		// Answers the next modal dialog that matches: acts on it, then closes it with the result.
+		static void Answer(Func<Form, bool> which, Action<Form> act, DialogResult result)
+		{
+			Timer timer = new Timer { Interval = 50 };
+			timer.Tick += (s, e) =>
+			{
+				Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(which);
+				if (form != null)
+				{
+					timer.Dispose();
+					act(form);
+					form.DialogResult = result;
+				}
+			};
+			timer.Start();
+		}
+
+		static void Enter(string text)
+		{
+			Answer(f => f is FormTextEntry, f => ((FormTextEntry)f).SetText(text), DialogResult.OK);
+		}
+
+		static void Confirm(DialogResult result)
+		{
+			Answer(f => f.GetType().Name == "MessageBoxForm", f => { }, result);
+		}
+
+		// Runs a ProfileLoader context menu entry on the node with this text.
+		static void Menu(ProfileLoader loader, string node, string entry)
+		{
+			TreeView tree = Find<TreeView>(loader, "treeView1");
+			tree.SelectedNode = Nodes(tree.Nodes).First(n => n.Text == node);
+			typeof(ProfileLoader).GetMethod(entry + "ToolStripMenuItem_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(loader, new object[] { null, EventArgs.Empty });
+		}
+
+		static IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes)
+		{
+			return nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodes(n.Nodes)));
+		}
+
+		// The current user's grade permission string (UserLogin, issue 10): every right, then
+		// optionally P and an access code.
+		static void SetUserPermissions(string suffix)
+		{
+			FormMain.userlogin = (UserLogin)FormatterServices.GetUninitializedObject(typeof(UserLogin));
+			FormMain.userlogin.SetPermision(FormMain.userlogin.GetCurrentUserLevel(), new string('1', (int)Permissions.Perms.MAX_PERMISSIONS) + suffix);
 		}
 
 		// A stage made in the stage editor, saved, then run: its criteria set the values the
@@ -187,6 +238,88 @@ namespace CPTester.Tests
 			FormMain.tcl.Command("unset amount cda");
 			FormMain.tcl.Command(stage.criteriaScript);
 			Assert.Equal("D 75", FormMain.tcl.GetVar("amount"));
+		}
+
+		// The main window's load entry: the scenario picked in ProfileLoader becomes current and
+		// its history records the choice.
+		[Fact(Skip = NeedsUserLogin)]
+		public void LoadScenarioMakesItCurrent()
+		{
+			SetUserPermissions("");
+			File.WriteAllText(root + "\\Profiles\\" + demo + "\\S.xrm", "<cpt_profile><mode>1</mode></cpt_profile>");
+			Answer(f => f is ProfileLoader, f =>
+			{
+				TreeView tree = Find<TreeView>(f, "treeView1");
+				tree.SelectedNode = Nodes(tree.Nodes).First(n => n.Text == "S");
+				Click(f, "okButton");
+			}, DialogResult.OK);
+			typeof(FormMain).GetMethod("loadScenarioToolStripMenuItem_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { null, EventArgs.Empty });
+			Assert.Equal(demo + "\\S", ProfileDefinition.GetProfileNameFromPath(main.currentProfile));
+			Assert.Equal(main.currentProfile, FormMain.mGenSetAccess.GetDefaultProfile());
+			Assert.NotEmpty(FormMain.peventLog.GetLogForProfile(demo + "\\S"));
+		}
+
+		[Fact(Skip = NeedsUserLogin)]
+		public void ProfileLoaderMakesCopiesRenamesAndDeletes()
+		{
+			SetUserPermissions("");
+			string folder = root + "\\Profiles\\" + demo;
+			File.WriteAllText(folder + "\\S.xrm", "<cpt_profile><mode>1</mode></cpt_profile>");
+			Directory.CreateDirectory(folder + "\\Empty");
+			ProfileLoader loader = new ProfileLoader(".xrm", "Scenarios", null);
+
+			Enter("Lab");
+			Menu(loader, demo, "newFolder");
+			Menu(loader, "S", "copy");
+			Enter("Copy/1");
+			Menu(loader, "Lab", "paste");
+			Assert.Equal(ProfileDefinition.SequenceMode.StopOnFail, new ProfileDefinition(folder + "\\Lab\\Copy$1.xrm").mode);
+
+			Enter("Renamed");
+			Menu(loader, "Copy/1", "rename");
+			Assert.Equal(new[] { "Renamed.xrm" }, Directory.GetFiles(folder + "\\Lab").Select(Path.GetFileName));
+
+			// A folder that holds anything stays; an empty one goes once confirmed.
+			Confirm(DialogResult.OK);
+			Menu(loader, "Lab", "delete");
+			Confirm(DialogResult.OK);
+			Menu(loader, "Empty", "delete");
+			Assert.True(Directory.Exists(folder + "\\Lab"));
+			Assert.False(Directory.Exists(folder + "\\Empty"));
+		}
+
+		[Fact(Skip = NeedsUserLogin)]
+		public void ProfileLoaderMovesStageFolderAndItsReferences()
+		{
+			SetUserPermissions("");
+			Directory.CreateDirectory(root + "\\Terminals\\A");
+			Directory.CreateDirectory(root + "\\Terminals\\B");
+			File.WriteAllText(root + "\\Terminals\\A\\pay.xrt", "<cpt_test_stage/>");
+			string profile = root + "\\Profiles\\" + demo + "\\S.xrm";
+			File.WriteAllText(profile, "<cpt_profile>\n<mode>0</mode>\n<stage><![CDATA[A\\pay.xrt]]></stage>\n</cpt_profile>\n");
+			ProfileLoader loader = new ProfileLoader(".xrt", "Terminals", null);
+			Menu(loader, "A", "moveCut");
+			Menu(loader, "B", "paste");
+			Assert.True(File.Exists(root + "\\Terminals\\B\\A\\pay.xrt"));
+			Assert.Contains("<![CDATA[B\\A\\pay.xrt]]>", File.ReadAllText(profile));
+		}
+
+		// A folder's access code shows in the tree; a grade ending P<code> sees only that folder.
+		[Fact(Skip = NeedsUserLogin)]
+		public void ProfileLoaderAccessCodeConfinesGrade()
+		{
+			SetUserPermissions("");
+			ProfileLoader loader = new ProfileLoader(".xrm", "Scenarios", null);
+			Enter("LAB");
+			Menu(loader, demo, "assignAccessCode");
+			Assert.Contains(Nodes(Find<TreeView>(loader, "treeView1").Nodes), n => n.Text == demo + " (LAB)");
+
+			SetUserPermissions("PLAB");
+			TreeView tree = Find<TreeView>(new ProfileLoader(".xrm", "Scenarios", null), "treeView1");
+			Assert.Equal(new DirectoryInfo(root + "\\Profiles\\" + demo).FullName, ((DirectoryInfo)tree.Nodes[0].Tag).FullName);
+
+			Menu(loader, demo + " (LAB)", "removeAccessCode");
+			Assert.Empty(FormMain.mGenSetAccess.GetProfileAccessCodes());
 		}
 
 		// Moving a stage rewrites exactly that stage's references, in Profiles and its subfolders.

@@ -422,6 +422,8 @@ namespace CPTester
 
     public static String GetProfileNameFromPath(String path)
     {
+      // Full names on Mono have '/' separators; names keep '\' as on Windows.
+      path = path.Replace('/', '\\');
       // A dot at position 0 or none at all means there is no extension, so the name runs to the
       // end.
       int end = path.LastIndexOf('.');
@@ -429,7 +431,7 @@ namespace CPTester
         end = path.Length;
 
 			int begin;
-			String profileFolder = FormMain.mGenSetAccess.GetDefaultProfileDirectory();
+			String profileFolder = FormMain.mGenSetAccess.GetDefaultProfileDirectory().Replace('/', '\\');
 			// Under the profile folder the name starts after the next backslash past the root, so
 			// one subfolder is skipped and deeper folders stay in the name. Example: root C:\P and
 			// C:\P\Profiles\A\B.xrm give "A\B".
