@@ -135,6 +135,8 @@ namespace CPTester
 			TabPage tab = new TabPage(title);
 			tab.AutoScroll = true;
 			tabControlPages.TabPages.Add(tab);
+			// The controls are placed from the page's width, so it takes its size now.
+			tab.Size = tabControlPages.DisplayRectangle.Size;
 			return tab;
 		}
 
