@@ -143,31 +143,11 @@ namespace CPTester
 
 
 
-	public class FormListSelect : Form
-	{
-		public FormListSelect(string title, string[] items, object[] tags, int selectedIndex) => throw new NotImplementedException();
-		public FormListSelect(string title, string[] items, object[] tags, string[] toolTips, int selectedIndex, bool flag) => throw new NotImplementedException();
-		public object GetSelectedTag() => throw new NotImplementedException();
-		public int GetSelectedIndex() => throw new NotImplementedException();
-	}
-	public class FormTextEntry : Form
-	{
-		public FormTextEntry(string prompt, string title) => throw new NotImplementedException();
-		public string GetText() => throw new NotImplementedException();
-		public void SetText(string text) => throw new NotImplementedException();
-	}
-	public class FormBitField : Form
-	{
-		public FormBitField(string title, XmlNode definition, string value, bool wildcardAllowed) => throw new NotImplementedException();
-		public string GetHex() => throw new NotImplementedException();
-	}
 	public class FormSelectCPVApp : Form
 	{
 		public void AddApplication(string description) => throw new NotImplementedException();
 		public int GetSelections() => throw new NotImplementedException();
 	}
-	public class StageEditor { public static string LoadMessage(string text) => throw new NotImplementedException(); }
-	public class FormProfileEditor { public static void ModifyStagePath(DirectoryInfo root, string oldPath, string newPath, bool flag) => throw new NotImplementedException(); }
 
 	public partial class PVT_Utility { public void LoadTests(string tableSource) => throw new NotImplementedException(); }
 
