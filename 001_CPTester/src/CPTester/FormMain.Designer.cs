@@ -24,6 +24,25 @@ namespace CPTester
 			this.editToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.toolsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.helpToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.scenarioToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.loadScenarioToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.editScenarioToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.newScenarioToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.importV2ProfileToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.exportScenarioToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.importScenarioToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.backupScenariosToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.restoreScenariosToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.scenarioHistoryToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.batchToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.batchManagerToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.closeBatchToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.exportBatchCertificateToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.cardDatabaseToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.enterAuthorisationCodeToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.packageLibraryToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.checkForUpdatesToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.aboutToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.richTextBoxBanner = new System.Windows.Forms.RichTextBox();
 			this.panelCard = new System.Windows.Forms.Panel();
 			this.pictureBoxCard = new System.Windows.Forms.PictureBox();
@@ -57,6 +76,8 @@ namespace CPTester
 			this.fileToolStripMenuItem,
 			this.editToolStripMenuItem,
 			this.toolsToolStripMenuItem,
+			this.scenarioToolStripMenuItem,
+			this.batchToolStripMenuItem,
 			this.helpToolStripMenuItem});
 			this.menuStrip1.Location = new System.Drawing.Point(0, 0);
 			this.menuStrip1.Name = "menuStrip1";
@@ -87,15 +108,148 @@ namespace CPTester
 			// 
 			// toolsToolStripMenuItem
 			// 
+			this.toolsToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+			this.cardDatabaseToolStripMenuItem});
 			this.toolsToolStripMenuItem.Name = "toolsToolStripMenuItem";
 			this.toolsToolStripMenuItem.Size = new System.Drawing.Size(48, 20);
 			this.toolsToolStripMenuItem.Text = "&Tools";
 			// 
 			// helpToolStripMenuItem
 			// 
+			this.helpToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+			this.enterAuthorisationCodeToolStripMenuItem,
+			this.packageLibraryToolStripMenuItem,
+			this.checkForUpdatesToolStripMenuItem,
+			this.aboutToolStripMenuItem});
 			this.helpToolStripMenuItem.Name = "helpToolStripMenuItem";
 			this.helpToolStripMenuItem.Size = new System.Drawing.Size(44, 20);
 			this.helpToolStripMenuItem.Text = "&Help";
+			// 
+			// scenarioToolStripMenuItem
+			// 
+			this.scenarioToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+			this.loadScenarioToolStripMenuItem,
+			this.editScenarioToolStripMenuItem,
+			this.newScenarioToolStripMenuItem,
+			this.importV2ProfileToolStripMenuItem,
+			this.exportScenarioToolStripMenuItem,
+			this.importScenarioToolStripMenuItem,
+			this.backupScenariosToolStripMenuItem,
+			this.restoreScenariosToolStripMenuItem,
+			this.scenarioHistoryToolStripMenuItem});
+			this.scenarioToolStripMenuItem.Name = "scenarioToolStripMenuItem";
+			this.scenarioToolStripMenuItem.Text = "&Scenario";
+			// 
+			// loadScenarioToolStripMenuItem
+			// 
+			this.loadScenarioToolStripMenuItem.Name = "loadScenarioToolStripMenuItem";
+			this.loadScenarioToolStripMenuItem.Text = "&Load Scenario...";
+			this.loadScenarioToolStripMenuItem.Click += new System.EventHandler(this.loadScenarioToolStripMenuItem_Click);
+			// 
+			// editScenarioToolStripMenuItem
+			// 
+			this.editScenarioToolStripMenuItem.Name = "editScenarioToolStripMenuItem";
+			this.editScenarioToolStripMenuItem.Text = "&View/Edit Current Scenario...";
+			this.editScenarioToolStripMenuItem.Click += new System.EventHandler(this.editScenarioToolStripMenuItem_Click);
+			// 
+			// newScenarioToolStripMenuItem
+			// 
+			this.newScenarioToolStripMenuItem.Name = "newScenarioToolStripMenuItem";
+			this.newScenarioToolStripMenuItem.Text = "&New Scenario...";
+			this.newScenarioToolStripMenuItem.Click += new System.EventHandler(this.newScenarioToolStripMenuItem_Click);
+			// 
+			// importV2ProfileToolStripMenuItem
+			// 
+			this.importV2ProfileToolStripMenuItem.Name = "importV2ProfileToolStripMenuItem";
+			this.importV2ProfileToolStripMenuItem.Text = "Import Version &2 Profile...";
+			this.importV2ProfileToolStripMenuItem.Click += new System.EventHandler(this.importV2ProfileToolStripMenuItem_Click);
+			// 
+			// exportScenarioToolStripMenuItem
+			// 
+			this.exportScenarioToolStripMenuItem.Name = "exportScenarioToolStripMenuItem";
+			this.exportScenarioToolStripMenuItem.Text = "&Export Scenario...";
+			this.exportScenarioToolStripMenuItem.Click += new System.EventHandler(this.exportScenarioToolStripMenuItem_Click);
+			// 
+			// importScenarioToolStripMenuItem
+			// 
+			this.importScenarioToolStripMenuItem.Name = "importScenarioToolStripMenuItem";
+			this.importScenarioToolStripMenuItem.Text = "&Import Scenario...";
+			this.importScenarioToolStripMenuItem.Click += new System.EventHandler(this.importScenarioToolStripMenuItem_Click);
+			// 
+			// backupScenariosToolStripMenuItem
+			// 
+			this.backupScenariosToolStripMenuItem.Name = "backupScenariosToolStripMenuItem";
+			this.backupScenariosToolStripMenuItem.Text = "&Backup Scenarios...";
+			this.backupScenariosToolStripMenuItem.Click += new System.EventHandler(this.backupScenariosToolStripMenuItem_Click);
+			// 
+			// restoreScenariosToolStripMenuItem
+			// 
+			this.restoreScenariosToolStripMenuItem.Name = "restoreScenariosToolStripMenuItem";
+			this.restoreScenariosToolStripMenuItem.Text = "&Restore Scenarios...";
+			this.restoreScenariosToolStripMenuItem.Click += new System.EventHandler(this.restoreScenariosToolStripMenuItem_Click);
+			// 
+			// scenarioHistoryToolStripMenuItem
+			// 
+			this.scenarioHistoryToolStripMenuItem.Name = "scenarioHistoryToolStripMenuItem";
+			this.scenarioHistoryToolStripMenuItem.Text = "Scenario &History...";
+			this.scenarioHistoryToolStripMenuItem.Click += new System.EventHandler(this.scenarioHistoryToolStripMenuItem_Click);
+			// 
+			// batchToolStripMenuItem
+			// 
+			this.batchToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+			this.batchManagerToolStripMenuItem,
+			this.closeBatchToolStripMenuItem,
+			this.exportBatchCertificateToolStripMenuItem});
+			this.batchToolStripMenuItem.Name = "batchToolStripMenuItem";
+			this.batchToolStripMenuItem.Text = "&Batch";
+			// 
+			// batchManagerToolStripMenuItem
+			// 
+			this.batchManagerToolStripMenuItem.Name = "batchManagerToolStripMenuItem";
+			this.batchManagerToolStripMenuItem.Text = "Batch &Management...";
+			this.batchManagerToolStripMenuItem.Click += new System.EventHandler(this.batchManagerToolStripMenuItem_Click);
+			// 
+			// closeBatchToolStripMenuItem
+			// 
+			this.closeBatchToolStripMenuItem.Name = "closeBatchToolStripMenuItem";
+			this.closeBatchToolStripMenuItem.Text = "&Close Batch";
+			this.closeBatchToolStripMenuItem.Click += new System.EventHandler(this.closeBatchToolStripMenuItem_Click);
+			// 
+			// exportBatchCertificateToolStripMenuItem
+			// 
+			this.exportBatchCertificateToolStripMenuItem.Name = "exportBatchCertificateToolStripMenuItem";
+			this.exportBatchCertificateToolStripMenuItem.Text = "&Export Batch Certificate...";
+			this.exportBatchCertificateToolStripMenuItem.Click += new System.EventHandler(this.exportBatchCertificateToolStripMenuItem_Click);
+			// 
+			// cardDatabaseToolStripMenuItem
+			// 
+			this.cardDatabaseToolStripMenuItem.Name = "cardDatabaseToolStripMenuItem";
+			this.cardDatabaseToolStripMenuItem.Text = "&Card Database...";
+			this.cardDatabaseToolStripMenuItem.Click += new System.EventHandler(this.cardDatabaseToolStripMenuItem_Click);
+			// 
+			// enterAuthorisationCodeToolStripMenuItem
+			// 
+			this.enterAuthorisationCodeToolStripMenuItem.Name = "enterAuthorisationCodeToolStripMenuItem";
+			this.enterAuthorisationCodeToolStripMenuItem.Text = "Enter &Authorisation Code...";
+			this.enterAuthorisationCodeToolStripMenuItem.Click += new System.EventHandler(this.enterAuthorisationCodeToolStripMenuItem_Click);
+			// 
+			// packageLibraryToolStripMenuItem
+			// 
+			this.packageLibraryToolStripMenuItem.Name = "packageLibraryToolStripMenuItem";
+			this.packageLibraryToolStripMenuItem.Text = "&Package Library...";
+			this.packageLibraryToolStripMenuItem.Click += new System.EventHandler(this.packageLibraryToolStripMenuItem_Click);
+			// 
+			// checkForUpdatesToolStripMenuItem
+			// 
+			this.checkForUpdatesToolStripMenuItem.Name = "checkForUpdatesToolStripMenuItem";
+			this.checkForUpdatesToolStripMenuItem.Text = "Check for &Updates...";
+			this.checkForUpdatesToolStripMenuItem.Click += new System.EventHandler(this.checkForUpdatesToolStripMenuItem_Click);
+			// 
+			// aboutToolStripMenuItem
+			// 
+			this.aboutToolStripMenuItem.Name = "aboutToolStripMenuItem";
+			this.aboutToolStripMenuItem.Text = "&About...";
+			this.aboutToolStripMenuItem.Click += new System.EventHandler(this.aboutToolStripMenuItem_Click);
 			// 
 			// richTextBoxBanner
 			// 
@@ -230,6 +384,7 @@ namespace CPTester
 			this.webBrowserReport.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.webBrowserReport.Location = new System.Drawing.Point(0, 0);
 			this.webBrowserReport.Name = "webBrowserReport";
+			this.webBrowserReport.Navigating += new System.Windows.Forms.WebBrowserNavigatingEventHandler(this.webBrowserReport_Navigating);
 			this.webBrowserReport.Size = new System.Drawing.Size(680, 574);
 			this.webBrowserReport.TabIndex = 0;
 			// 
@@ -286,6 +441,25 @@ namespace CPTester
 		private System.Windows.Forms.ToolStripMenuItem editToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem toolsToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem helpToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem scenarioToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem loadScenarioToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem editScenarioToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem newScenarioToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem importV2ProfileToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem exportScenarioToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem importScenarioToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem backupScenariosToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem restoreScenariosToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem scenarioHistoryToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem batchToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem batchManagerToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem closeBatchToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem exportBatchCertificateToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem cardDatabaseToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem enterAuthorisationCodeToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem packageLibraryToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem checkForUpdatesToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem aboutToolStripMenuItem;
 		private System.Windows.Forms.RichTextBox richTextBoxBanner;
 		private System.Windows.Forms.Panel panelCard;
 		private System.Windows.Forms.PictureBox pictureBoxCard;

@@ -156,5 +156,28 @@ namespace CPTester
 				MessageBox.Show(results, "Install Packages");
 			}
 		}
+
+		private void enterAuthorisationCodeToolStripMenuItem_Click(object sender, EventArgs e)
+		{
+			int res = 0;
+			enabler.NewAuthorisation(ref res);
+		}
+
+		private void packageLibraryToolStripMenuItem_Click(object sender, EventArgs e)
+		{
+			new FormPackageLibrary(lang, dongledReader != null ? dongledReader.GetDongleNumber() : "").ShowDialog();
+		}
+
+		private void checkForUpdatesToolStripMenuItem_Click(object sender, EventArgs e)
+		{
+			CheckForUpdates(true);
+		}
+
+		private void aboutToolStripMenuItem_Click(object sender, EventArgs e)
+		{
+			MessageBox.Show(productName + "\n" + lang.GetMessage(428) + swVersionShown + "\n" + lang.GetMessage(54) + " "
+				+ mGenSetAccess.GetConfigString("Installation", "SerialNo", "0/0") + "\n" + lang.GetMessage(427) + expiryDate.ToLongDateString(),
+				"About " + productName, MessageBoxButtons.OK, MessageBoxIcon.Information);
+		}
 	}
 }

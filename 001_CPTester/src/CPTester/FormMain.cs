@@ -72,7 +72,17 @@ namespace CPTester
 			StartSettings(Application.StartupPath);
 			StartReaders();
 			StartLicence();
+			// The dongle date lock: a PC clock behind the dongle's date asks for the unlock code.
+			if (dongledReader != null)
+			{
+				CDongleProtection dateLock = new CDongleProtection(dongledReader);
+				if (dateLock.CheckDongleDate() != 0 && !dateLock.BackDoor())
+					Permissions.Clear();
+			}
+			InstallWaitingUpdates();
 			StartMainWindow();
+			if (mGenSetAccess.GetConfigInt("GENERAL", "AutoUpdate", 1) != 0)
+				CheckForUpdates(false);
 		}
 
 		// For the tests, which begin behind the licence check: settings and readers only. They set
