@@ -15,8 +15,8 @@ namespace CPTester
             // The last argument picks the direction: 0 encrypts and 1 decrypts. Mode and feedback
             // size come from the provider.
             object[] parameters = new object[] { key, cryptoProvider.Mode, iv, cryptoProvider.FeedbackSize, 0 };
-            // If the method isn't found, methodInfo is null and Invoke throws.
-            ICryptoTransform transform = methodInfo.Invoke(cryptoProvider, parameters) as ICryptoTransform;
+            // Mono has no _NewEncryptor: there the public call serves, which refuses weak keys.
+            ICryptoTransform transform = methodInfo == null ? cryptoProvider.CreateEncryptor(key, iv) : methodInfo.Invoke(cryptoProvider, parameters) as ICryptoTransform;
             return transform;
         }
 
@@ -24,7 +24,7 @@ namespace CPTester
         {
             var methodInfo = cryptoProvider.GetType().GetMethod("_NewEncryptor", BindingFlags.NonPublic | BindingFlags.Instance);
             object[] parameters = new object[] { key, cryptoProvider.Mode, iv, cryptoProvider.FeedbackSize, 1 };
-            ICryptoTransform transform = methodInfo.Invoke(cryptoProvider, parameters) as ICryptoTransform;
+            ICryptoTransform transform = methodInfo == null ? cryptoProvider.CreateDecryptor(key, iv) : methodInfo.Invoke(cryptoProvider, parameters) as ICryptoTransform;
             return transform;
         }
 

@@ -73,4 +73,8 @@ namespace CPTester
 			return(reg.GetItem(id));
 		}
 	}
+
+	// The pipes and registers of the MP65's simulated HCI registry.
+	enum HCI_PIPE : byte { ADM_PIPE = 1, ID_PIPE = 2 }
+	enum HCI_REG : byte { ADM_N_PATCH_VERSION, ADM_Y_CARD_TYPE, ADM_B_SPI_DETECT, ADM_B_SPI_PRESENT, ID_N_SIM_PIN_REQUIREMENTS }
 }

@@ -323,4 +323,7 @@ namespace CardSim
 		    return null;
 		}
 	}
+
+	// EMV tags the card model looks up by name.
+	public enum TLVTags { Track2EquivalentData = 0x57, ApplicationPAN = 0x5A, ApplicationTransactionCounter = 0x9F36 }
 }
