@@ -166,6 +166,7 @@ namespace CPTester.Tests
 		{
 			string[] sims = { CCardReader.strReaderName[(int)R.CT_CARD_SIM_CONTACT], CCardReader.strReaderName[(int)R.CT_CARD_SIM_CONTACTLESS] };
 			Assert.Empty(Names(new FormReaderSetupDefault()).Intersect(sims));
+			Assert.Empty(Names(new FormReaderSetup()).Intersect(sims));
 			Assert.Empty(Names(new FormReaderSetup2()).Intersect(sims));
 
 			Permissions.authorisations |= (uint)cpvAuths.CardSim;
@@ -173,6 +174,7 @@ namespace CPTester.Tests
 			Assert.Equal(sims, offered.Intersect(sims));
 			Assert.Equal(offered.Length, offered.Distinct().Count());
 			Assert.DoesNotContain("Dummy", offered);
+			Assert.Equal(sims, Names(new FormReaderSetup()).Intersect(sims));
 			Assert.Equal(sims, Names(new FormReaderSetup2()).Intersect(sims));
 
 			// A type already connected is not offered again.

@@ -1212,7 +1212,6 @@ namespace CPTester
             this.Controls.Add(this.buttonClose);
             this.Controls.Add(this.labelConnected);
             this.Controls.Add(this.listBoxConnected);
-            this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "FormReaderSetup";
             this.Text = "Card Reader Setup";
             this.ResumeLayout(false);
