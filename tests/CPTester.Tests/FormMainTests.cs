@@ -46,6 +46,7 @@ namespace CPTester.Tests
 				form = new FormMain(app);
 				Permissions.Clear();
 				Permissions.authorisations |= licence;
+				form.StartReaders();
 				form.StartMainWindow();
 				check(form);
 			}

@@ -85,12 +85,11 @@ namespace CPTester
 				CheckForUpdates(false);
 		}
 
-		// For the tests, which begin behind the licence check: settings and readers only. They set
-		// the licence flags themselves, then call StartMainWindow.
+		// For the tests, which begin behind the licence check: settings only. They set the licence
+		// flags themselves, then call StartReaders and StartMainWindow.
 		internal FormMain(string appPath)
 		{
 			StartSettings(appPath);
-			StartReaders();
 		}
 
 		/// <summary>
@@ -144,45 +143,11 @@ namespace CPTester
 			return path == "Local" ? Path.Combine(m_sAppPath, localFolder) : path;
 		}
 
-		/// <summary>
-		/// Opens the readers the setup dialogs saved in readercollection.xml. Selected is a bit mask
-		/// of the slots a reader fills: 1 contact 1, 2 contactless 1, 4 contact 2, 8 contactless 2.
-		/// </summary>
-		private void StartReaders()
+		// The readers the setup dialogs saved in readercollection.xml; the simulator opens only with
+		// CE_CARD_SIM, so the tests open them after setting their licence flags.
+		internal void StartReaders()
 		{
-			string collection = Path.Combine(m_sAppPath, "readercollection.xml");
-			if (!File.Exists(collection))
-				return;
-
-			XmlDocument doc = new XmlDocument();
-			doc.Load(collection);
-			foreach (XmlNode node in doc.DocumentElement.SelectNodes("Reader"))
-			{
-				CCardReader rdr = OpenCardReader((CCardReader.SupportedReaders)int.Parse(node.InnerText), "Start");
-				if (rdr == null)
-					continue;
-				int index = cardReader.Add(rdr);
-				int selected = int.Parse(node.Attributes["Selected"].Value);
-				for (int slot = 0; slot < 4; slot++)
-				{
-					if ((selected & (1 << slot)) != 0)
-						selectedReaders[slot] = index;
-				}
-				if (rdr.Dongled())
-					dongledReader = rdr;
-			}
-
-			if (cardReader.Count > 0)
-			{
-				CCardReader[] crdr = new CCardReader[4];
-				for (int k = 0; k < 4; k++)
-					crdr[k] = selectedReaders[k] >= 0 ? (CCardReader)cardReader[selectedReaders[k]] : null;
-				// Set 0 pairs the contact slots, set 1 the contactless slots; contact is current.
-				readerSets[0] = new CardReaderSet(crdr[0], crdr[2], 3);
-				readerSets[1] = new CardReaderSet(crdr[1], crdr[3], 3);
-				currentReader = readerSets[0];
-				currentReader.SetCurrent(true);
-			}
+			OpenReaderCollection();
 		}
 
 		/// <summary>
