@@ -15,7 +15,7 @@ namespace CPTester.Tests
 	{
 		// A copy of the program's data folder (the build puts it beside the tests), so the start
 		// writes nothing there.
-		static string CopyAppFolder()
+		internal static string CopyAppFolder()
 		{
 			string app = ToolRunner.TempFolder();
 			foreach (string item in new[] { "genset.xml", "entext.txt", "html", "Liveries", "Log", "scripts", "specs" })
@@ -37,7 +37,7 @@ namespace CPTester.Tests
 
 		// The start from behind the licence check: settings and readers, then the licence flags
 		// the test gives, then the main window.
-		static void RunStart(string app, uint licence, Action<FormMain> check)
+		internal static void RunStart(string app, uint licence, Action<FormMain> check)
 		{
 			string cwd = Directory.GetCurrentDirectory();
 			FormMain form = null;

@@ -24,6 +24,21 @@ namespace CPTester
 			this.editToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.toolsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.helpToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.programSettingsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.publicKeysToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.importPublicKeyToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.editPublicKeyToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.listPublicKeysToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.mergePublicKeysToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.savePublicKeysToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.desKeySetsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.specLibraryToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.tclUtilityToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.remoteUnitsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.selectRemoteUnitToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.remoteBatchesToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.remoteCardDatabaseToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.remoteUsageLogToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.richTextBoxBanner = new System.Windows.Forms.RichTextBox();
 			this.panelCard = new System.Windows.Forms.Panel();
 			this.pictureBoxCard = new System.Windows.Forms.PictureBox();
@@ -87,9 +102,134 @@ namespace CPTester
 			// 
 			// toolsToolStripMenuItem
 			// 
+			this.toolsToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+			this.programSettingsToolStripMenuItem,
+			this.publicKeysToolStripMenuItem,
+			this.desKeySetsToolStripMenuItem,
+			this.specLibraryToolStripMenuItem,
+			this.tclUtilityToolStripMenuItem,
+			this.remoteUnitsToolStripMenuItem});
 			this.toolsToolStripMenuItem.Name = "toolsToolStripMenuItem";
 			this.toolsToolStripMenuItem.Size = new System.Drawing.Size(48, 20);
 			this.toolsToolStripMenuItem.Text = "&Tools";
+			this.toolsToolStripMenuItem.DropDownOpening += new System.EventHandler(this.toolsToolStripMenuItem_DropDownOpening);
+			// 
+			// programSettingsToolStripMenuItem
+			// 
+			this.programSettingsToolStripMenuItem.Name = "programSettingsToolStripMenuItem";
+			this.programSettingsToolStripMenuItem.Size = new System.Drawing.Size(200, 22);
+			this.programSettingsToolStripMenuItem.Text = "System &Configuration...";
+			this.programSettingsToolStripMenuItem.Click += new System.EventHandler(this.programSettingsToolStripMenuItem_Click);
+			// 
+			// publicKeysToolStripMenuItem
+			// 
+			this.publicKeysToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+			this.importPublicKeyToolStripMenuItem,
+			this.editPublicKeyToolStripMenuItem,
+			this.listPublicKeysToolStripMenuItem,
+			this.mergePublicKeysToolStripMenuItem,
+			this.savePublicKeysToolStripMenuItem});
+			this.publicKeysToolStripMenuItem.Name = "publicKeysToolStripMenuItem";
+			this.publicKeysToolStripMenuItem.Size = new System.Drawing.Size(200, 22);
+			this.publicKeysToolStripMenuItem.Text = "&Public Keys";
+			// 
+			// importPublicKeyToolStripMenuItem
+			// 
+			this.importPublicKeyToolStripMenuItem.Name = "importPublicKeyToolStripMenuItem";
+			this.importPublicKeyToolStripMenuItem.Size = new System.Drawing.Size(120, 22);
+			this.importPublicKeyToolStripMenuItem.Text = "&Import...";
+			this.importPublicKeyToolStripMenuItem.Click += new System.EventHandler(this.importPublicKeyToolStripMenuItem_Click);
+			// 
+			// editPublicKeyToolStripMenuItem
+			// 
+			this.editPublicKeyToolStripMenuItem.Name = "editPublicKeyToolStripMenuItem";
+			this.editPublicKeyToolStripMenuItem.Size = new System.Drawing.Size(120, 22);
+			this.editPublicKeyToolStripMenuItem.Text = "&Edit...";
+			this.editPublicKeyToolStripMenuItem.Click += new System.EventHandler(this.editPublicKeyToolStripMenuItem_Click);
+			// 
+			// listPublicKeysToolStripMenuItem
+			// 
+			this.listPublicKeysToolStripMenuItem.Name = "listPublicKeysToolStripMenuItem";
+			this.listPublicKeysToolStripMenuItem.Size = new System.Drawing.Size(120, 22);
+			this.listPublicKeysToolStripMenuItem.Text = "&List";
+			this.listPublicKeysToolStripMenuItem.Click += new System.EventHandler(this.listPublicKeysToolStripMenuItem_Click);
+			// 
+			// mergePublicKeysToolStripMenuItem
+			// 
+			this.mergePublicKeysToolStripMenuItem.Name = "mergePublicKeysToolStripMenuItem";
+			this.mergePublicKeysToolStripMenuItem.Size = new System.Drawing.Size(120, 22);
+			this.mergePublicKeysToolStripMenuItem.Text = "&Merge...";
+			this.mergePublicKeysToolStripMenuItem.Click += new System.EventHandler(this.mergePublicKeysToolStripMenuItem_Click);
+			// 
+			// savePublicKeysToolStripMenuItem
+			// 
+			this.savePublicKeysToolStripMenuItem.Name = "savePublicKeysToolStripMenuItem";
+			this.savePublicKeysToolStripMenuItem.Size = new System.Drawing.Size(120, 22);
+			this.savePublicKeysToolStripMenuItem.Text = "&Save";
+			this.savePublicKeysToolStripMenuItem.Click += new System.EventHandler(this.savePublicKeysToolStripMenuItem_Click);
+			// 
+			// desKeySetsToolStripMenuItem
+			// 
+			this.desKeySetsToolStripMenuItem.Name = "desKeySetsToolStripMenuItem";
+			this.desKeySetsToolStripMenuItem.Size = new System.Drawing.Size(200, 22);
+			this.desKeySetsToolStripMenuItem.Text = "&DES Key Sets...";
+			this.desKeySetsToolStripMenuItem.Click += new System.EventHandler(this.desKeySetsToolStripMenuItem_Click);
+			// 
+			// specLibraryToolStripMenuItem
+			// 
+			this.specLibraryToolStripMenuItem.Name = "specLibraryToolStripMenuItem";
+			this.specLibraryToolStripMenuItem.Size = new System.Drawing.Size(200, 22);
+			this.specLibraryToolStripMenuItem.Text = "Specification &Library...";
+			this.specLibraryToolStripMenuItem.Click += new System.EventHandler(this.specLibraryToolStripMenuItem_Click);
+			// 
+			// tclUtilityToolStripMenuItem
+			// 
+			this.tclUtilityToolStripMenuItem.Name = "tclUtilityToolStripMenuItem";
+			this.tclUtilityToolStripMenuItem.Size = new System.Drawing.Size(200, 22);
+			this.tclUtilityToolStripMenuItem.Text = "&Tcl Utility...";
+			this.tclUtilityToolStripMenuItem.Click += new System.EventHandler(this.tclUtilityToolStripMenuItem_Click);
+			// 
+			// remoteUnitsToolStripMenuItem
+			// 
+			this.remoteUnitsToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+			this.selectRemoteUnitToolStripMenuItem,
+			this.remoteBatchesToolStripMenuItem,
+			this.remoteCardDatabaseToolStripMenuItem,
+			this.remoteUsageLogToolStripMenuItem});
+			this.remoteUnitsToolStripMenuItem.Name = "remoteUnitsToolStripMenuItem";
+			this.remoteUnitsToolStripMenuItem.Size = new System.Drawing.Size(200, 22);
+			this.remoteUnitsToolStripMenuItem.Text = "&Remote Units";
+			// 
+			// selectRemoteUnitToolStripMenuItem
+			// 
+			this.selectRemoteUnitToolStripMenuItem.Name = "selectRemoteUnitToolStripMenuItem";
+			this.selectRemoteUnitToolStripMenuItem.Size = new System.Drawing.Size(160, 22);
+			this.selectRemoteUnitToolStripMenuItem.Text = "&Select Unit...";
+			this.selectRemoteUnitToolStripMenuItem.Click += new System.EventHandler(this.selectRemoteUnitToolStripMenuItem_Click);
+			// 
+			// remoteBatchesToolStripMenuItem
+			// 
+			this.remoteBatchesToolStripMenuItem.Enabled = false;
+			this.remoteBatchesToolStripMenuItem.Name = "remoteBatchesToolStripMenuItem";
+			this.remoteBatchesToolStripMenuItem.Size = new System.Drawing.Size(160, 22);
+			this.remoteBatchesToolStripMenuItem.Text = "&Batches...";
+			this.remoteBatchesToolStripMenuItem.Click += new System.EventHandler(this.remoteBatchesToolStripMenuItem_Click);
+			// 
+			// remoteCardDatabaseToolStripMenuItem
+			// 
+			this.remoteCardDatabaseToolStripMenuItem.Enabled = false;
+			this.remoteCardDatabaseToolStripMenuItem.Name = "remoteCardDatabaseToolStripMenuItem";
+			this.remoteCardDatabaseToolStripMenuItem.Size = new System.Drawing.Size(160, 22);
+			this.remoteCardDatabaseToolStripMenuItem.Text = "&Card Database...";
+			this.remoteCardDatabaseToolStripMenuItem.Click += new System.EventHandler(this.remoteCardDatabaseToolStripMenuItem_Click);
+			// 
+			// remoteUsageLogToolStripMenuItem
+			// 
+			this.remoteUsageLogToolStripMenuItem.Enabled = false;
+			this.remoteUsageLogToolStripMenuItem.Name = "remoteUsageLogToolStripMenuItem";
+			this.remoteUsageLogToolStripMenuItem.Size = new System.Drawing.Size(160, 22);
+			this.remoteUsageLogToolStripMenuItem.Text = "&Usage Log...";
+			this.remoteUsageLogToolStripMenuItem.Click += new System.EventHandler(this.remoteUsageLogToolStripMenuItem_Click);
 			// 
 			// helpToolStripMenuItem
 			// 
@@ -286,6 +426,21 @@ namespace CPTester
 		private System.Windows.Forms.ToolStripMenuItem editToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem toolsToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem helpToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem programSettingsToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem publicKeysToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem importPublicKeyToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem editPublicKeyToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem listPublicKeysToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem mergePublicKeysToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem savePublicKeysToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem desKeySetsToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem specLibraryToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem tclUtilityToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem remoteUnitsToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem selectRemoteUnitToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem remoteBatchesToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem remoteCardDatabaseToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem remoteUsageLogToolStripMenuItem;
 		private System.Windows.Forms.RichTextBox richTextBoxBanner;
 		private System.Windows.Forms.Panel panelCard;
 		private System.Windows.Forms.PictureBox pictureBoxCard;

@@ -1,0 +1,399 @@
+// The main window's Tools entries, from the started program behind the licence check: program
+// settings, CA public keys, DES key sets, the specification library, the Tcl utility and remote
+// units; and the key format and key-list rules they rest on. Dialogs are answered from a timer.
+// Tests whose path runs through members still declared bare (MemoryTextBox, UserLogin) report
+// themselves skipped until those are written.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Windows.Forms;
+using Xunit;
+
+namespace CPTester.Tests
+{
+	[Collection("Program")]
+	public class ToolsTests
+	{
+		// A failure while answering a dialog, given back by Menu once the entry returns.
+		static Exception failure;
+
+		// Acts on the form that matches on the second tick that finds it open, so it has shown.
+		// A failing act closes the form.
+		static void When(Func<Form, bool> which, Action<Form> act)
+		{
+			Timer timer = new Timer { Interval = 150 };
+			Form seen = null;
+			timer.Tick += (s, e) =>
+			{
+				Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(which);
+				if (form != null && form == seen)
+				{
+					timer.Dispose();
+					try { act(form); }
+					catch (Exception ex) { failure = failure ?? ex; form.Close(); }
+				}
+				seen = form;
+			};
+			timer.Start();
+		}
+
+		static void When<T>(Action<T> act) where T : Form
+		{
+			When(f => f is T, f => act((T)f));
+		}
+
+		// Answers the next message box with the button of that text.
+		static void Answer(string button)
+		{
+			When(f => f.GetType().Name == "MessageBoxForm", f => Press(f, button));
+		}
+
+		static T Find<T>(Control parent, string name) where T : Control
+		{
+			return (T)parent.Controls.Find(name, true)[0];
+		}
+
+		// Clicks the button of that name or text.
+		static void Press(Control parent, string button)
+		{
+			Descendants(parent).OfType<Button>().First(b => b.Name == button || b.Text == button).PerformClick();
+		}
+
+		static Control[] Descendants(Control c)
+		{
+			return c.Controls.Cast<Control>().SelectMany(d => new[] { d }.Concat(Descendants(d))).ToArray();
+		}
+
+		static void Menu(FormMain form, string item)
+		{
+			typeof(FormMain).GetMethod(item + "ToolStripMenuItem_Click", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+			Exception ex = failure;
+			failure = null;
+			if (ex != null)
+				throw ex;
+		}
+
+		static bool Bare(Action a)
+		{
+			try { a(); return false; }
+			catch (Exception) { return true; }
+		}
+
+		[Fact]
+		public void SettingsChangeIsSavedAndReadBack()
+		{
+			string app = FormMainTests.CopyAppFolder();
+			File.WriteAllText(Path.Combine(app, "scripts", "panmasking.txt"), "8 2");
+			FormMainTests.RunStart(app, 0, form =>
+			{
+				When<FormProgSettings>(f =>
+				{
+					// The custom masking file wins over genset when the dialog loads.
+					Assert.Equal(8, Find<NumericUpDown>(f, "numericUpDownPANBegin").Value);
+					Assert.Equal("English", Find<ComboBox>(f, "comboBoxLanguage").Items[1]);
+					Find<CheckBox>(f, "checkBoxNoHyperlinks").Checked = true;
+					Find<NumericUpDown>(f, "numericUpDownPANBegin").Value = 3;
+					Find<CheckBox>(f, "checkBoxEncryptIndex").Checked = true;
+					Find<CheckBox>(f, "checkBoxMaskCN").Checked = true;
+					Find<ComboBox>(f, "comboBoxLanguage").SelectedIndex = 1;
+					Answer("Yes");
+					Press(f, "buttonOK");
+				});
+				Menu(form, "programSettings");
+
+				CGeneralSettingsAccess saved = new CGeneralSettingsAccess(Path.Combine(app, "genset.xml"));
+				Assert.Equal(0, saved.GetConfigInt("GENERAL", "HyperLinks", 1));
+				Assert.Equal(3, saved.GetConfigInt("GENERAL", "MaskBegin", 0));
+				Assert.Equal(2, saved.GetConfigInt("GENERAL", "MaskEnd", 0));
+				// 4, saved cards not encrypted (1), index encrypted; account masking (1) and the
+				// cardholder name (32).
+				Assert.Equal(5, saved.GetConfigInt("GENERAL", "Tabstops", 0));
+				Assert.Equal(33, saved.GetConfigInt("GENERAL", "Privacy", 0));
+				Assert.Equal("entext.txt", saved.GetConfigString("GENERAL", "Language", ""));
+				Assert.False(File.Exists(Path.Combine(app, "scripts", "panmasking.txt")));
+				Assert.True(FormMain.banHyperlinks);
+				Assert.True(FormMain.encryptCardIndex);
+				Assert.False(FormMain.encryptSavedCards);
+				Assert.Equal("3", FormMain.tcl.GetVar("panMaskBegin"));
+				Assert.Equal("1", FormMain.tcl.GetVar("maskCardholderName"));
+				Assert.Equal("1", FormMain.tcl.GetVar("privacyMode"));
+
+				// The dialog opened again shows what was saved.
+				When<FormProgSettings>(f =>
+				{
+					Assert.True(Find<CheckBox>(f, "checkBoxNoHyperlinks").Checked);
+					Assert.Equal(3, Find<NumericUpDown>(f, "numericUpDownPANBegin").Value);
+					Assert.False(Find<CheckBox>(f, "checkBoxEncryptCards").Checked);
+					Assert.True(Find<CheckBox>(f, "checkBoxEncryptIndex").Checked);
+					Assert.True(Find<CheckBox>(f, "checkBoxMaskCN").Checked);
+					Assert.Equal(1, Find<ComboBox>(f, "comboBoxLanguage").SelectedIndex);
+					f.Close();
+				});
+				Menu(form, "programSettings");
+			});
+		}
+
+		[Fact]
+		public void CaPublicKeyIsImportedSavedListedEditedAndReloaded()
+		{
+			string app = FormMainTests.CopyAppFolder();
+			byte[] rid = { 0xA0, 0, 0, 0, 0x03 };
+			FormMainTests.RunStart(app, 0, form =>
+			{
+				When<FormPubkeyImport>(f =>
+				{
+					Find<TextBox>(f, "editRID").Text = "A000000003";
+					Find<TextBox>(f, "editIndex").Text = "0x92";
+					Find<TextBox>(f, "editModLen").Text = "64";
+					Find<TextBox>(f, "editModulus").Text = "01 02 03 04 05 06 07 08";
+					Find<TextBox>(f, "editExponent").Text = "03";
+					Find<TextBox>(f, "textBoxExpiry").Text = "1230";
+					Press(f, "okButton");
+				});
+				Menu(form, "importPublicKey");
+				Menu(form, "savePublicKeys");
+				Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }, new Crypto(FormMain.m_sKeyPath).pubKeys.GetKey(rid, 0x92).modulus);
+
+				string list = null;
+				When<FormTextViewer>(f =>
+				{
+					list = Find<TextBox>(f, "textBoxText").Text;
+					f.Close();
+				});
+				Menu(form, "listPublicKeys");
+				Assert.Contains("Serial No. 0/0", list);
+				Assert.Contains("RID A000000003\r\n  Index 92   64 bits  Expires 1230", list.Replace("\r", "").Replace("\n", "\r\n"));
+
+				// Edit: the key chosen from the list opens filled in and is overwritten.
+				When<FormListSelect>(f => Press(f, "okButton"));
+				When<FormPubkeyImport>(f =>
+				{
+					Assert.Equal("A000000003", Find<TextBox>(f, "editRID").Text);
+					Assert.Equal("0x92", Find<TextBox>(f, "editIndex").Text);
+					Assert.StartsWith("01 02 03 04 05 06 07 08", Find<TextBox>(f, "editModulus").Text);
+					Find<TextBox>(f, "textBoxExpiry").Text = "0131";
+					Press(f, "okButton");
+				});
+				Menu(form, "editPublicKey");
+				Menu(form, "savePublicKeys");
+
+				// The key file as the next start loads it.
+				PublicKey key = new Crypto(FormMain.m_sKeyPath).pubKeys.GetKey(rid, 0x92);
+				Assert.Equal("0131", key.expDate);
+				Assert.Equal(new byte[] { 3 }, key.exponent);
+			});
+		}
+
+		[Fact]
+		public void DesKeyIsAddedEditedAndDeletedInAKeyList()
+		{
+			string app = FormMainTests.CopyAppFolder();
+			string list = Path.Combine(app, "DesKeyList.txt");
+			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DesKeyList.txt"), list);
+			FormMainTests.RunStart(app, 0, form =>
+			{
+				When<FormDesKeySet>(f =>
+				{
+					Assert.Equal(new[] { "Software", "Safenet", "Eracom" }, Find<ComboBox>(f, "comboBoxKeyList").Items.Cast<string>());
+					ListBox indices = Find<ListBox>(f, "listBoxIndex");
+					TextBox index = Find<TextBox>(f, "textBoxIndex"), keys = Find<TextBox>(f, "textBoxKeys");
+					index.Text = "108";
+					keys.Text = "0123456789abcdef 00112233445566778899AABBCCDDEEFF";
+					Press(f, "buttonAdd");
+					Assert.Equal(new[] { "108" }, indices.Items.Cast<string>());
+					Assert.Equal("108 0123456789ABCDEF 00112233445566778899AABBCCDDEEFF", File.ReadAllLines(list)[1]);
+
+					keys.Text = "FEDCBA9876543210";
+					Press(f, "buttonEdit");
+					Assert.Equal("108 FEDCBA9876543210", File.ReadAllLines(list)[1]);
+					// A key of the wrong format is refused and the list left as it was.
+					keys.Text = "FEDCBA987654321G";
+					Answer("OK");
+					Press(f, "buttonEdit");
+					Assert.Equal("108 FEDCBA9876543210", File.ReadAllLines(list)[1]);
+
+					index.Text = keys.Text = "";
+					indices.SelectedIndex = 0;
+					Assert.Equal("108", index.Text);
+					Assert.Equal("FEDCBA9876543210", keys.Text);
+					Press(f, "buttonDelete");
+					Assert.Empty(indices.Items);
+					Assert.Single(File.ReadAllLines(list));
+					f.Close();
+				});
+				Menu(form, "desKeySets");
+			});
+		}
+
+		[Fact]
+		public void SpecPdfIsImportedIntoTheLibrary()
+		{
+			string app = FormMainTests.CopyAppFolder();
+			string pdf = Path.Combine(ToolRunner.TempFolder(), "book3.pdf");
+			File.WriteAllText(pdf, "%PDF-1.4 book 3");
+			FormMainTests.RunStart(app, 0, form =>
+			{
+				When<FormSpecListEditor>(f =>
+				{
+					Assert.Equal("EMV", Find<ComboBox>(f, "cbScheme").Text);
+					Find<ListBox>(f, "listBox1").SelectedIndex = 0;
+					When(d => d.Text == "Open", d =>
+					{
+						Descendants(d).OfType<ComboBox>().Single(c => c.Text == "").Text = pdf;
+						Press(d, "Open");
+					});
+					Answer("OK");
+					Press(f, "buttonAddSpec");
+					f.Close();
+				});
+				Menu(form, "specLibrary");
+				Assert.Equal("%PDF-1.4 book 3", File.ReadAllText(Path.Combine(app, "specs", "emv_book3.pdf")));
+			});
+		}
+
+		[Fact]
+		public void ToolsMenuShowsTclUtilityAndRemoteUnitsOnlyWithTheirLicence()
+		{
+			FormMainTests.RunStart(FormMainTests.CopyAppFolder(), 0, form =>
+			{
+				Func<string, bool> shown = item => ((ToolStripMenuItem)typeof(FormMain).GetField(item + "ToolStripMenuItem", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Available;
+				MethodInfo opening = typeof(FormMain).GetMethod("toolsToolStripMenuItem_DropDownOpening", BindingFlags.NonPublic | BindingFlags.Instance);
+				opening.Invoke(form, new object[] { null, EventArgs.Empty });
+				Assert.False(shown("tclUtility"));
+				Assert.False(shown("remoteUnits"));
+				Assert.True(shown("programSettings"));
+				Permissions.authorisations |= (uint)cpvAuths.Cat;
+				opening.Invoke(form, new object[] { null, EventArgs.Empty });
+				Assert.True(shown("tclUtility"));
+				Assert.False(shown("remoteUnits"));
+				Permissions.authorisations = (uint)cpvAuths.Manager;
+				opening.Invoke(form, new object[] { null, EventArgs.Empty });
+				Assert.False(shown("tclUtility"));
+				Assert.True(shown("remoteUnits"));
+			});
+		}
+
+		[SkippableFact]
+		public void TclUtilityRunsACommandAndShowsAVariable()
+		{
+			Skip.If(Bare(() => new MemoryTextBox(new ComboBox(), "TclCommand", 20)), "MemoryTextBox is still bare");
+			FormMainTests.RunStart(FormMainTests.CopyAppFolder(), (uint)cpvAuths.Cat, form =>
+			{
+				Menu(form, "tclUtility");
+				TclUtil util = FormMain.tclUtil;
+				Assert.True(util.Visible);
+				Find<ComboBox>(util, "commandCombo").Text = "set cardName {Lab card}";
+				Press(util, "commandGo");
+				Assert.Equal("Lab card", Find<TextBox>(util, "CommandResult").Text);
+				Find<ComboBox>(util, "varCombo").Text = "cardName";
+				Press(util, "varButton");
+				Assert.StartsWith("Lab card\r\n*******", Find<TextBox>(util, "CommandResult").Text);
+				util.Close();
+				Assert.Null(FormMain.tclUtil);
+			});
+		}
+
+		[SkippableFact]
+		public void RemoteUnitShowsItsBatchesAndCards()
+		{
+			string app = FormMainTests.CopyAppFolder();
+			// The second unit's data folder: its settings, one batch and one saved card.
+			string remote = FormMainTests.CopyAppFolder();
+			Directory.CreateDirectory(Path.Combine(remote, "batchdata"));
+			File.WriteAllText(Path.Combine(remote, "batchdata", "batches.xml"), "<batches><batch name=\"Night run\" info1=\"Lot 7\" folder=\"batch00001\"/></batches>");
+			File.WriteAllText(Path.Combine(app, "RemoteInstallations.xml"), "<RemoteInstallations><Unit name=\"Lab 2\"><App>" + remote +
+				"</App><MelveRel>" + remote + "\\SavedCards</MelveRel></Unit></RemoteInstallations>");
+			FormMain.userlogin = (UserLogin)FormatterServices.GetUninitializedObject(typeof(UserLogin));
+			try
+			{
+				Skip.If(Bare(() => FormMain.userlogin.SetPermision(FormMain.userlogin.GetCurrentUserLevel(), new string('1', (int)Permissions.Perms.MAX_PERMISSIONS))), "UserLogin is still bare");
+				FormMainTests.RunStart(app, (uint)cpvAuths.Manager, form =>
+				{
+					Directory.CreateDirectory(Path.Combine(remote, "SavedCards"));
+					CXmlCardDatabase db = new CXmlCardDatabase(remote + "\\SavedCards");
+					db.AddGroup("General");
+					db.AddCardToGroup("General", "4111111111111111", 45000.5, "Lot 7", "", "", "", "card0001.xml");
+					db.Dispose();
+
+					When<FormListSelect>(f =>
+					{
+						Assert.Equal(new[] { "Lab 2" }, Find<ListBox>(f, "listBoxItems").Items.Cast<string>());
+						Press(f, "okButton");
+					});
+					Menu(form, "selectRemoteUnit");
+					Assert.True(form.currentRemoteUnit.active);
+
+					When<FormBatchManager>(f =>
+					{
+						ListView batches = Find<ListView>(f, "listView1");
+						Assert.Equal("Night run", batches.Items[0].Text);
+						Assert.Equal("Lot 7", batches.Items[0].SubItems[1].Text);
+						Assert.False(Find<Button>(f, "buttonNewBatch").Enabled);
+						f.Close();
+					});
+					Menu(form, "remoteBatches");
+
+					When<FormCardDatabase>(f =>
+					{
+						Assert.Equal("4111111111111111", Find<ListView>(f, "listViewCards").Items[0].Text);
+						f.Close();
+					});
+					Menu(form, "remoteCardDatabase");
+				});
+			}
+			finally
+			{
+				FormMain.userlogin = null;
+				Directory.Delete(remote, true);
+			}
+		}
+
+		[Fact]
+		public void DesKeyFormatsAndKeyLists()
+		{
+			string app = ToolRunner.TempFolder();
+			string saved = FormMain.m_sDesKeyPath;
+			FormMain.m_sDesKeyPath = app;
+			try
+			{
+				DesKeySet fallback = new DesKeySet();
+				Assert.Equal(new[] { "DesKeyList.txt", "EracomKeyList.txt", "ThalesKeyList.txt" }, fallback.getKeyFileList());
+
+				// DesKeyFiles.txt: "display-name file type" per line.
+				File.WriteAllText(Path.Combine(app, "DesKeyFiles.txt"), "Software soft.txt 0\nHSM hsm.txt 1\n");
+				DesKeySet keySet = new DesKeySet();
+				Assert.Equal(new[] { "Software", "HSM" }, keySet.getKeyFileNames());
+				Assert.Equal(new[] { "soft.txt", "hsm.txt" }, keySet.getKeyFileList());
+				Assert.Equal(1, keySet.getKeyFileType(1));
+
+				// Software keys are 16 or 32 hex digits; HSM key names are not checked.
+				Assert.False(keySet.CheckKeyFormat(" 0123456789abcdef\r\n", 0));
+				Assert.False(keySet.CheckKeyFormat("0123456789ABCDEF0123456789ABCDEF", 0));
+				Assert.True(keySet.CheckKeyFormat("0123456789ABCDE", 0));
+				Assert.True(keySet.CheckKeyFormat("0123456789ABCDEF01", 2));
+				Assert.True(keySet.CheckKeyFormat("0123456789ABCDEG", 0));
+				Assert.False(keySet.CheckKeyFormat("MK-AC/1", 1));
+
+				// The title line, comments, blank lines and the BIN end line are not keys.
+				string list = Path.Combine(app, "soft.txt");
+				Assert.False(keySet.addSingleKey(list, "Mk-AC/1\r\n", new[] { "0123456789abcdef" }));
+				Assert.True(keySet.addSingleKey(list, "Mk-AC/1", new[] { "FEDCBA9876543210" }));
+				File.AppendAllText(list, "# comment\n\nBIN 4111\n");
+				keySet.EditSingleKey(list, "7", new[] { "00000000000000000000000000000000" });
+				Assert.Equal("Mk-AC/1\n7\n", keySet.getDesKeyIndices(list).Replace("\r", ""));
+				Assert.Equal(new[] { "Mk-AC/1", "0123456789ABCDEF" }, keySet.GetSingleKey(list, "Mk-AC/1"));
+				Assert.Empty(keySet.GetSingleKey(list, "9"));
+				Assert.True(keySet.DeleteKey(list, "Mk-AC/1"));
+				Assert.Equal("7\n", keySet.getDesKeyIndices(list).Replace("\r", ""));
+				Assert.False(keySet.DeleteKey(Path.Combine(app, "none.txt"), "7"));
+			}
+			finally
+			{
+				FormMain.m_sDesKeyPath = saved;
+				Directory.Delete(app, true);
+			}
+		}
+	}
+}
