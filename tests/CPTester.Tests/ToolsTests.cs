@@ -251,6 +251,7 @@ namespace CPTester.Tests
 				Menu(form, "specLibrary");
 				Assert.Equal("%PDF-1.4 book 3", File.ReadAllText(Path.Combine(app, "specs", "emv_book3.pdf")));
 			});
+			Directory.Delete(Path.GetDirectoryName(pdf), true);
 		}
 
 		[Fact]
@@ -296,7 +297,7 @@ namespace CPTester.Tests
 		}
 
 		[SkippableFact]
-		public void RemoteUnitShowsItsBatchesAndCards()
+		public void RemoteUnitShowsItsBatchesCardsAndUsageLog()
 		{
 			string app = FormMainTests.CopyAppFolder();
 			// The second unit's data folder: its settings, one batch and one saved card.
@@ -316,6 +317,11 @@ namespace CPTester.Tests
 					db.AddGroup("General");
 					db.AddCardToGroup("General", "4111111111111111", 45000.5, "Lot 7", "", "", "", "card0001.xml");
 					db.Dispose();
+					// A day of its usage log.
+					string local = FormMain.m_sLogPath;
+					FormMain.m_sLogPath = remote + "\\Log";
+					new CEventLog(0).LogEvent(CEventLog.EventCode.ev_pass, "4111111111111111");
+					FormMain.m_sLogPath = local;
 
 					When<FormListSelect>(f =>
 					{
@@ -341,6 +347,17 @@ namespace CPTester.Tests
 						f.Close();
 					});
 					Menu(form, "remoteCardDatabase");
+
+					string log = null;
+					When<FormListSelect>(f => Press(f, "okButton"));
+					When<FormTextViewer>(f =>
+					{
+						log = Find<TextBox>(f, "textBoxText").Text;
+						f.Close();
+					});
+					Menu(form, "remoteUsageLog");
+					Assert.Contains("Card passed:  \"4111111111111111\"", log);
+					Assert.DoesNotContain("Corruption", log);
 				});
 			}
 			finally
@@ -394,6 +411,38 @@ namespace CPTester.Tests
 				FormMain.m_sDesKeyPath = saved;
 				Directory.Delete(app, true);
 			}
+		}
+
+		[Fact]
+		public void CaKeyChecksAndMerge()
+		{
+			string dir = ToolRunner.TempFolder();
+			Crypto crypt = new Crypto(Path.Combine(dir, "none.xml"));
+			string mod = "00112233445566778899AABBCCDDEEFF";
+			// The length in bytes or bits; a hex or decimal index of 1 to 255; a 5-byte RID; a
+			// 1 to 3 byte exponent.
+			Assert.Equal(Crypto.KeyResult.KEY_OK, crypt.ImportPublicKey("A000000004", "0xF1", mod, "03", 128, "1230", false));
+			Assert.Equal(Crypto.KeyResult.KEY_OK, crypt.ImportPublicKey("A000000004", "5", mod, "01 00 01", 16, "", false));
+			Assert.Equal(Crypto.KeyResult.KEY_DUPLICATED, crypt.ImportPublicKey("A000000004", "241", mod, "03", 16, "", false));
+			Assert.Equal(Crypto.KeyResult.KEY_BAD_LENGTH, crypt.ImportPublicKey("A000000004", "6", mod, "03", 15, "", false));
+			Assert.Equal(Crypto.KeyResult.KEY_NO_RID, crypt.ImportPublicKey("A0000000", "6", mod, "03", 16, "", false));
+			Assert.Equal(Crypto.KeyResult.KEY_NO_INDEX, crypt.ImportPublicKey("A000000004", "0x00", mod, "03", 16, "", false));
+			Assert.Equal(Crypto.KeyResult.KEY_BAD_INDEX, crypt.ImportPublicKey("A000000004", "256", mod, "03", 16, "", false));
+			Assert.Equal(Crypto.KeyResult.KEY_BAD_EXPONENT, crypt.ImportPublicKey("A000000004", "6", mod, "01000001", 16, "", false));
+			Assert.True(crypt.Altered());
+			crypt.SavePublicKeys(Path.Combine(dir, "a.xml"));
+			Assert.False(crypt.Altered());
+
+			// Merge adds new indexes and takes a later expiry of a key already held.
+			Crypto other = new Crypto(Path.Combine(dir, "none.xml"));
+			other.ImportPublicKey("A000000004", "0xF1", mod, "03", 16, "1231", false);
+			other.ImportPublicKey("A000000004", "7", mod, "03", 16, "", false);
+			other.SavePublicKeys(Path.Combine(dir, "b.xml"));
+			Assert.Equal(2, crypt.pubKeys.Merge(Path.Combine(dir, "b.xml")));
+			Assert.Equal("1231", crypt.pubKeys.GetKeyDate("A000000004", "241"));
+			Assert.NotNull(crypt.pubKeys.GetKey(new byte[] { 0xA0, 0, 0, 0, 4 }, 7));
+			Assert.NotNull(crypt.pubKeys.GetKey(new byte[] { 0xA0, 0, 0, 0, 4 }, 5));
+			Directory.Delete(dir, true);
 		}
 	}
 }

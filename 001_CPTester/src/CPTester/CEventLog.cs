@@ -69,6 +69,7 @@ namespace CPTester
         {
             logFolder = remotePath;
             readOnly = true;
+            lastSequenceRead = -1;
         }
 
 

@@ -73,12 +73,14 @@ namespace CPTester
 		/// </summary>
 		private void mergePublicKeysToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			OpenFileDialog ofd = new OpenFileDialog();
-			ofd.Filter = "Public Key Files(*.xml;*.ini;*.sep)|*.xml;*.ini;*.sep|All Files(*.*)|*.*";
-			if (ToolPermission(Permissions.Perms.ALLOW_PUBLIC_KEYS_SAVE_PUBLIC_KEYS) && ofd.ShowDialog() == DialogResult.OK
-				&& crypt.pubKeys.Merge(ofd.FileName) > 0)
+			if (ToolPermission(Permissions.Perms.ALLOW_PUBLIC_KEYS_IMPORT_PUBLIC_KEYS) && ToolPermission(Permissions.Perms.ALLOW_PUBLIC_KEYS_SAVE_PUBLIC_KEYS))
 			{
-				crypt.SavePublicKeys(m_sKeyPath);
+				OpenFileDialog ofd = new OpenFileDialog();
+				ofd.Filter = "Public Key Files(*.xml;*.ini;*.sep)|*.xml;*.ini;*.sep|All Files(*.*)|*.*";
+				if (ofd.ShowDialog() == DialogResult.OK && crypt.pubKeys.Merge(ofd.FileName) > 0)
+				{
+					crypt.SavePublicKeys(m_sKeyPath);
+				}
 			}
 		}
 
