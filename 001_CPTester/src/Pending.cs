@@ -63,8 +63,6 @@ namespace CPTester
 		public static string RemoveHyperlinks(string s) => throw new NotImplementedException();
 		public static string DeTokenHTML(string s) => throw new NotImplementedException();
 		public static Color GetColorFromText(string s) => throw new NotImplementedException();
-		public static bool GetGPRICS(string location) => throw new NotImplementedException();
-		public static bool LoadPVTUtility(bool showDialog, string tableSource, string preChoice) => throw new NotImplementedException();
 		public static CCardReader OpenCardReader(CCardReader.SupportedReaders type, string reason) => throw new NotImplementedException();
 		public static CCardReader OpenCardReader2(CCardReader.SupportedReaders type, string reason) => throw new NotImplementedException();
 
@@ -272,11 +270,6 @@ namespace CPTester
 		public FormBitField(string title, XmlNode definition, string value, bool wildcardAllowed) => throw new NotImplementedException();
 		public string GetHex() => throw new NotImplementedException();
 	}
-	public class FormSelectCPVApp : Form
-	{
-		public void AddApplication(string description) => throw new NotImplementedException();
-		public int GetSelections() => throw new NotImplementedException();
-	}
 	public class FormCardDatabaseGroupControl : Form { public FormCardDatabaseGroupControl(CCardDatabase db) => throw new NotImplementedException(); }
 	public class ErrorDisplay : Form { public ErrorDisplay(string message, string details, string extra) => throw new NotImplementedException(); }
 	public class CMessageFilter : IMessageFilter { public bool PreFilterMessage(ref Message m) => throw new NotImplementedException(); }
@@ -299,7 +292,6 @@ namespace CPTester
 	public class FormProfileEditor { public static void ModifyStagePath(DirectoryInfo root, string oldPath, string newPath, bool flag) => throw new NotImplementedException(); }
 
 	public partial class EngLog { public string[] GetScenario() => throw new NotImplementedException(); }
-	public partial class PVT_Utility { public void LoadTests(string tableSource) => throw new NotImplementedException(); }
 
 	public static class Tag { public const uint TAG_SESSION = 0, TAG_SLAVE = 1; }
 	public enum Ins
@@ -349,8 +341,6 @@ namespace CardSim
 {
 	public enum TLVTags { Track2EquivalentData = 0x57, ApplicationPAN = 0x5A, ApplicationTransactionCounter = 0x9F36 }
 }
-
-namespace MCLRBA { }
 
 // global namespace, as Permissions.cs uses them
 public enum cpvAuths : uint

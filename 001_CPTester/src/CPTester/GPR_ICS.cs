@@ -879,7 +879,6 @@ namespace CPTester
             this.Controls.Add(this.comboBoxTerm);
             this.Controls.Add(this.label1);
             this.Controls.Add(this.comboBoxBrand);
-            this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "GPR_ICS";
             this.Text = "GPR ICS Informarion";
             this.groupBox1.ResumeLayout(false);

@@ -631,7 +631,7 @@ namespace CPTester
             // This builds up the Brand combo box and main settings array for the actual Smart File
 
             XmlDocument aDoc = new XmlDocument();
-            aDoc.Load(FormMain.m_sAppPath + @"\MasterCard\" + table);
+            aDoc.Load(FormMain.m_sAppPath + @"\NortaVex\" + table);
             ArrayList xn2 = new ArrayList(5);
 
             // Every child of the root must contain StdProfileId and Brand elements, or this loop
@@ -1505,7 +1505,6 @@ namespace CPTester
             this.Controls.Add(this.comboBox_Domestic);
             this.Controls.Add(this.comboBox_Brand);
             this.Cursor = System.Windows.Forms.Cursors.Arrow;
-            this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "PVT_UserSelect";
             this.Text = "  MasterCard CPV - ICS Data Selection";
             ((System.ComponentModel.ISupportInitialize)(this.textBoxCVCOffset_1)).EndInit();

@@ -1907,7 +1907,7 @@ namespace CPTester
         private static int GetCPVTestInfo(int iNumofParams, IntPtr[] objv)
         {
             if (FormMain.pvtUtility == null)
-                if (FormMain.LoadPVTUtility(true, null, null))
+                if (!FormMain.LoadPVTUtility(true, null, null))
                     return ReturnError("CPV Unavailable");
 
             string subCommand = tcl.GetParam(objv[0]);
