@@ -15,8 +15,6 @@ namespace CPTester
 	// find/export/replay, scenarios).
 	public partial class FormMain
 	{
-		public static bool GetGPRICS(string location) => throw new NotImplementedException();
-		public static bool LoadPVTUtility(bool showDialog, string tableSource, string preChoice) => throw new NotImplementedException();
 
 		public void RecoverSaveDataXMLFile(string path) => throw new NotImplementedException();
 		public void EnsureTreeInitialised() => throw new NotImplementedException();
@@ -55,13 +53,7 @@ namespace CPTester
 
 
 
-	public class FormSelectCPVApp : Form
-	{
-		public void AddApplication(string description) => throw new NotImplementedException();
-		public int GetSelections() => throw new NotImplementedException();
-	}
 
-	public partial class PVT_Utility { public void LoadTests(string tableSource) => throw new NotImplementedException(); }
 
 	public static class Lang
 	{
