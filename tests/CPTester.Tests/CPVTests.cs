@@ -13,7 +13,7 @@ namespace CPTester.Tests
 	public class CPVTests : IDisposable
 	{
 		readonly string dir = ToolRunner.TempFolder();
-		readonly FormMain form = new FormMain();
+		readonly FormMain form = (FormMain)FormatterServices.GetUninitializedObject(typeof(FormMain));
 		readonly uint authorisations = Permissions.authorisations;
 		readonly string appPath = FormMain.m_sAppPath, tclPath = FormMain.m_sTclPath, logPath = FormMain.m_sLogPath, htmlPath = FormMain.m_sHtmlPath;
 		readonly CGeneralSettingsAccess genSet = FormMain.mGenSetAccess;
@@ -25,6 +25,7 @@ namespace CPTester.Tests
 		// An install folder holding the shipped CPV tables and scripts, with the CPV and GPR licence flags set
 		public CPVTests()
 		{
+			GC.SuppressFinalize(form);
 			string bin = AppDomain.CurrentDomain.BaseDirectory;
 			foreach (string file in Directory.GetFiles(bin, "*", SearchOption.AllDirectories).Where(f => f.Contains("NortaVex") || f.Contains("CPV_")))
 			{
