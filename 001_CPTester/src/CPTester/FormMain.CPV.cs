@@ -46,6 +46,13 @@ namespace CPTester
 			CPVImportFileName = string.Empty;
 		}
 
+		private void cpvImageFilesToolStripMenuItem_DropDownOpening(object sender, EventArgs e)
+		{
+			foreach (ToolStripItem item in cpvImageFilesToolStripMenuItem.DropDownItems)
+				item.Enabled = ToolPermission(Permissions.Perms.ALLOW_CPV_FILES);
+			exportCardImageFileToolStripMenuItem.Enabled &= engineeringLog.CPVDataAvailable();
+		}
+
 		private void importCardImageFileToolStripMenuItem_Click(object sender, EventArgs e)
 		{
 			OpenFileDialog dlg = new OpenFileDialog();

@@ -58,6 +58,11 @@ namespace CPTester
 			this.remoteBatchesToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.remoteCardDatabaseToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.remoteUsageLogToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.cpvImageFilesToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.importCardImageFileToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.enterICSToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.runCPVTestsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.exportCardImageFileToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.richTextBoxBanner = new System.Windows.Forms.RichTextBox();
 			this.panelCard = new System.Windows.Forms.Panel();
 			this.pictureBoxCard = new System.Windows.Forms.PictureBox();
@@ -93,6 +98,7 @@ namespace CPTester
 			this.toolsToolStripMenuItem,
 			this.scenarioToolStripMenuItem,
 			this.batchToolStripMenuItem,
+			this.cpvImageFilesToolStripMenuItem,
 			this.helpToolStripMenuItem});
 			this.menuStrip1.Location = new System.Drawing.Point(0, 0);
 			this.menuStrip1.Name = "menuStrip1";
@@ -390,6 +396,41 @@ namespace CPTester
 			this.aboutToolStripMenuItem.Text = "&About...";
 			this.aboutToolStripMenuItem.Click += new System.EventHandler(this.aboutToolStripMenuItem_Click);
 			// 
+			// cpvImageFilesToolStripMenuItem
+			// 
+			this.cpvImageFilesToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+			this.importCardImageFileToolStripMenuItem,
+			this.enterICSToolStripMenuItem,
+			this.runCPVTestsToolStripMenuItem,
+			this.exportCardImageFileToolStripMenuItem});
+			this.cpvImageFilesToolStripMenuItem.Name = "cpvImageFilesToolStripMenuItem";
+			this.cpvImageFilesToolStripMenuItem.Text = "&CPV Image Files";
+			this.cpvImageFilesToolStripMenuItem.DropDownOpening += new System.EventHandler(this.cpvImageFilesToolStripMenuItem_DropDownOpening);
+			// 
+			// importCardImageFileToolStripMenuItem
+			// 
+			this.importCardImageFileToolStripMenuItem.Name = "importCardImageFileToolStripMenuItem";
+			this.importCardImageFileToolStripMenuItem.Text = "&Import Card Image File...";
+			this.importCardImageFileToolStripMenuItem.Click += new System.EventHandler(this.importCardImageFileToolStripMenuItem_Click);
+			// 
+			// enterICSToolStripMenuItem
+			// 
+			this.enterICSToolStripMenuItem.Name = "enterICSToolStripMenuItem";
+			this.enterICSToolStripMenuItem.Text = "&Enter ICS...";
+			this.enterICSToolStripMenuItem.Click += new System.EventHandler(this.enterICSToolStripMenuItem_Click);
+			// 
+			// runCPVTestsToolStripMenuItem
+			// 
+			this.runCPVTestsToolStripMenuItem.Name = "runCPVTestsToolStripMenuItem";
+			this.runCPVTestsToolStripMenuItem.Text = "&Generate and Run CPV Tests";
+			this.runCPVTestsToolStripMenuItem.Click += new System.EventHandler(this.runCPVTestsToolStripMenuItem_Click);
+			// 
+			// exportCardImageFileToolStripMenuItem
+			// 
+			this.exportCardImageFileToolStripMenuItem.Name = "exportCardImageFileToolStripMenuItem";
+			this.exportCardImageFileToolStripMenuItem.Text = "E&xport Card Image File...";
+			this.exportCardImageFileToolStripMenuItem.Click += new System.EventHandler(this.exportCardImageFileToolStripMenuItem_Click);
+			// 
 			// richTextBoxBanner
 			// 
 			this.richTextBoxBanner.BackColor = System.Drawing.SystemColors.Window;
@@ -614,6 +655,11 @@ namespace CPTester
 		private System.Windows.Forms.ToolStripMenuItem remoteBatchesToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem remoteCardDatabaseToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem remoteUsageLogToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem cpvImageFilesToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem importCardImageFileToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem enterICSToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem runCPVTestsToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem exportCardImageFileToolStripMenuItem;
 		private System.Windows.Forms.RichTextBox richTextBoxBanner;
 		private System.Windows.Forms.Panel panelCard;
 		private System.Windows.Forms.PictureBox pictureBoxCard;

@@ -175,6 +175,7 @@ namespace CPTester
 			currentRemoteUnit = new RemoteDataView(this, Path.Combine(m_sAppPath, "RemoteInstallations.xml"));
 
 			InitializeComponent();
+			cpvImageFilesToolStripMenuItem.Visible = Permissions.Authorised("CE_MC_CPV") != 0;
 			Text = productName + " " + swVersionShown;
 
 			defaultEmbossing = new string[] { productName, "Version " + swVersionShown, "", "", "" };
