@@ -14,7 +14,6 @@ namespace CPTester.Tests
 	public class RunTests
 	{
 		const string Pan = "4761739001010010";
-		const string Waits = "a run needs UserLogin (users), CCardReader (readers) and ProfileDefinition.Load's FormMain helpers, not yet in this branch";
 		// The records of the shipped test card: Track 2 Equivalent Data, PAN and expiry date
 		const string Track2 = "<prim><tag>57</tag><value>" + Pan + "D49121010000000000000F</value></prim>";
 		const string Records = Track2 + "<prim><tag>5A</tag><value>" + Pan + "</value></prim><prim><tag>5F24</tag><value>491231</value></prim>";
@@ -183,16 +182,22 @@ namespace CPTester.Tests
 			Assert.Equal("No", FormMain.tcl.Command("SoftDialog {Retry the card?} Yes|No|Later"));
 		}
 
-		// A card image with the records given, in the simulator reader
-		static void Insert(string records)
+		// A card image with the records given
+		static string Card(string records)
 		{
 			string card = FormMain.m_sAppPath + "/card.xml";
 			File.WriteAllText(card, "<cardsim><chip><atr><cold>3B6800000073C84013009000</cold></atr><application id=\"A0000000031010\" select=\"hex\">"
 				+ "<fci><prim><tag>84</tag><value>A0000000031010</value></prim></fci><gpo><aip>1800</aip><afl>01010100</afl></gpo>"
 				+ "<file sfi=\"1\"><record id=\"1\">" + records + "</record></file><getdata><prim><tag>9F36</tag><value>0001</value></prim></getdata>"
 				+ "</application></chip></cardsim>");
+			return card;
+		}
+
+		// The card in a simulator reader of its own
+		static void Insert(string records)
+		{
 			CSimReader reader = new CSimReader(false);
-			reader.InsertCard(card);
+			reader.InsertCard(Card(records));
 			FormMain.currentReader = new CardReaderSet(reader, null, 1);
 		}
 
@@ -206,51 +211,162 @@ namespace CPTester.Tests
 			return nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodes(n.Nodes))).ToArray();
 		}
 
-		[Fact(Skip = Waits)]
-		public void TheShippedScenarioPassesAGoodCardAndFailsABadOne()
+		// The run writes the operator's name
+		static bool NoUserLogin()
 		{
-			FormMain form = Start("<GENERAL><Privacy>1</Privacy><MaskBegin>6</MaskBegin><MaskEnd>4</MaskEnd></GENERAL>");
-			FormMain.userlogin = new UserLogin();	// the operator, as the log-in leaves it
-			Insert(Records);
-			form.RunScenario(new ProfileDefinition(form.currentProfile));
-
-			Assert.Equal(SummaryScreen.TestDecisionState.PASS, FormMain.summary.Decision);
-			Assert.Equal(FormMain.SystemState.SS_TEST_DONE, form.GetCurrentState());
-			Assert.Equal(new[] { "Card Test", "Payment A0000000031010", "ATR 3B6800000073C84013009000", "Application A0000000031010 selected",
-				"AIP 1800 AFL 08010100" }, Tree().Take(5));
-			Assert.StartsWith("Record 1/1 70", Tree()[5]);
-			Assert.Contains("PAN 476173******0010", Tree());
-			Assert.Contains("Expiry date 491231", Tree());
-			string log = File.ReadAllText(FormMain.m_sHtmlPath + "/ENGLOG.html");
-			Assert.Contains("card 476173******0010", log);
-			Assert.Single(log.Split(new[] { "&lt;atr&gt;" }, StringSplitOptions.None).Skip(1));
-			Assert.Equal(3, log.Split(new[] { "&lt;snd&gt;" }, StringSplitOptions.None).Length - 1);
-			Assert.Equal(3, log.Split(new[] { "&lt;rcv&gt;" }, StringSplitOptions.None).Length - 1);
-			Assert.Contains("Read Record 1/1 - 9000", log);
-			Assert.Contains("5A 08 47 61 73 XX XX XX 00 10", log.Replace("\n            ", ""));
-			Assert.Contains("57 13 47 61 73 XX XX XX 00 10 D4", log.Replace("\n            ", ""));
-			string report = File.ReadAllText(FormMain.m_sHtmlPath + "/testreport.htm");
-			Assert.Contains("Scenario Payment - card 476173******0010", report);
-			Assert.DoesNotContain(Pan, report);
-			Assert.True(File.Exists(FormMain.m_sHtmlPath + "/TESTCERT.html"));
-			Assert.True(File.Exists(FormMain.m_sLogPath + "/CPTLog.enc"));
-
-			// Track 2 with another PAN, and privacy set to hide all personal data
-			FormMain.tcl.SetVar("privacyMode", "2");
-			Insert(Records.Replace(Track2, Track2.Replace(Pan + "D", "4761739001010011D")));
-			form.RunScenario(new ProfileDefinition(form.currentProfile));
-			Assert.Equal(SummaryScreen.TestDecisionState.FAIL, FormMain.summary.Decision);
-			Assert.Contains("Track 2 Equivalent Data (57) does not hold the PAN", FormMain.summary.longErrorList);
-			report = File.ReadAllText(FormMain.m_sHtmlPath + "/testreport.htm").Replace("\r", "");
-			Assert.Contains("<h2>Errors</h2>\nTrack 2 Equivalent Data (57) does not hold the PAN<br>", report);
-			Assert.Contains("card ****************", report);
+			FormMain.userlogin = FormMain.userlogin ?? (UserLogin)FormatterServices.GetUninitializedObject(typeof(UserLogin));
+			try
+			{
+				FormMain.userlogin.GetCurrentUser();
+				return false;
+			}
+			catch (Exception)
+			{
+				return true;
+			}
 		}
 
-		[Fact(Skip = Waits)]
+		// The window's card loop, until it reaches the state
+		static void WaitFor(FormMain form, FormMain.SystemState state)
+		{
+			DateTime end = DateTime.Now.AddSeconds(30);
+			while (form.GetCurrentState() != state && DateTime.Now < end)
+			{
+				form.Pause(20);
+			}
+			Assert.Equal(state, form.GetCurrentState());
+		}
+
+		// The start behind the licence check, on a copy of the shipped data with the contact
+		// simulator saved by the reader setup; the window is shown and its card loop runs
+		static void Launch(Action<FormMain, CSimReader> use)
+		{
+			string app = ToolRunner.TempFolder();
+			string bin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/');
+			foreach (string file in Directory.GetFiles(bin, "*", SearchOption.AllDirectories))
+			{
+				string name = file.Substring(bin.Length + 1);
+				if (new[] { "scripts/", "html/", "Liveries/", "LocalProfiles/", "Log/", "batchdata/", "entext.txt", "genset.xml" }.Any(name.StartsWith))
+				{
+					Directory.CreateDirectory(Path.GetDirectoryName(app + "/" + name));
+					File.Copy(file, app + "/" + name);
+				}
+			}
+			File.WriteAllText(app + "/readercollection.xml", "<CardReaders><Reader index=\"1\" Selected=\"1\">1</Reader></CardReaders>");
+			string cwd = Directory.GetCurrentDirectory();
+			uint licence = Permissions.authorisations;
+			FormMain form = new FormMain(app);
+			try
+			{
+				Permissions.authorisations |= (uint)cpvAuths.CardSim;
+				form.StartReaders();
+				form.StartMainWindow();
+				form.Show();
+				use(form, (CSimReader)FormMain.cardReader[0]);
+			}
+			finally
+			{
+				Permissions.authorisations = licence;
+				Directory.SetCurrentDirectory(cwd);
+				FormMain.cardReader.Clear();
+				FormMain.selectedReaders = new[] { -1, -1, -1, -1 };
+				FormMain.readerSets = new CardReaderSet[2];
+				FormMain.currentReader = null;
+				FormMain.initComplete = false;
+				foreach (Form open in Application.OpenForms.Cast<Form>().ToList())
+				{
+					open.Dispose();
+				}
+			}
+		}
+
+		[Fact]
+		public void TheLoopWaitsForGoAndForTheCardToLeave()
+		{
+			Launch((form, reader) =>
+			{
+				// the start shows the shipped scenario, ready for a card
+				Assert.EndsWith("Payment.xrm", form.currentProfile);
+				Assert.Equal("Payment", FormMain.summary.heading[0]);
+				Assert.Equal(FormMain.SystemState.SS_READY, form.GetCurrentState());
+				Button go = Controls(form).OfType<Button>().Single(b => b.Text == "Go");
+
+				// no polling while a dialog holds it
+				form.suspendReaderPolling = true;
+				reader.InsertCard(Card(Records));
+				form.Pause(500);
+				Assert.Equal(FormMain.SystemState.SS_READY, form.GetCurrentState());
+
+				// with the Go button set, the card waits for it; taken out, the window is ready
+				FormMain.mGenSetAccess.SetConfigString("GENERAL", "UseGoButton", "1", true);
+				form.suspendReaderPolling = false;
+				WaitFor(form, FormMain.SystemState.SS_CARD_IN);
+				form.Pause(500);
+				Assert.Equal(FormMain.SystemState.SS_CARD_IN, form.GetCurrentState());
+				Assert.True(go.Visible);
+				reader.Eject();
+				WaitFor(form, FormMain.SystemState.SS_READY);
+				Assert.False(go.Visible);
+			});
+		}
+
+		[SkippableFact]
+		public void TheShippedScenarioPassesAGoodCardAndFailsABadOne()
+		{
+			Skip.If(NoUserLogin(), "UserLogin is still bare");
+			Launch((form, reader) =>
+			{
+				BatchData batch = new BatchData { active = true, saveMode = BatchData.MelveRelMode.None, info = new[] { "", "", "" } };
+				form.currentBatch = batch;
+				reader.InsertCard(Card(Records));	// as the simulator window's Insert button does
+				WaitFor(form, FormMain.SystemState.SS_TEST_DONE);
+
+				Assert.Equal(SummaryScreen.TestDecisionState.PASS, FormMain.summary.Decision);
+				Assert.Equal(new[] { "Card Test", "Payment A0000000031010", "ATR 3B6800000073C84013009000", "Application A0000000031010 selected",
+					"AIP 1800 AFL 08010100" }, Tree().Take(5));
+				Assert.StartsWith("Record 1/1 70", Tree()[5]);
+				Assert.Contains("PAN 476173******0010", Tree());
+				Assert.Contains("Expiry date 491231", Tree());
+				Assert.Equal("476173******0010", FormMain.summary.mainEmbossing);
+				string log = File.ReadAllText(FormMain.m_sHtmlPath + "/ENGLOG.html");
+				Assert.Contains("card 476173******0010", log);
+				Assert.Single(log.Split(new[] { "&lt;atr&gt;" }, StringSplitOptions.None).Skip(1));
+				Assert.Equal(3, log.Split(new[] { "&lt;snd&gt;" }, StringSplitOptions.None).Length - 1);
+				Assert.Equal(3, log.Split(new[] { "&lt;rcv&gt;" }, StringSplitOptions.None).Length - 1);
+				Assert.Contains("Read Record 1/1 - 9000", log);
+				Assert.Contains("5A 08 47 61 73 XX XX XX 00 10", log.Replace("\n            ", ""));
+				Assert.Contains("57 13 47 61 73 XX XX XX 00 10 D4", log.Replace("\n            ", ""));
+				string report = File.ReadAllText(FormMain.m_sHtmlPath + "/testreport.htm");
+				Assert.Contains("Scenario Payment - card 476173******0010", report);
+				Assert.DoesNotContain(Pan, report);
+				Assert.True(File.Exists(FormMain.m_sLogPath + "/CPTLog.enc"));
+
+				// Out goes the card; in goes one whose Track 2 holds another PAN, with privacy set
+				// to hide all personal data and the Go button to start the run
+				reader.Eject();
+				WaitFor(form, FormMain.SystemState.SS_READY);
+				FormMain.tcl.SetVar("privacyMode", "2");
+				FormMain.mGenSetAccess.SetConfigString("GENERAL", "UseGoButton", "1", true);
+				reader.InsertCard(Card(Records.Replace(Track2, Track2.Replace(Pan + "D", "4761739001010011D"))));
+				WaitFor(form, FormMain.SystemState.SS_CARD_IN);
+				Controls(form).OfType<Button>().Single(b => b.Text == "Go").PerformClick();
+				Assert.Equal(FormMain.SystemState.SS_TEST_DONE, form.GetCurrentState());
+				Assert.Equal(SummaryScreen.TestDecisionState.FAIL, FormMain.summary.Decision);
+				Assert.Contains("Track 2 Equivalent Data (57) does not hold the PAN", FormMain.summary.longErrorList);
+				report = File.ReadAllText(FormMain.m_sHtmlPath + "/testreport.htm").Replace("\r", "");
+				Assert.Contains("<h2>Errors</h2>\nTrack 2 Equivalent Data (57) does not hold the PAN<br>", report);
+				Assert.Contains("card ****************", report);
+
+				// The open batch took each card under the PAN shown
+				Assert.Equal(new[] { "476173******0010 False", "**************** True" }, batch.results.Cast<BatchCard>().Select(c => c.id + " " + c.Failed()));
+			});
+		}
+
+		[SkippableFact]
 		public void TheScenarioModeDecidesWhichStagesRunAndTheVerdict()
 		{
+			Skip.If(NoUserLogin(), "UserLogin is still bare");
 			FormMain form = Start();
-			FormMain.userlogin = new UserLogin();
 			string root = FormMain.mGenSetAccess.GetDefaultProfileDirectory();
 			ProfileDefinition profile = new ProfileDefinition();
 			profile.sequence.Add(root + "\\Terminals\\pay.xrt");
@@ -279,20 +395,21 @@ namespace CPTester.Tests
 			profile.sequence.Insert(1, root + "\\Terminals\\missing.xrt");
 			profile.mode = ProfileDefinition.SequenceMode.AlwaysComplete;
 			Insert(Records);
-			int said = 0;
+			string said = "";
 			Timer close = new Timer { Interval = 100 };
 			close.Tick += delegate
 			{
 				foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.Text == "missing").ToList())
 				{
-					said++;
+					// Mono's message box keeps its text in a field of its own
+					said += open.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(open);
 					open.Close();
 				}
 			};
 			close.Start();
 			form.RunScenario(profile);
 			close.Stop();
-			Assert.Equal(1, said);
+			Assert.Equal("Test Script File missing.tcl Not Found\r\nEditor Layout File Not Found", said);
 			Assert.Contains("Analyser", Tree());
 			Assert.Equal(SummaryScreen.TestDecisionState.PASS, FormMain.summary.Decision);
 		}

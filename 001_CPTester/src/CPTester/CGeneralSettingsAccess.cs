@@ -181,7 +181,7 @@ namespace CPTester
 
         public string GetDefaultProfile()
         {
-            return GetConfigString("DEFAULT_PROFILE_SETTINGS", "defaultprofile", "");
+            return ParseFolderString(GetConfigString("DEFAULT_PROFILE_SETTINGS", "defaultprofile", ""));
         }
 
         private string ParseFolderString(string src)

@@ -17,6 +17,7 @@ namespace CPTester
 
 		private void InitializeComponent()
 		{
+			this.components = new System.ComponentModel.Container();
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FormMain));
 			this.menuStrip1 = new System.Windows.Forms.MenuStrip();
 			this.fileToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -39,6 +40,7 @@ namespace CPTester
 			this.closeBatchToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.exportBatchCertificateToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.cardDatabaseToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.readerSetupToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.enterAuthorisationCodeToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.packageLibraryToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.checkForUpdatesToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -48,6 +50,10 @@ namespace CPTester
 			this.pictureBoxCard = new System.Windows.Forms.PictureBox();
 			this.labelBatchInfo = new System.Windows.Forms.Label();
 			this.progressBarTest = new System.Windows.Forms.ProgressBar();
+			this.pictureBoxReader1 = new System.Windows.Forms.PictureBox();
+			this.pictureBoxReader2 = new System.Windows.Forms.PictureBox();
+			this.buttonGo = new System.Windows.Forms.Button();
+			this.timerPoll = new System.Windows.Forms.Timer(this.components);
 			this.tabControl1 = new System.Windows.Forms.TabControl();
 			this.tabPageCertificate = new System.Windows.Forms.TabPage();
 			this.webBrowserCertificate = new System.Windows.Forms.WebBrowser();
@@ -62,6 +68,8 @@ namespace CPTester
 			this.menuStrip1.SuspendLayout();
 			this.panelCard.SuspendLayout();
 			((System.ComponentModel.ISupportInitialize)(this.pictureBoxCard)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.pictureBoxReader1)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.pictureBoxReader2)).BeginInit();
 			this.tabControl1.SuspendLayout();
 			this.tabPageCertificate.SuspendLayout();
 			this.tabPageTree.SuspendLayout();
@@ -109,7 +117,8 @@ namespace CPTester
 			// toolsToolStripMenuItem
 			// 
 			this.toolsToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
-			this.cardDatabaseToolStripMenuItem});
+			this.cardDatabaseToolStripMenuItem,
+			this.readerSetupToolStripMenuItem});
 			this.toolsToolStripMenuItem.Name = "toolsToolStripMenuItem";
 			this.toolsToolStripMenuItem.Size = new System.Drawing.Size(48, 20);
 			this.toolsToolStripMenuItem.Text = "&Tools";
@@ -227,6 +236,12 @@ namespace CPTester
 			this.cardDatabaseToolStripMenuItem.Text = "&Card Database...";
 			this.cardDatabaseToolStripMenuItem.Click += new System.EventHandler(this.cardDatabaseToolStripMenuItem_Click);
 			// 
+			// readerSetupToolStripMenuItem
+			// 
+			this.readerSetupToolStripMenuItem.Name = "readerSetupToolStripMenuItem";
+			this.readerSetupToolStripMenuItem.Text = "&Reader Setup...";
+			this.readerSetupToolStripMenuItem.Click += new System.EventHandler(this.readerSetupToolStripMenuItem_Click);
+			// 
 			// enterAuthorisationCodeToolStripMenuItem
 			// 
 			this.enterAuthorisationCodeToolStripMenuItem.Name = "enterAuthorisationCodeToolStripMenuItem";
@@ -271,6 +286,9 @@ namespace CPTester
 			this.panelCard.Controls.Add(this.pictureBoxCard);
 			this.panelCard.Controls.Add(this.labelBatchInfo);
 			this.panelCard.Controls.Add(this.progressBarTest);
+			this.panelCard.Controls.Add(this.pictureBoxReader1);
+			this.panelCard.Controls.Add(this.pictureBoxReader2);
+			this.panelCard.Controls.Add(this.buttonGo);
 			this.panelCard.Dock = System.Windows.Forms.DockStyle.Left;
 			this.panelCard.Location = new System.Drawing.Point(0, 80);
 			this.panelCard.Name = "panelCard";
@@ -300,6 +318,39 @@ namespace CPTester
 			this.progressBarTest.Size = new System.Drawing.Size(310, 20);
 			this.progressBarTest.TabIndex = 2;
 			this.progressBarTest.Visible = false;
+			// 
+			// pictureBoxReader1
+			// 
+			this.pictureBoxReader1.Location = new System.Drawing.Point(5, 285);
+			this.pictureBoxReader1.Name = "pictureBoxReader1";
+			this.pictureBoxReader1.Size = new System.Drawing.Size(150, 100);
+			this.pictureBoxReader1.SizeMode = System.Windows.Forms.PictureBoxSizeMode.Zoom;
+			this.pictureBoxReader1.TabIndex = 3;
+			this.pictureBoxReader1.TabStop = false;
+			// 
+			// pictureBoxReader2
+			// 
+			this.pictureBoxReader2.Location = new System.Drawing.Point(165, 285);
+			this.pictureBoxReader2.Name = "pictureBoxReader2";
+			this.pictureBoxReader2.Size = new System.Drawing.Size(150, 100);
+			this.pictureBoxReader2.SizeMode = System.Windows.Forms.PictureBoxSizeMode.Zoom;
+			this.pictureBoxReader2.TabIndex = 4;
+			this.pictureBoxReader2.TabStop = false;
+			// 
+			// buttonGo
+			// 
+			this.buttonGo.Location = new System.Drawing.Point(5, 395);
+			this.buttonGo.Name = "buttonGo";
+			this.buttonGo.Size = new System.Drawing.Size(310, 40);
+			this.buttonGo.TabIndex = 5;
+			this.buttonGo.Text = "Go";
+			this.buttonGo.Visible = false;
+			this.buttonGo.Click += new System.EventHandler(this.buttonGo_Click);
+			// 
+			// timerPoll
+			// 
+			this.timerPoll.Interval = 250;
+			this.timerPoll.Tick += new System.EventHandler(this.timerPoll_Tick);
 			// 
 			// tabControl1
 			// 
@@ -423,6 +474,8 @@ namespace CPTester
 			this.menuStrip1.PerformLayout();
 			this.panelCard.ResumeLayout(false);
 			((System.ComponentModel.ISupportInitialize)(this.pictureBoxCard)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.pictureBoxReader1)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.pictureBoxReader2)).EndInit();
 			this.tabControl1.ResumeLayout(false);
 			this.tabPageCertificate.ResumeLayout(false);
 			this.tabPageTree.ResumeLayout(false);
@@ -456,6 +509,7 @@ namespace CPTester
 		private System.Windows.Forms.ToolStripMenuItem closeBatchToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem exportBatchCertificateToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem cardDatabaseToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem readerSetupToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem enterAuthorisationCodeToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem packageLibraryToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem checkForUpdatesToolStripMenuItem;
@@ -465,6 +519,11 @@ namespace CPTester
 		private System.Windows.Forms.PictureBox pictureBoxCard;
 		public System.Windows.Forms.Label labelBatchInfo;
 		private System.Windows.Forms.ProgressBar progressBarTest;
+		// The pictures of reader 1 and reader 2 (promptImageList1 / 2)
+		public System.Windows.Forms.PictureBox pictureBoxReader1;
+		public System.Windows.Forms.PictureBox pictureBoxReader2;
+		private System.Windows.Forms.Button buttonGo;
+		private System.Windows.Forms.Timer timerPoll;
 		public System.Windows.Forms.TabControl tabControl1;
 		private System.Windows.Forms.TabPage tabPageCertificate;
 		private System.Windows.Forms.WebBrowser webBrowserCertificate;

@@ -33,6 +33,7 @@ namespace CPTester
 					currentProfile = loader.GetSelectedFile();
 					mGenSetAccess.SetDefaultProfile(currentProfile, true);
 					peventLog.LogEvent(ProfileEventLog.EventCode.ev_selected, ProfileDefinition.GetProfileNameFromPath(currentProfile), "");
+					ShowScenario();
 				}
 			}
 		}

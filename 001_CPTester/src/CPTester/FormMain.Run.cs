@@ -6,15 +6,92 @@ using System.Windows.Forms;
 namespace CPTester
 {
 	/// <summary>
-	/// Running a scenario on the card in currentReader, and what the reader and the Tcl commands
-	/// ask of the main form while it runs.
+	/// The card loop, running a scenario on the card in currentReader, and what the reader and
+	/// the Tcl commands ask of the main form while it runs.
 	/// </summary>
 	public partial class FormMain
 	{
-		// The pictures of reader 1 and reader 2 (promptImageList1 / 2), placed by the window
-		public PictureBox pictureBoxReader1, pictureBoxReader2;
-
 		SystemState systemState = SystemState.SS_READY;
+
+		/// <summary>
+		/// The card loop, on the poll timer: ready, a card in the current reader starts the run
+		/// (with GENERAL/UseGoButton the Go button shows, and starts it); the results stay until
+		/// the card is taken out, which makes the window ready for the next card.
+		/// </summary>
+		private void timerPoll_Tick(object sender, EventArgs e)
+		{
+			if (currentReader == null || suspendReaderPolling || systemState == SystemState.SS_TESTING)
+			{
+				return;
+			}
+			bool cardIn = (currentReader.PollForCard() & CCardReader.ReaderStatus.RS_CardPresent) != 0;
+			if (systemState == SystemState.SS_READY && cardIn)
+			{
+				SetCurrentState(SystemState.SS_CARD_IN);
+				buttonGo.Visible = mGenSetAccess.GetConfigInt("GENERAL", "UseGoButton", 0) != 0;
+				if (!buttonGo.Visible)
+				{
+					TestCard();
+				}
+			}
+			else if (systemState != SystemState.SS_READY && !cardIn)
+			{
+				buttonGo.Visible = false;
+				SetCurrentState(SystemState.SS_READY);
+			}
+		}
+
+		private void buttonGo_Click(object sender, EventArgs e)
+		{
+			if (systemState == SystemState.SS_CARD_IN)
+			{
+				TestCard();
+			}
+		}
+
+		/// <summary>
+		/// Runs the current scenario on the card and shows the report beside the certificate. The
+		/// usage log and an open batch record the result under the card's PAN, the batch only if
+		/// it takes the card.
+		/// </summary>
+		void TestCard()
+		{
+			buttonGo.Visible = false;
+			RunScenario(new ProfileDefinition(currentProfile));
+			webBrowserReport.Navigate(m_sHtmlPath + "\\testreport.htm");
+			bool failed = summary.Decision != SummaryScreen.TestDecisionState.PASS;
+			string pan = TclInterpreter.GetReportDataItem("PAN");
+			eventLog.LogEvent(failed ? CEventLog.EventCode.ev_fail : CEventLog.EventCode.ev_pass, pan);
+			if (currentBatch != null && currentBatch.active && BatchAllowsCard(pan))
+			{
+				RegisterBatchResult(pan, failed);
+			}
+		}
+
+		// The current scenario's name heads the certificate until a card is tested
+		void ShowScenario()
+		{
+			summary.SetHeading(ProfileDefinition.GetProfileNameFromPath(currentProfile));
+			summary.LoadScreen(false);
+		}
+
+		/// <summary>
+		/// The reader setup, where the grade allows it, with the loop held while it is open; the
+		/// reader set it leaves is shown.
+		/// </summary>
+		private void readerSetupToolStripMenuItem_Click(object sender, EventArgs e)
+		{
+			if (userlogin == null || ProfilePermission(Permissions.Perms.ALLOW_EDIT_READER_SETTINGS))
+			{
+				suspendReaderPolling = true;
+				new FormReaderSetupDefault().ShowDialog();
+				suspendReaderPolling = false;
+				if (currentReader != null)
+				{
+					currentReader.SetImageList();
+				}
+			}
+		}
 
 		/// <summary>
 		/// Runs the stages of the scenario (currentProfile is its path) on the card: clears the
@@ -149,10 +226,12 @@ namespace CPTester
 			pictureBoxReader2.Image = ReaderImage(promptImageList2, r2Mode);
 		}
 
-		// The reader's picture for a mode is the file its prompt image list names in the html folder
+		// The reader's picture for a mode is the file its prompt image list names in the html
+		// folder, where those of the card simulator ship; a reader whose pictures are not there
+		// shows none
 		static Image ReaderImage(string[] images, int mode)
 		{
-			if (mode < 0 || images == null || string.IsNullOrEmpty(images[mode]))
+			if (mode < 0 || images == null || !File.Exists(m_sHtmlPath + "\\" + images[mode]))
 			{
 				return null;
 			}

@@ -205,6 +205,14 @@ namespace CPTester
 			msLastCardFile = Path.Combine(m_sLogPath, encryptSavedCards ? "lastcard.bir" : "lastcard.xml");
 			importedProfileFolder = mGenSetAccess.GetConfigString("GENERAL", "impscen", "Imported Scenarios");
 
+			// The scenario loaded last (GENERAL/InitialProfile "Last"), and the card loop on the
+			// reader the start opened
+			currentProfile = mGenSetAccess.GetDefaultProfile();
+			ShowScenario();
+			if (currentReader != null)
+				currentReader.SetImageList();
+			timerPoll.Start();
+
 			// Exceptions in the window's event handlers are reported like those that end the
 			// program.
 			Application.ThreadException -= ReportThreadException;
