@@ -169,15 +169,6 @@ namespace CPTester
 		public override ReaderStatus GetReaderStatus() => throw new NotImplementedException();
 	}
 
-	public class UserLogin
-	{
-		public bool Allowed(FormMain.UserPermissions perm) => throw new NotImplementedException();
-		public string GetCurrentUser() => throw new NotImplementedException();
-		public int GetCurrentUserLevel() => throw new NotImplementedException();
-		public string GetPermission(int grade) => throw new NotImplementedException();
-		public void SetPermision(int grade, string permissions) => throw new NotImplementedException();
-	}
-
 	public class ResultsFile
 	{
 		public void Save() => throw new NotImplementedException();

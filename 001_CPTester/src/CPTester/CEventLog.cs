@@ -303,6 +303,7 @@ namespace CPTester
         {
             string line;
             TextReader evFile = OpenEventFile(logDay);
+            lastSequenceRead = -1;
 
             if (evFile == null)
                 return string.Empty;
@@ -701,6 +702,7 @@ namespace CPTester
                 line = rawHtml.ReadLine();  // starting repeat
 
             string repeatline = line;
+            line = rawHtml.ReadLine();
 
             while (line.Contains("ENDREPEAT") == false)
             {
@@ -827,6 +829,7 @@ namespace CPTester
                 line = rawHtml.ReadLine();  // starting repeat
 
             string repeatline = line;
+            line = rawHtml.ReadLine();
 
             while (line.Contains("ENDREPEAT") == false)
             {

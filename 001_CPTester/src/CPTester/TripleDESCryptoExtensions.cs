@@ -12,6 +12,8 @@ namespace CPTester
         public static ICryptoTransform CreateWeakEncryptor(this TripleDESCryptoServiceProvider cryptoProvider, byte[] key, byte[] iv)
         {
             var methodInfo = cryptoProvider.GetType().GetMethod("_NewEncryptor", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (methodInfo == null)     // Mono has no _NewEncryptor; its own check refuses only weak keys
+                return cryptoProvider.CreateEncryptor(key, iv);
             // The last argument picks the direction: 0 encrypts and 1 decrypts. Mode and feedback
             // size are taken from the provider.
             object[] parameters = new object[] { key, cryptoProvider.Mode, iv, cryptoProvider.FeedbackSize, 0 };
@@ -22,6 +24,8 @@ namespace CPTester
         public static ICryptoTransform CreateWeakDecryptor(this TripleDESCryptoServiceProvider cryptoProvider, byte[] key, byte[] iv)
         {
             var methodInfo = cryptoProvider.GetType().GetMethod("_NewEncryptor", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (methodInfo == null)     // Mono has no _NewEncryptor; its own check refuses only weak keys
+                return cryptoProvider.CreateDecryptor(key, iv);
             object[] parameters = new object[] { key, cryptoProvider.Mode, iv, cryptoProvider.FeedbackSize, 1 };
             ICryptoTransform transform = methodInfo.Invoke(cryptoProvider, parameters) as ICryptoTransform;
             return transform;
