@@ -293,6 +293,16 @@ namespace CPTester.Tests
 			login = Login();
 			Assert.NotNull(login.CheckPassword("x", "abcd12"));
 			Assert.Null(login.CheckPassword("x", "abCD12"));
+
+			// users not logged on for Dormant days go at start, the System Manager stays
+			Settings("<PASSWORDS><Dormant>10</Dormant></PASSWORDS>", "<WinUser>2</WinUser>");
+			login = Login();
+			Assert.Null(login.Enrol(Environment.UserName, 3, "winuser1"));
+			File.WriteAllText(file, Regex.Replace(File.ReadAllText(file), "(name=\"Bob\" grade=\"2\" lastlogon=\")[0-9]+", "${1}" + DateTime.Now.AddDays(-11).Ticks));
+			login = FormMain.userlogin = new UserLogin();
+			Assert.True(login.StartUp());
+			Assert.Equal(new[] { "Alice", Environment.UserName }, login.ListUsers(8).ConvertAll(r => r[0]));
+			Assert.Contains("User deleted: \"Bob\"", UsageLog());
 		}
 
 		[Fact]
