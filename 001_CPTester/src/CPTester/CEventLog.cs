@@ -304,6 +304,7 @@ namespace CPTester
         {
             string line;
             TextReader evFile = OpenEventFile(logDay);
+            lastSequenceRead = -1;
 
             if (evFile == null)
                 return string.Empty;
@@ -702,6 +703,7 @@ namespace CPTester
                 line = rawHtml.ReadLine();  // starting repeat
 
             string repeatline = line;
+            line = rawHtml.ReadLine();
 
             while (line.Contains("ENDREPEAT") == false)
             {
@@ -828,6 +830,7 @@ namespace CPTester
                 line = rawHtml.ReadLine();  // starting repeat
 
             string repeatline = line;
+            line = rawHtml.ReadLine();
 
             while (line.Contains("ENDREPEAT") == false)
             {
