@@ -65,6 +65,14 @@ namespace CPTester
 			this.enterICSToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.runCPVTestsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.exportCardImageFileToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.usersToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.logOnToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.logOffToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.userControlToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.permissionsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.exportUsersToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.usageLogToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.exportUsageLogToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.richTextBoxBanner = new System.Windows.Forms.RichTextBox();
 			this.panelCard = new System.Windows.Forms.Panel();
 			this.pictureBoxCard = new System.Windows.Forms.PictureBox();
@@ -107,6 +115,7 @@ namespace CPTester
 			this.scenarioToolStripMenuItem,
 			this.batchToolStripMenuItem,
 			this.cpvImageFilesToolStripMenuItem,
+			this.usersToolStripMenuItem,
 			this.helpToolStripMenuItem});
 			this.menuStrip1.Location = new System.Drawing.Point(0, 0);
 			this.menuStrip1.Name = "menuStrip1";
@@ -446,6 +455,61 @@ namespace CPTester
 			this.exportCardImageFileToolStripMenuItem.Text = "E&xport Card Image File...";
 			this.exportCardImageFileToolStripMenuItem.Click += new System.EventHandler(this.exportCardImageFileToolStripMenuItem_Click);
 			// 
+			// usersToolStripMenuItem
+			// 
+			this.usersToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+			this.logOnToolStripMenuItem,
+			this.logOffToolStripMenuItem,
+			this.userControlToolStripMenuItem,
+			this.permissionsToolStripMenuItem,
+			this.exportUsersToolStripMenuItem,
+			this.usageLogToolStripMenuItem,
+			this.exportUsageLogToolStripMenuItem});
+			this.usersToolStripMenuItem.Name = "usersToolStripMenuItem";
+			this.usersToolStripMenuItem.Text = "&Users";
+			// 
+			// logOnToolStripMenuItem
+			// 
+			this.logOnToolStripMenuItem.Name = "logOnToolStripMenuItem";
+			this.logOnToolStripMenuItem.Text = "Log &On...";
+			this.logOnToolStripMenuItem.Click += new System.EventHandler(this.menuLogOn_Click);
+			// 
+			// logOffToolStripMenuItem
+			// 
+			this.logOffToolStripMenuItem.Name = "logOffToolStripMenuItem";
+			this.logOffToolStripMenuItem.Text = "Log O&ff";
+			this.logOffToolStripMenuItem.Click += new System.EventHandler(this.menuLogOff_Click);
+			// 
+			// userControlToolStripMenuItem
+			// 
+			this.userControlToolStripMenuItem.Name = "userControlToolStripMenuItem";
+			this.userControlToolStripMenuItem.Text = "&User Control...";
+			this.userControlToolStripMenuItem.Click += new System.EventHandler(this.menuUserControl_Click);
+			// 
+			// permissionsToolStripMenuItem
+			// 
+			this.permissionsToolStripMenuItem.Name = "permissionsToolStripMenuItem";
+			this.permissionsToolStripMenuItem.Text = "&Permissions...";
+			this.permissionsToolStripMenuItem.Click += new System.EventHandler(this.menuPermissions_Click);
+			// 
+			// exportUsersToolStripMenuItem
+			// 
+			this.exportUsersToolStripMenuItem.Name = "exportUsersToolStripMenuItem";
+			this.exportUsersToolStripMenuItem.Text = "&Export Enrolled Users...";
+			this.exportUsersToolStripMenuItem.Click += new System.EventHandler(this.menuExportUsers_Click);
+			// 
+			// usageLogToolStripMenuItem
+			// 
+			this.usageLogToolStripMenuItem.Name = "usageLogToolStripMenuItem";
+			this.usageLogToolStripMenuItem.Text = "Usage &Log...";
+			this.usageLogToolStripMenuItem.Click += new System.EventHandler(this.menuUsageLog_Click);
+			// 
+			// exportUsageLogToolStripMenuItem
+			// 
+			this.exportUsageLogToolStripMenuItem.Name = "exportUsageLogToolStripMenuItem";
+			this.exportUsageLogToolStripMenuItem.Text = "E&xport Usage Log...";
+			this.exportUsageLogToolStripMenuItem.Click += new System.EventHandler(this.menuExportUsageLog_Click);
+			// 
 			// richTextBoxBanner
 			// 
 			this.richTextBoxBanner.BackColor = System.Drawing.SystemColors.Window;
@@ -648,6 +712,7 @@ namespace CPTester
 			this.Controls.Add(this.menuStrip1);
 			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
 			this.MainMenuStrip = this.menuStrip1;
+			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FormMain_FormClosing);
 			this.Name = "FormMain";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.menuStrip1.ResumeLayout(false);
@@ -714,6 +779,14 @@ namespace CPTester
 		private System.Windows.Forms.ToolStripMenuItem enterICSToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem runCPVTestsToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem exportCardImageFileToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem usersToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem logOnToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem logOffToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem userControlToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem permissionsToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem exportUsersToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem usageLogToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem exportUsageLogToolStripMenuItem;
 		private System.Windows.Forms.RichTextBox richTextBoxBanner;
 		private System.Windows.Forms.Panel panelCard;
 		private System.Windows.Forms.PictureBox pictureBoxCard;

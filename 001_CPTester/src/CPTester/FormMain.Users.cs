@@ -53,6 +53,12 @@ namespace CPTester
 			userlogin.LogOff(shutDown ? UserLogin.LogOffReason.LO_SHUTDOWN : UserLogin.LogOffReason.LO_TIMED);
 		}
 
+		private void FormMain_FormClosing(object sender, FormClosingEventArgs e)
+		{
+			if (userlogin != null)
+				TimedLogOff(true);
+		}
+
 		public void menuUserControl_Click(object sender, EventArgs e)
 		{
 			if (!Refused(Permissions.Perms.ALLOW_USERS_USER_CONTROL))

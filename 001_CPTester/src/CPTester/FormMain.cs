@@ -81,6 +81,9 @@ namespace CPTester
 			}
 			InstallWaitingUpdates();
 			StartMainWindow();
+			// No user logged on (log-on cancelled): the program ends.
+			if (!LogOnAtStart())
+				Load += delegate { Close(); };
 			if (mGenSetAccess.GetConfigInt("GENERAL", "AutoUpdate", 1) != 0)
 				CheckForUpdates(false);
 		}
