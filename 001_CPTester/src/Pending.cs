@@ -22,7 +22,6 @@ namespace CPTester
 		public void EnsureTreeInitialised() => throw new NotImplementedException();
 		public void RunImportedXMLFile(string path) => throw new NotImplementedException();
 		public void UpdateProfileButtons(string oldPath, string newPath) => throw new NotImplementedException();
-		public void SetPromptIcon2(int icon) => throw new NotImplementedException();
 		public void AppHelp(Control owner, string page) => throw new NotImplementedException();
 		public void AddExportMenu(string menu, string script, string filter) => throw new NotImplementedException();
 		public void ShowExtraTab(string title, string filename, string bookmark) => throw new NotImplementedException();

@@ -829,7 +829,7 @@ namespace CPTester
 				{
 					// Each stage adds the text after "set name" from its first matching line plus
 					// a space; stages without it add nothing.
-					value += sLine.Substring(varName.Length).Trim();
+					value += sLine.Substring(sLine.IndexOf(varName) + varName.Length).Trim();
 					value += " ";
 				}								
 			}			

@@ -866,7 +866,8 @@ namespace CPTester
                 for (i=0; i<16; i++)
                     inputData[xorStart++] ^= k[i];
 
-                outputData = cryptoTransform.TransformFinalBlock(inputData, 0, cmacInLen);
+                // a fresh transform: the one that made L would chain the message on from L
+                outputData = cmacTest.CreateEncryptor(key, iv).TransformFinalBlock(inputData, 0, cmacInLen);
 
                 mac = new byte[8];
                 inLen = outputData.Length - 32;

@@ -166,7 +166,7 @@ namespace CPTester
                     XmlNode node = xmlDoc.CreateNode(XmlNodeType.Element, hashnode, "");
 
                     XmlNode hashdata = null;
-                    if (hashdatanode != null && hashdatanode.Length > 0)
+                    if (hashdatanode != null && hashdatanode.Length > 0 && hashdatanode != "-all")
                     {
                         hashdata = xmlDoc.DocumentElement.SelectSingleNode(hashdatanode);
                     }
