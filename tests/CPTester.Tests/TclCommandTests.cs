@@ -303,6 +303,19 @@ namespace CPTester.Tests
 				Assert.Equal(new Size(2, 1), program.form.pictureBoxReader1.Image.Size);
 				Tcl("reader switchreader");
 				Assert.Same(contact, FormMain.currentReader);
+
+				// A replay answers from the recording (laid out as the engineering log writes it), in order, without the reader
+				FormMain.tcl.StartSimulation("<cardtest>\n<chip>\n<atr interface=\"contact\">\n<cold>3B02</cold>\n<warm>3B03</warm>\n</atr>\n\n"
+					+ "<command>\n<apdu length=\"013\" name=\"\">00A4040007A000000003101000</apdu>\n<response length=\"002\">6F00</response>\n<status>9000</status>\n</command>\n\n</chip>\n</cardtest>\n");
+				try
+				{
+					Assert.Equal("1|3B02|3B03|6F009000|6A82|0", Tcl("return \"[reader status]|[hexstring [reader activate] 0 0]|[hexstring [reader reset] 0 0]|"
+						+ "[hexstring [card Select [makebinary A0000000031010]] 0 0]|[hexstring [card ReadRecord 1 1] 0 0]|[reader eject; reader status]\""));
+				}
+				finally
+				{
+					FormMain.tcl.EndSimulation();
+				}
 			}
 			finally
 			{
@@ -460,6 +473,11 @@ namespace CPTester.Tests
 			Assert.Equal("<b>Suppressed - Stage one</b><br>\nKnown issue<br>\n", summary.suppressedList);
 			Assert.Equal("Default.png|DefaultBack.jpg|True|True", summary.Livery + "|" + summary.RearLivery + "|" + FormMain.keepLivery + "|" + summary.rearLiveryVisible);
 			Assert.Equal("123|4761 7390 0101 0010|456|Test banner", summary.CVC2 + "|" + summary.rearPAN + "|" + summary.frontCVC + "|" + FormMain.temporaryBannerText);
+			// In Chinese the report texts come as GB2312
+			FormMain.writeGB2312 = true;
+			Tcl("warningreport [encoding convertto gb2312 \u4f60\u597d]");
+			FormMain.writeGB2312 = false;
+			Assert.EndsWith("Old key<br>\n\u4f60\u597d<br>\n", summary.warningList);
 			Assert.Equal("error: Invalid List Index|error: Insufficient Arguments", Tcl("catch {SetErrorTitle 4 x} a; catch {SetErrorTitle 1 x y} b; return \"error: $a|error: $b\""));
 
 			// embossing draws the card and shows the certificate at once
