@@ -28,11 +28,6 @@ namespace CPTester
 		public void SearchDisposed() => throw new NotImplementedException();
 	}
 
-
-
-
-
-
 	public class MemoryTextBox
 	{
 		public MemoryTextBox(ComboBox box, string key, int maxEntries) => throw new NotImplementedException();
@@ -40,27 +35,5 @@ namespace CPTester
 		public void SaveMemory() => throw new NotImplementedException();
 	}
 
-
-
-
-
-
-
-	public static class Lang
-	{
-		public enum Message
-		{
-			MINFO_600_LIBRARYWINDOW100 = 600, MINFO_601_LIBRARYWINDOW200, MINFO_602_LIBRARYWINDOW201, MINFO_603_LIBRARYWINDOW202,
-			MINFO_604_LIBRARYWINDOW203, MINFO_605_LIBRARYWINDOW204, MINFO_606_LIBRARYWINDOW205, MINFO_607_LIBRARYWINDOW206,
-			MINFO_608_LIBRARYWINDOW207, MINFO_609_LIBRARYWINDOW208, MINFO_610_LIBRARYWINDOW209, MINFO_611_LIBRARYWINDOW210,
-			MINFO_612_LIBRARYWINDOW211, MINFO_613_LIBRARYWINDOW212, MINFO_614_LIBRARYWINDOW213, MINFO_615_LIBRARYWINDOW214,
-			MINFO_616_LIBRARYWINDOW215
-		}
-	}
 }
 
-namespace CardSim
-{
-}
-
-namespace MCLRBA { }
