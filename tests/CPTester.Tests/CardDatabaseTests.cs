@@ -121,6 +121,21 @@ namespace CPTester.Tests
 			db.Dispose();
 		}
 
+		[Fact]
+		public void BackupBringsDeletedCardsAndBatchesBack()
+		{
+			FormMain main = NewApp("");
+			File.WriteAllText(FormMain.msMelveRelDir + "/SavedCard00001.xml", "<cardtest>one</cardtest>");
+			string zip = FormMain.m_sAppPath + "/backup.zip";
+			main.BackupCardsAndBatches(zip);
+			File.Delete(FormMain.msMelveRelDir + "/SavedCard00001.xml");
+			File.WriteAllText(FormMain.m_sBatchPath + "/batches.xml", "changed");
+
+			main.RestoreCardsAndBatches(zip);
+			Assert.Equal("<cardtest>one</cardtest>", File.ReadAllText(FormMain.msMelveRelDir + "/SavedCard00001.xml"));
+			Assert.Equal(File.ReadAllText(Path.Combine(Bin, "batchdata/batches.xml")), File.ReadAllText(FormMain.m_sBatchPath + "/batches.xml"));
+		}
+
 		static string[] Rows(ListView list)
 		{
 			string[] rows = new string[list.Items.Count];

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Windows.Forms;
+using ICSharpCode.SharpZipLib.Zip;
 
 namespace CPTester
 {
@@ -29,6 +30,74 @@ namespace CPTester
 		public void cardDatabaseToolStripMenuItem_Click(object sender, EventArgs e)
 		{
 			ShowCardDatabase("");
+		}
+
+		// After a test: the card database with the tested card's PAN, to save it.
+		private void saveCardToolStripMenuItem_Click(object sender, EventArgs e)
+		{
+			ShowCardDatabase(TclInterpreter.GetReportDataItem("PAN"));
+		}
+
+		private void backupCardsToolStripMenuItem_Click(object sender, EventArgs e)
+		{
+			SaveFileDialog sfd = new SaveFileDialog();
+			sfd.Filter = "Card and batch backup (*.zip)|*.zip";
+			sfd.FileName = "Cards " + DateTime.Now.ToString("yyyy-MM-dd") + ".zip";
+			if (ToolPermission(Permissions.Perms.ALLOW_EXPORT_ENTIRE_SYSTEM) && sfd.ShowDialog() == DialogResult.OK)
+				BackupCardsAndBatches(sfd.FileName);
+		}
+
+		private void restoreCardsToolStripMenuItem_Click(object sender, EventArgs e)
+		{
+			OpenFileDialog ofd = new OpenFileDialog();
+			ofd.Filter = "Card and batch backup (*.zip)|*.zip";
+			if (ToolPermission(Permissions.Perms.ALLOW_IMPORT_ENTIRE_SYSTEM) && ofd.ShowDialog() == DialogResult.OK)
+				RestoreCardsAndBatches(ofd.FileName);
+		}
+
+		/// <summary>
+		/// One zip of the saved cards folder (as SavedCards) and the batch folder (as batchdata).
+		/// </summary>
+		public void BackupCardsAndBatches(string zipPath)
+		{
+			using (ZipFile zip = ZipFile.Create(zipPath))
+			{
+				zip.BeginUpdate();
+				foreach (string[] folder in BackupFolders())
+				{
+					foreach (string file in Directory.GetFiles(folder[1], "*", SearchOption.AllDirectories))
+						zip.Add(file, folder[0] + file.Substring(folder[1].Length).Replace('\\', '/'));
+				}
+				zip.CommitUpdate();
+			}
+		}
+
+		/// <summary>
+		/// Brings the files of a backup back into the saved cards and batch folders; other files stay.
+		/// </summary>
+		public void RestoreCardsAndBatches(string zipPath)
+		{
+			using (ZipFile zip = new ZipFile(zipPath))
+			{
+				foreach (ZipEntry entry in zip)
+				{
+					foreach (string[] folder in BackupFolders())
+					{
+						if (entry.IsFile && entry.Name.StartsWith(folder[0] + "/"))
+						{
+							string target = Path.Combine(folder[1], entry.Name.Substring(folder[0].Length + 1));
+							Directory.CreateDirectory(Path.GetDirectoryName(target));
+							using (Stream input = zip.GetInputStream(entry), output = File.Create(target))
+								input.CopyTo(output);
+						}
+					}
+				}
+			}
+		}
+
+		private static string[][] BackupFolders()
+		{
+			return new string[][] { new string[] { "SavedCards", new DirectoryInfo(msMelveRelDir).FullName }, new string[] { "batchdata", new DirectoryInfo(m_sBatchPath).FullName } };
 		}
 
 		/// <summary>

@@ -73,6 +73,9 @@ namespace CPTester
 			this.exportUsersToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.usageLogToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.exportUsageLogToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.saveCardToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.backupCardsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.restoreCardsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.richTextBoxBanner = new System.Windows.Forms.RichTextBox();
 			this.panelCard = new System.Windows.Forms.Panel();
 			this.pictureBoxCard = new System.Windows.Forms.PictureBox();
@@ -126,6 +129,9 @@ namespace CPTester
 			// fileToolStripMenuItem
 			// 
 			this.fileToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+			this.saveCardToolStripMenuItem,
+			this.backupCardsToolStripMenuItem,
+			this.restoreCardsToolStripMenuItem,
 			this.exitToolStripMenuItem});
 			this.fileToolStripMenuItem.Name = "fileToolStripMenuItem";
 			this.fileToolStripMenuItem.Size = new System.Drawing.Size(37, 20);
@@ -510,6 +516,24 @@ namespace CPTester
 			this.exportUsageLogToolStripMenuItem.Text = "E&xport Usage Log...";
 			this.exportUsageLogToolStripMenuItem.Click += new System.EventHandler(this.menuExportUsageLog_Click);
 			// 
+			// saveCardToolStripMenuItem
+			// 
+			this.saveCardToolStripMenuItem.Name = "saveCardToolStripMenuItem";
+			this.saveCardToolStripMenuItem.Text = "&Save Card to Database...";
+			this.saveCardToolStripMenuItem.Click += new System.EventHandler(this.saveCardToolStripMenuItem_Click);
+			// 
+			// backupCardsToolStripMenuItem
+			// 
+			this.backupCardsToolStripMenuItem.Name = "backupCardsToolStripMenuItem";
+			this.backupCardsToolStripMenuItem.Text = "&Backup Cards and Batches...";
+			this.backupCardsToolStripMenuItem.Click += new System.EventHandler(this.backupCardsToolStripMenuItem_Click);
+			// 
+			// restoreCardsToolStripMenuItem
+			// 
+			this.restoreCardsToolStripMenuItem.Name = "restoreCardsToolStripMenuItem";
+			this.restoreCardsToolStripMenuItem.Text = "&Restore Cards and Batches...";
+			this.restoreCardsToolStripMenuItem.Click += new System.EventHandler(this.restoreCardsToolStripMenuItem_Click);
+			// 
 			// richTextBoxBanner
 			// 
 			this.richTextBoxBanner.BackColor = System.Drawing.SystemColors.Window;
@@ -787,6 +811,9 @@ namespace CPTester
 		private System.Windows.Forms.ToolStripMenuItem exportUsersToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem usageLogToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem exportUsageLogToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem saveCardToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem backupCardsToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem restoreCardsToolStripMenuItem;
 		private System.Windows.Forms.RichTextBox richTextBoxBanner;
 		private System.Windows.Forms.Panel panelCard;
 		private System.Windows.Forms.PictureBox pictureBoxCard;
