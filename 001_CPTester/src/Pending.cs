@@ -20,17 +20,7 @@ namespace CPTester
 		public static CCardReader OpenCardReader(CCardReader.SupportedReaders type, string reason) => throw new NotImplementedException();
 		public static CCardReader OpenCardReader2(CCardReader.SupportedReaders type, string reason) => throw new NotImplementedException();
 
-		public void RecoverSaveDataXMLFile(string path) => throw new NotImplementedException();
-		public void EnsureTreeInitialised() => throw new NotImplementedException();
-		public void RunImportedXMLFile(string path) => throw new NotImplementedException();
-		public void UpdateProfileButtons(string oldPath, string newPath) => throw new NotImplementedException();
 		public void SetPromptIcon2(int icon) => throw new NotImplementedException();
-		public void AppHelp(Control owner, string page) => throw new NotImplementedException();
-		public void AddExportMenu(string menu, string script, string filter) => throw new NotImplementedException();
-		public void ShowExtraTab(string title, string filename, string bookmark) => throw new NotImplementedException();
-		public WebBrowser GetExtraBrowser() => throw new NotImplementedException();
-		public string GetButtonTabTitle() => throw new NotImplementedException();
-		public void SearchDisposed() => throw new NotImplementedException();
 	}
 
 	public abstract class CCardReader
@@ -115,16 +105,10 @@ namespace CPTester
 		public int GetCurrentUserLevel() => throw new NotImplementedException();
 		public string GetPermission(int grade) => throw new NotImplementedException();
 		public void SetPermision(int grade, string permissions) => throw new NotImplementedException();
+		public void LogOff() => throw new NotImplementedException();
 	}
 
 
-
-	public class MemoryTextBox
-	{
-		public MemoryTextBox(ComboBox box, string key, int maxEntries) => throw new NotImplementedException();
-		public void RememberCurrent() => throw new NotImplementedException();
-		public void SaveMemory() => throw new NotImplementedException();
-	}
 
 	public class VirtuaReader : Form
 	{

@@ -501,7 +501,8 @@ namespace CPTester
 			if (title == "atr")
 			{
 				xmlCache.Write("<atr");
-				mcContact = (!cpvMobile && !FormMain.currentReader.IsCapable("CONTACTLESS"));
+				// A replay may run with no reader at all
+				mcContact = (!cpvMobile && (FormMain.currentReader == null || !FormMain.currentReader.IsCapable("CONTACTLESS")));
 				if (mcContact)
 				{
 					xmlCache.Write(" interface=\"contact\"");
@@ -854,8 +855,11 @@ namespace CPTester
 		{
 			AddText((choice) ? "User Choice" : "User Data Entry");
 			AddText(" - " + prompt + "\n\t" + input + "\n");
-			xmlCache.Write("<command\" user=\"" + ((choice) ? "Choice" : "Data") + "\">\n<prompt>");
-			xmlCache.Write(prompt + "</prompt>\n<input>" + input + "</input>\n");
+			if (cacheOpen)
+			{
+				xmlCache.Write("<command user=\"" + ((choice) ? "Choice" : "Data") + "\">\n<prompt>");
+				xmlCache.Write(FormMain.ConvertStringForXML(prompt, false) + "</prompt>\n<input>" + FormMain.ConvertStringForXML(input, false) + "</input>\n</command>\n\n");
+			}
 		}
 
 		public int FindString(int begin, string substr, int findSwitches)
@@ -1448,7 +1452,8 @@ namespace CPTester
 			{
 				case "SPN":
 					eMCImageMode = MCImageMode.SPN;
-					mcContact = (!cpvMobile && !FormMain.currentReader.IsCapable("CONTACTLESS"));
+					// A replay may run with no reader at all
+				mcContact = (!cpvMobile && (FormMain.currentReader == null || !FormMain.currentReader.IsCapable("CONTACTLESS")));
 					if (mcContact)
 					{
 						contact.SPN.Clear();
@@ -1561,7 +1566,8 @@ namespace CPTester
 				default:
 					if (!importingImageFile)
 					{
-						mcContact = (!cpvMobile && !FormMain.currentReader.IsCapable("CONTACTLESS"));
+						// A replay may run with no reader at all
+				mcContact = (!cpvMobile && (FormMain.currentReader == null || !FormMain.currentReader.IsCapable("CONTACTLESS")));
 					}
 					if (mode.StartsWith("APP"))
 					{

@@ -17,11 +17,23 @@ namespace CPTester
 
 		private void InitializeComponent()
 		{
+			this.components = new System.ComponentModel.Container();
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FormMain));
 			this.menuStrip1 = new System.Windows.Forms.MenuStrip();
 			this.fileToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.exportToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.exportEngLogHtmlToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.exportEngLogTextToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.exportCardTestDataToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.exportDetailedResultsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.exportCertificateToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.exportTestReportToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.replayTestToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.recallResultsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.toolStripSeparatorExit = new System.Windows.Forms.ToolStripSeparator();
 			this.exitToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.editToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.findToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.toolsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.helpToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.richTextBoxBanner = new System.Windows.Forms.RichTextBox();
@@ -29,6 +41,13 @@ namespace CPTester
 			this.pictureBoxCard = new System.Windows.Forms.PictureBox();
 			this.labelBatchInfo = new System.Windows.Forms.Label();
 			this.progressBarTest = new System.Windows.Forms.ProgressBar();
+			this.tabControlShortcuts = new System.Windows.Forms.TabControl();
+			this.contextMenuShortcuts = new System.Windows.Forms.ContextMenuStrip(this.components);
+			this.assignShortcutToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.removeShortcutToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.moveShortcutUpToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.moveShortcutDownToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+			this.timerInactivity = new System.Windows.Forms.Timer(this.components);
 			this.tabControl1 = new System.Windows.Forms.TabControl();
 			this.tabPageCertificate = new System.Windows.Forms.TabPage();
 			this.webBrowserCertificate = new System.Windows.Forms.WebBrowser();
@@ -43,6 +62,7 @@ namespace CPTester
 			this.menuStrip1.SuspendLayout();
 			this.panelCard.SuspendLayout();
 			((System.ComponentModel.ISupportInitialize)(this.pictureBoxCard)).BeginInit();
+			this.contextMenuShortcuts.SuspendLayout();
 			this.tabControl1.SuspendLayout();
 			this.tabPageCertificate.SuspendLayout();
 			this.tabPageTree.SuspendLayout();
@@ -67,23 +87,111 @@ namespace CPTester
 			// fileToolStripMenuItem
 			// 
 			this.fileToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+			this.exportToolStripMenuItem,
+			this.replayTestToolStripMenuItem,
+			this.recallResultsToolStripMenuItem,
+			this.toolStripSeparatorExit,
 			this.exitToolStripMenuItem});
 			this.fileToolStripMenuItem.Name = "fileToolStripMenuItem";
 			this.fileToolStripMenuItem.Size = new System.Drawing.Size(37, 20);
 			this.fileToolStripMenuItem.Text = "&File";
 			// 
+			// exportToolStripMenuItem
+			// 
+			this.exportToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+			this.exportEngLogHtmlToolStripMenuItem,
+			this.exportEngLogTextToolStripMenuItem,
+			this.exportCardTestDataToolStripMenuItem,
+			this.exportDetailedResultsToolStripMenuItem,
+			this.exportCertificateToolStripMenuItem,
+			this.exportTestReportToolStripMenuItem});
+			this.exportToolStripMenuItem.Name = "exportToolStripMenuItem";
+			this.exportToolStripMenuItem.Size = new System.Drawing.Size(208, 22);
+			this.exportToolStripMenuItem.Text = "&Export";
+			// 
+			// exportEngLogHtmlToolStripMenuItem
+			// 
+			this.exportEngLogHtmlToolStripMenuItem.Name = "exportEngLogHtmlToolStripMenuItem";
+			this.exportEngLogHtmlToolStripMenuItem.Size = new System.Drawing.Size(230, 22);
+			this.exportEngLogHtmlToolStripMenuItem.Text = "Engineering Log (HTML)...";
+			this.exportEngLogHtmlToolStripMenuItem.Click += new System.EventHandler(this.exportEngLogHtmlToolStripMenuItem_Click);
+			// 
+			// exportEngLogTextToolStripMenuItem
+			// 
+			this.exportEngLogTextToolStripMenuItem.Name = "exportEngLogTextToolStripMenuItem";
+			this.exportEngLogTextToolStripMenuItem.Size = new System.Drawing.Size(230, 22);
+			this.exportEngLogTextToolStripMenuItem.Text = "Engineering Log (Text)...";
+			this.exportEngLogTextToolStripMenuItem.Click += new System.EventHandler(this.exportEngLogTextToolStripMenuItem_Click);
+			// 
+			// exportCardTestDataToolStripMenuItem
+			// 
+			this.exportCardTestDataToolStripMenuItem.Name = "exportCardTestDataToolStripMenuItem";
+			this.exportCardTestDataToolStripMenuItem.Size = new System.Drawing.Size(230, 22);
+			this.exportCardTestDataToolStripMenuItem.Text = "Card Test Data...";
+			this.exportCardTestDataToolStripMenuItem.Click += new System.EventHandler(this.exportCardTestDataToolStripMenuItem_Click);
+			// 
+			// exportDetailedResultsToolStripMenuItem
+			// 
+			this.exportDetailedResultsToolStripMenuItem.Name = "exportDetailedResultsToolStripMenuItem";
+			this.exportDetailedResultsToolStripMenuItem.Size = new System.Drawing.Size(230, 22);
+			this.exportDetailedResultsToolStripMenuItem.Text = "Detailed Results...";
+			this.exportDetailedResultsToolStripMenuItem.Click += new System.EventHandler(this.exportDetailedResultsToolStripMenuItem_Click);
+			// 
+			// exportCertificateToolStripMenuItem
+			// 
+			this.exportCertificateToolStripMenuItem.Name = "exportCertificateToolStripMenuItem";
+			this.exportCertificateToolStripMenuItem.Size = new System.Drawing.Size(230, 22);
+			this.exportCertificateToolStripMenuItem.Text = "Test Certificate...";
+			this.exportCertificateToolStripMenuItem.Click += new System.EventHandler(this.exportCertificateToolStripMenuItem_Click);
+			// 
+			// exportTestReportToolStripMenuItem
+			// 
+			this.exportTestReportToolStripMenuItem.Name = "exportTestReportToolStripMenuItem";
+			this.exportTestReportToolStripMenuItem.Size = new System.Drawing.Size(230, 22);
+			this.exportTestReportToolStripMenuItem.Text = "Test Report...";
+			this.exportTestReportToolStripMenuItem.Click += new System.EventHandler(this.exportTestReportToolStripMenuItem_Click);
+			// 
+			// replayTestToolStripMenuItem
+			// 
+			this.replayTestToolStripMenuItem.Name = "replayTestToolStripMenuItem";
+			this.replayTestToolStripMenuItem.Size = new System.Drawing.Size(208, 22);
+			this.replayTestToolStripMenuItem.Text = "&Replay Recorded Test...";
+			this.replayTestToolStripMenuItem.Click += new System.EventHandler(this.replayTestToolStripMenuItem_Click);
+			// 
+			// recallResultsToolStripMenuItem
+			// 
+			this.recallResultsToolStripMenuItem.Name = "recallResultsToolStripMenuItem";
+			this.recallResultsToolStripMenuItem.Size = new System.Drawing.Size(208, 22);
+			this.recallResultsToolStripMenuItem.Text = "Re&call Saved Results...";
+			this.recallResultsToolStripMenuItem.Click += new System.EventHandler(this.recallResultsToolStripMenuItem_Click);
+			// 
+			// toolStripSeparatorExit
+			// 
+			this.toolStripSeparatorExit.Name = "toolStripSeparatorExit";
+			this.toolStripSeparatorExit.Size = new System.Drawing.Size(205, 6);
+			// 
 			// exitToolStripMenuItem
 			// 
 			this.exitToolStripMenuItem.Name = "exitToolStripMenuItem";
-			this.exitToolStripMenuItem.Size = new System.Drawing.Size(92, 22);
+			this.exitToolStripMenuItem.Size = new System.Drawing.Size(208, 22);
 			this.exitToolStripMenuItem.Text = "E&xit";
 			this.exitToolStripMenuItem.Click += new System.EventHandler(this.exitToolStripMenuItem_Click);
 			// 
 			// editToolStripMenuItem
 			// 
+			this.editToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+			this.findToolStripMenuItem});
 			this.editToolStripMenuItem.Name = "editToolStripMenuItem";
 			this.editToolStripMenuItem.Size = new System.Drawing.Size(39, 20);
 			this.editToolStripMenuItem.Text = "&Edit";
+			// 
+			// findToolStripMenuItem
+			// 
+			this.findToolStripMenuItem.Name = "findToolStripMenuItem";
+			this.findToolStripMenuItem.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.F)));
+			this.findToolStripMenuItem.Size = new System.Drawing.Size(146, 22);
+			this.findToolStripMenuItem.Text = "&Find...";
+			this.findToolStripMenuItem.Click += new System.EventHandler(this.findToolStripMenuItem_Click);
 			// 
 			// toolsToolStripMenuItem
 			// 
@@ -117,6 +225,7 @@ namespace CPTester
 			this.panelCard.Controls.Add(this.pictureBoxCard);
 			this.panelCard.Controls.Add(this.labelBatchInfo);
 			this.panelCard.Controls.Add(this.progressBarTest);
+			this.panelCard.Controls.Add(this.tabControlShortcuts);
 			this.panelCard.Dock = System.Windows.Forms.DockStyle.Left;
 			this.panelCard.Location = new System.Drawing.Point(0, 80);
 			this.panelCard.Name = "panelCard";
@@ -146,6 +255,63 @@ namespace CPTester
 			this.progressBarTest.Size = new System.Drawing.Size(310, 20);
 			this.progressBarTest.TabIndex = 2;
 			this.progressBarTest.Visible = false;
+			// 
+			// tabControlShortcuts
+			// 
+			this.tabControlShortcuts.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+			| System.Windows.Forms.AnchorStyles.Left) 
+			| System.Windows.Forms.AnchorStyles.Right)));
+			this.tabControlShortcuts.ContextMenuStrip = this.contextMenuShortcuts;
+			this.tabControlShortcuts.Location = new System.Drawing.Point(5, 285);
+			this.tabControlShortcuts.Name = "tabControlShortcuts";
+			this.tabControlShortcuts.SelectedIndex = 0;
+			this.tabControlShortcuts.Size = new System.Drawing.Size(310, 310);
+			this.tabControlShortcuts.TabIndex = 3;
+			// 
+			// contextMenuShortcuts
+			// 
+			this.contextMenuShortcuts.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+			this.assignShortcutToolStripMenuItem,
+			this.removeShortcutToolStripMenuItem,
+			this.moveShortcutUpToolStripMenuItem,
+			this.moveShortcutDownToolStripMenuItem});
+			this.contextMenuShortcuts.Name = "contextMenuShortcuts";
+			this.contextMenuShortcuts.Size = new System.Drawing.Size(210, 92);
+			this.contextMenuShortcuts.Opening += new System.ComponentModel.CancelEventHandler(this.contextMenuShortcuts_Opening);
+			// 
+			// assignShortcutToolStripMenuItem
+			// 
+			this.assignShortcutToolStripMenuItem.Name = "assignShortcutToolStripMenuItem";
+			this.assignShortcutToolStripMenuItem.Size = new System.Drawing.Size(209, 22);
+			this.assignShortcutToolStripMenuItem.Text = "Assign Current Scenario";
+			this.assignShortcutToolStripMenuItem.Click += new System.EventHandler(this.assignShortcutToolStripMenuItem_Click);
+			// 
+			// removeShortcutToolStripMenuItem
+			// 
+			this.removeShortcutToolStripMenuItem.Name = "removeShortcutToolStripMenuItem";
+			this.removeShortcutToolStripMenuItem.Size = new System.Drawing.Size(209, 22);
+			this.removeShortcutToolStripMenuItem.Text = "Remove Button";
+			this.removeShortcutToolStripMenuItem.Click += new System.EventHandler(this.removeShortcutToolStripMenuItem_Click);
+			// 
+			// moveShortcutUpToolStripMenuItem
+			// 
+			this.moveShortcutUpToolStripMenuItem.Name = "moveShortcutUpToolStripMenuItem";
+			this.moveShortcutUpToolStripMenuItem.Size = new System.Drawing.Size(209, 22);
+			this.moveShortcutUpToolStripMenuItem.Text = "Move Up";
+			this.moveShortcutUpToolStripMenuItem.Click += new System.EventHandler(this.moveShortcutUpToolStripMenuItem_Click);
+			// 
+			// moveShortcutDownToolStripMenuItem
+			// 
+			this.moveShortcutDownToolStripMenuItem.Name = "moveShortcutDownToolStripMenuItem";
+			this.moveShortcutDownToolStripMenuItem.Size = new System.Drawing.Size(209, 22);
+			this.moveShortcutDownToolStripMenuItem.Text = "Move Down";
+			this.moveShortcutDownToolStripMenuItem.Click += new System.EventHandler(this.moveShortcutDownToolStripMenuItem_Click);
+			// 
+			// timerInactivity
+			// 
+			this.timerInactivity.Enabled = true;
+			this.timerInactivity.Interval = 10000;
+			this.timerInactivity.Tick += new System.EventHandler(this.timerInactivity_Tick);
 			// 
 			// tabControl1
 			// 
@@ -268,6 +434,7 @@ namespace CPTester
 			this.menuStrip1.PerformLayout();
 			this.panelCard.ResumeLayout(false);
 			((System.ComponentModel.ISupportInitialize)(this.pictureBoxCard)).EndInit();
+			this.contextMenuShortcuts.ResumeLayout(false);
 			this.tabControl1.ResumeLayout(false);
 			this.tabPageCertificate.ResumeLayout(false);
 			this.tabPageTree.ResumeLayout(false);
@@ -282,8 +449,19 @@ namespace CPTester
 
 		private System.Windows.Forms.MenuStrip menuStrip1;
 		private System.Windows.Forms.ToolStripMenuItem fileToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem exportToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem exportEngLogHtmlToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem exportEngLogTextToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem exportCardTestDataToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem exportDetailedResultsToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem exportCertificateToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem exportTestReportToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem replayTestToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem recallResultsToolStripMenuItem;
+		private System.Windows.Forms.ToolStripSeparator toolStripSeparatorExit;
 		private System.Windows.Forms.ToolStripMenuItem exitToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem editToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem findToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem toolsToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem helpToolStripMenuItem;
 		private System.Windows.Forms.RichTextBox richTextBoxBanner;
@@ -291,6 +469,13 @@ namespace CPTester
 		private System.Windows.Forms.PictureBox pictureBoxCard;
 		public System.Windows.Forms.Label labelBatchInfo;
 		private System.Windows.Forms.ProgressBar progressBarTest;
+		public System.Windows.Forms.TabControl tabControlShortcuts;
+		private System.Windows.Forms.ContextMenuStrip contextMenuShortcuts;
+		private System.Windows.Forms.ToolStripMenuItem assignShortcutToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem removeShortcutToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem moveShortcutUpToolStripMenuItem;
+		private System.Windows.Forms.ToolStripMenuItem moveShortcutDownToolStripMenuItem;
+		private System.Windows.Forms.Timer timerInactivity;
 		public System.Windows.Forms.TabControl tabControl1;
 		private System.Windows.Forms.TabPage tabPageCertificate;
 		private System.Windows.Forms.WebBrowser webBrowserCertificate;

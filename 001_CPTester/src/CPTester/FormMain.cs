@@ -206,6 +206,7 @@ namespace CPTester
 			summary = new SummaryScreen(webBrowserCertificate, pictureBoxCard, richTextBoxBanner);
 			engineeringLog = new EngLog(webBrowserLog);
 			tcl = new TclInterpreter(this);
+			LoadShortcutButtons();
 
 			SpecList = new Dictionary<int, string>();
 			string specIndex = Path.Combine(m_sSpecPath, "SpecIndexNew.txt");

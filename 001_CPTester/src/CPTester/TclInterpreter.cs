@@ -711,7 +711,8 @@ namespace CPTester
                     if (commandReader.ReadToFollowing("response"))
                         strResponse = commandReader.ReadElementString("response");
 
-                    if (commandReader.ReadToFollowing("status"))
+                    // Reading the response leaves the reader on the status when nothing is between them
+                    if (commandReader.Name == "status" || commandReader.ReadToFollowing("status"))
                         strResponse += commandReader.ReadElementString("status");
                     else
                         strResponse += "6A82";	// informal way of saying command not understood!
@@ -723,6 +724,17 @@ namespace CPTester
             response = Hex2Binary(strResponse, 0, "00");
             FormMain.engineeringLog.CardReceive(response);
             return response;
+        }
+
+        /// <summary>
+        /// Reads the user's answer to the next prompt from the simulation data (empty when there
+        /// is none) and records the prompt as the test did.
+        /// </summary>
+        private static string GetSimUserInput(string prompt, bool choice)
+        {
+            string input = xmlReader.ReadToFollowing("input") ? xmlReader.ReadElementContentAsString() : string.Empty;
+            FormMain.engineeringLog.UserInput(prompt, choice, input);
+            return input;
         }
         #endregion Simulation
 
@@ -2307,10 +2319,7 @@ namespace CPTester
 			
             if (simMode)
             {
-                if (nextUserInput < userInputList.Count)
-                    tcl.SetTclResult((string)userInputList[nextUserInput++]);
-                else
-                    tcl.SetTclResult(string.Empty);
+                tcl.SetTclResult(GetSimUserInput(tcl.GetParam(objv[1]), false));
                 return 0;
             }
             
@@ -2411,6 +2420,7 @@ namespace CPTester
                 tcl.SetTclResult(string.Empty);
                 userInputList.Add(string.Empty);
             }
+            FormMain.engineeringLog.UserInput(msg.Text, false, (string)userInputList[userInputList.Count - 1]);
 
 		    FormMain.m_bRefresh=true;
 			return 0;
@@ -2425,10 +2435,7 @@ namespace CPTester
 			
             if (simMode)
             {
-                if (nextUserChoice < userChoiceList.Count)
-                    tcl.SetTclResult((string)userChoiceList[nextUserChoice++]);
-                else
-                    tcl.SetTclResult(string.Empty);
+                tcl.SetTclResult(GetSimUserInput(tcl.GetParam(objv[1]), true));
                 return 0;
             }
 
@@ -2519,6 +2526,7 @@ namespace CPTester
                 tcl.SetTclResult("-1");
                 userChoiceList.Add("-1");
             }
+            FormMain.engineeringLog.UserInput(msg.Text, true, (string)userChoiceList[userChoiceList.Count - 1]);
 
 		    FormMain.m_bRefresh=true;
 			return 0;
