@@ -1452,8 +1452,7 @@ namespace CPTester
 			{
 				case "SPN":
 					eMCImageMode = MCImageMode.SPN;
-					// A replay may run with no reader at all
-				mcContact = (!cpvMobile && (FormMain.currentReader == null || !FormMain.currentReader.IsCapable("CONTACTLESS")));
+					mcContact = (!cpvMobile && !FormMain.currentReader.IsCapable("CONTACTLESS"));
 					if (mcContact)
 					{
 						contact.SPN.Clear();
@@ -1566,8 +1565,7 @@ namespace CPTester
 				default:
 					if (!importingImageFile)
 					{
-						// A replay may run with no reader at all
-				mcContact = (!cpvMobile && (FormMain.currentReader == null || !FormMain.currentReader.IsCapable("CONTACTLESS")));
+						mcContact = (!cpvMobile && !FormMain.currentReader.IsCapable("CONTACTLESS"));
 					}
 					if (mode.StartsWith("APP"))
 					{
