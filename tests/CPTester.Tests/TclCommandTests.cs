@@ -446,8 +446,9 @@ namespace CPTester.Tests
 			Tcl("prompt 4");
 			Assert.Equal(new Size(5, 1), program.form.pictureBoxReader1.Image.Size);
 
-			// A replay answers with the answers given, in order, and shows nothing
-			FormMain.tcl.StartSimulation("<cardtest><chip><atr><cold>3B00</cold></atr></chip></cardtest>");
+			// A replay answers with the recording's answers, in order, and shows nothing
+			string inputs = string.Concat(new[] { "4321", "", "", "2", "-1" }.Select(i => "<command user=\"Data\"><prompt>p</prompt><input>" + i + "</input></command>\n"));
+			FormMain.tcl.StartSimulation("<cardtest><chip><atr><cold>3B00</cold></atr>\n" + inputs + "</chip></cardtest>");
 			try
 			{
 				Assert.Equal("4321||||2|-1|", Tcl("return \"[userinput a]|[userinput b]|[userinput c]|[progress 90]|[userchoice d {x y}]|[userchoice e {x y}]|[userchoice f {x y}]\""));

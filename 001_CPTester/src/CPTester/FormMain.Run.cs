@@ -57,7 +57,19 @@ namespace CPTester
 		void TestCard()
 		{
 			buttonGo.Visible = false;
-			RunScenario(new ProfileDefinition(currentProfile));
+			ProfileDefinition profile = new ProfileDefinition(currentProfile);
+			// An AutoSelect scenario picks, from the card, the scenario that is run on it.
+			if (profile.mode == ProfileDefinition.SequenceMode.AutoSelect)
+			{
+				string chosen = AutoSelectScenario(profile);
+				if (chosen.Length == 0)
+				{
+					return;
+				}
+				profile = new ProfileDefinition(chosen);
+			}
+			RunScenario(profile);
+			AfterTestSave();
 			webBrowserReport.Navigate(m_sHtmlPath + "\\testreport.htm");
 			bool failed = summary.Decision != SummaryScreen.TestDecisionState.PASS;
 			string pan = TclInterpreter.GetReportDataItem("PAN");
