@@ -14,13 +14,10 @@ namespace CPTester
 	/// </summary>
 	public partial class FormMain
 	{
-		/// <summary>
-		/// The grade's permission string holds '1' at the index of each allowed Permissions.Perms.
-		/// </summary>
+		// The current user's grade allows it (UserLogin.Allowed).
 		private static bool ProfilePermission(Permissions.Perms perm)
 		{
-			string perms = userlogin.GetPermission(userlogin.GetCurrentUserLevel());
-			return perms.Length > (int)perm && perms[(int)perm] == '1';
+			return userlogin.Allowed(perm);
 		}
 
 		private void loadScenarioToolStripMenuItem_Click(object sender, EventArgs e)
