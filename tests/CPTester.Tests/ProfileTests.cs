@@ -6,7 +6,6 @@ using System.Data.Odbc;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Serialization;
 using System.Windows.Forms;
 using System.Xml;
 using Xunit;
@@ -16,30 +15,26 @@ namespace CPTester.Tests
 	[Collection("Program")]
 	public class ProfileTests : IDisposable
 	{
-		// ProfileLoader needs the user's grade (UserLogin, issue 10) and its tree images (the
-		// forms' resources, issue 4); until both are in, its tests are left out.
-		const string NeedsUserLogin = "needs UserLogin (issue 10) and ProfileLoader's image resources (issue 4)";
 		readonly Dictionary<FieldInfo, object> saved = new Dictionary<FieldInfo, object>();
 		readonly string dir, root;
 		// The history database outlives the test, so each test's scenarios get a folder of their own.
 		readonly string demo = "Demo" + Guid.NewGuid().ToString("N");
 		readonly FormMain main;
+		readonly string cwd = Directory.GetCurrentDirectory();
 
-		// A scenario root and a scripts folder of the test's own: a terminal script whose editor
-		// layout has a Decimal and a Check item and a note page, and its clear script.
+		// The program started behind the licence check on a copy of its data, with a scenario root
+		// of the test's own and in its scripts a terminal script whose editor layout has a Decimal
+		// and a Check item and a note page, and its clear script.
 		public ProfileTests()
 		{
 			foreach (FieldInfo f in typeof(FormMain).GetFields(BindingFlags.Static | BindingFlags.Public).Where(f => !f.IsLiteral && !f.IsInitOnly))
 				saved[f] = f.GetValue(null);
-			dir = ToolRunner.TempFolder();
+			dir = FormMainTests.CopyAppFolder();
 			root = dir + "\\LocalProfiles";
-			foreach (string sub in new[] { "LocalProfiles\\Profiles\\" + demo, "LocalProfiles\\Terminals", "LocalProfiles\\Analysers", "scripts", "Log" })
-				Directory.CreateDirectory(dir + "\\" + sub);
+			foreach (string sub in new[] { "Profiles\\" + demo, "Terminals", "Analysers" })
+				Directory.CreateDirectory(root + "\\" + sub);
 			File.WriteAllText(dir + "/genset.xml", "<CPTSettings><DEFAULT_PROFILE_SETTINGS><defaultprofiledirectory>" + root
 				+ "</defaultprofiledirectory></DEFAULT_PROFILE_SETTINGS></CPTSettings>");
-			string shipped = AppDomain.CurrentDomain.BaseDirectory;
-			foreach (string file in new[] { "entags.txt", "engenmsg.txt", "v2ImportProfile.tcl" })
-				File.Copy(Path.Combine(shipped, "scripts", file), Path.Combine(dir, "scripts", file));
 			File.WriteAllText(dir + "/scripts/tst.tcl", "#<TERMINAL>Test</TERMINAL>\n#<EDIT>tst.xml</EDIT>\nset ran \"[lindex $amount 1] [lindex $cda 1]\"\n");
 			File.WriteAllText(dir + "/scripts/cleartst.tcl", "set amount [list D \"100\"]\nset cda \"C 0\"\n");
 			File.WriteAllText(dir + "/scripts/tst.xml", "<editor>\n<header><name>Test</name><zap>amount cda</zap></header>\n<page><title>Amounts</title>\n"
@@ -47,26 +42,18 @@ namespace CPTester.Tests
 				+ "<item><legend>Tcl:DOCDA</legend><tclVar>cda</tclVar><type>Check</type></item>\n</page>\n"
 				+ "<page type=\"note\"><title>Notes</title></page>\n</editor>");
 
-			FormMain.m_sAppPath = dir;
-			FormMain.m_sTclPath = dir + "\\scripts";
-			FormMain.m_sLogPath = dir + "\\Log\\";
-			FormMain.m_sDefaultValuesPath = Path.Combine(shipped, "defaultvalues.txt");
-			FormMain.mGenSetAccess = new CGeneralSettingsAccess(dir + "/genset.xml");
-			FormMain.lang = new Language();
-			// The main window's state without its start: the fields the scenario entries use.
-			main = (FormMain)FormatterServices.GetUninitializedObject(typeof(FormMain));
-			GC.SuppressFinalize(main);
-			main.treeViewDetailedResults = new TreeView();
-			main.importedProfileFolder = "Imported Scenarios";
-			FormMain.currentInstance = FormMain.mainForm = main;
-			FormMain.tcl = new TclInterpreter(main);
+			main = new FormMain(dir);
+			main.StartMainWindow();
+			FormMain.m_sDefaultValuesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "defaultvalues.txt");
 			FormMain.peventLog = new ProfileEventLog(0);
 		}
 
 		public void Dispose()
 		{
+			main.Dispose();
 			foreach (var f in saved)
 				f.Key.SetValue(null, f.Value);
+			Directory.SetCurrentDirectory(cwd);
 			Directory.Delete(dir, true);
 		}
 
@@ -120,12 +107,12 @@ namespace CPTester.Tests
 			return nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodes(n.Nodes)));
 		}
 
-		// The current user's grade permission string (UserLogin, issue 10): every right, then
-		// optionally P and an access code.
+		// The user logged on and the grade's permission string: every right, then optionally P and
+		// an access code.
 		static void SetUserPermissions(string suffix)
 		{
-			FormMain.userlogin = (UserLogin)FormatterServices.GetUninitializedObject(typeof(UserLogin));
-			FormMain.userlogin.SetPermision(FormMain.userlogin.GetCurrentUserLevel(), new string('1', (int)Permissions.Perms.MAX_PERMISSIONS) + suffix);
+			UserLogin login = UserTests.Login();
+			login.SetPermision(login.GetCurrentUserLevel(), new string('1', (int)Permissions.Perms.MAX_PERMISSIONS) + suffix);
 		}
 
 		// A stage made in the stage editor, saved, then run: its criteria set the values the
@@ -242,7 +229,7 @@ namespace CPTester.Tests
 
 		// The main window's load entry: the scenario picked in ProfileLoader becomes current and
 		// its history records the choice.
-		[Fact(Skip = NeedsUserLogin)]
+		[Fact]
 		public void LoadScenarioMakesItCurrent()
 		{
 			SetUserPermissions("");
@@ -259,7 +246,7 @@ namespace CPTester.Tests
 			Assert.NotEmpty(FormMain.peventLog.GetLogForProfile(demo + "\\S"));
 		}
 
-		[Fact(Skip = NeedsUserLogin)]
+		[Fact]
 		public void ProfileLoaderMakesCopiesRenamesAndDeletes()
 		{
 			SetUserPermissions("");
@@ -288,7 +275,7 @@ namespace CPTester.Tests
 			Assert.False(Directory.Exists(folder + "\\Empty"));
 		}
 
-		[Fact(Skip = NeedsUserLogin)]
+		[Fact]
 		public void ProfileLoaderMovesStageFolderAndItsReferences()
 		{
 			SetUserPermissions("");
@@ -305,7 +292,7 @@ namespace CPTester.Tests
 		}
 
 		// A folder's access code shows in the tree; a grade ending P<code> sees only that folder.
-		[Fact(Skip = NeedsUserLogin)]
+		[Fact]
 		public void ProfileLoaderAccessCodeConfinesGrade()
 		{
 			SetUserPermissions("");

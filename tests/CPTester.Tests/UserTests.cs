@@ -61,8 +61,9 @@ namespace CPTester.Tests
 			File.WriteAllText(Path.Combine(dir, "genset.xml"), "<CPTSettings><GENERAL><Language>entext.txt</Language>" + general + "</GENERAL>" + sections + "</CPTSettings>");
 		}
 
-		// a fresh UserLogin (it reads the rules once) with Alice, System Manager, logged on
-		UserLogin Login()
+		// a fresh UserLogin (it reads the rules once) with Alice, System Manager, logged on; the
+		// users file goes in FormMain.m_sAppPath, the log on in FormMain.eventLog
+		internal static UserLogin Login()
 		{
 			UserLogin login = FormMain.userlogin = new UserLogin();
 			if (login.NoUsers())
