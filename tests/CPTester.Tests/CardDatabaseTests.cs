@@ -1,61 +1,46 @@
 // Tests of the card database (XML and SQL stores, group control, store switch, purge, encrypted
 // index) and of batches (create, run, close, certificate, resume, retest rules). The SQL store is
-// the shipped SavedCards\DBaseInfo.xml on the PostgreSQL database that .ci/setup starts. Tests
-// whose path runs through members still declared bare (FormMain's XML text helpers, UserLogin)
-// report themselves skipped until those members are written.
+// the shipped SavedCards\DBaseInfo.xml on the PostgreSQL database that .ci/setup starts.
 using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization;
 using System.Windows.Forms;
 using Xunit;
 
 namespace CPTester.Tests
 {
 	[Collection("Program")]
-	public class CardDatabaseTests
+	public class CardDatabaseTests : IDisposable
 	{
 		static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
+		readonly string cwd = Directory.GetCurrentDirectory();
+		readonly UserLogin userlogin = FormMain.userlogin;
+		FormMain main;
 
-		// A data folder with SavedCards (the shipped DBaseInfo.xml), Log, html and batchdata, and
-		// the FormMain state the card database and batches read.
-		static FormMain NewApp(string general)
+		// The program started behind the licence check on a copy of its data with SavedCards (the
+		// shipped DBaseInfo.xml) and batchdata, saved cards and their index not encrypted.
+		FormMain NewApp(string general)
 		{
-			string app = ToolRunner.TempFolder();
-			foreach (string d in new[] { "SavedCards", "Log", "html", "batchdata" })
-				Directory.CreateDirectory(Path.Combine(app, d));
+			string app = FormMainTests.CopyAppFolder();
+			Directory.CreateDirectory(app + "/SavedCards");
+			Directory.CreateDirectory(app + "/batchdata");
 			File.Copy(Path.Combine(Bin, "SavedCards/DBaseInfo.xml"), app + "/SavedCards/DBaseInfo.xml");
-			File.Copy(Path.Combine(Bin, "html/batchtemp.htm"), app + "/html/batchtemp.htm");
 			File.Copy(Path.Combine(Bin, "batchdata/batches.xml"), app + "/batchdata/batches.xml");
-			File.WriteAllText(app + "/genset.xml", "<CPTSettings><GENERAL>" + general + "</GENERAL><DEFAULT_PROFILE_SETTINGS>" +
+			File.WriteAllText(app + "/genset.xml", "<CPTSettings><GENERAL><Tabstops>7</Tabstops>" + general + "</GENERAL><DEFAULT_PROFILE_SETTINGS>" +
 				"<defaultprofiledirectory>**APP**LocalProfiles</defaultprofiledirectory></DEFAULT_PROFILE_SETTINGS></CPTSettings>");
-			FormMain.m_sAppPath = app;
-			FormMain.msMelveRelDir = app + "\\SavedCards";
-			FormMain.m_sLogPath = app + "\\Log";
-			FormMain.m_sHtmlPath = app + "\\html";
-			FormMain.m_sBatchPath = app + "\\batchdata";
-			FormMain.msLastCardFile = app + "\\Log\\lastcard.xml";
-			FormMain.mGenSetAccess = new CGeneralSettingsAccess(app + "\\genset.xml");
-			FormMain.lang = new Language();
-			FormMain.encryptCardIndex = FormMain.encryptSavedCards = false;
-			FormMain main = (FormMain)FormatterServices.GetUninitializedObject(typeof(FormMain));
-			main.encKeyA = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 };
-			main.encKeyB = new byte[] { 9, 10, 11, 12, 13, 14, 15, 16 };
-			main.labelBatchInfo = new Label();
-			main.currentRemoteUnit = new RemoteDataView(main, null);
-			FormMain.currentInstance = FormMain.mainForm = main;
+			main = new FormMain(app);
+			main.StartMainWindow();
 			return main;
 		}
 
-		// True when the call still reaches a bare declaration (or cannot run on this stand-in).
-		static bool Bare(Action a)
+		public void Dispose()
 		{
-			try { a(); return false; }
-			catch (Exception) { return true; }
+			main.Dispose();
+			FormMain.userlogin = userlogin;
+			Directory.SetCurrentDirectory(cwd);
+			Directory.Delete(FormMain.m_sAppPath, true);
 		}
-
-		static bool XmlTextBare() => Bare(() => FormMain.UnConvertStringForXML(FormMain.ConvertStringForXML("a'b", false)));
 
 		static CSqlCardDatabase OpenSql()
 		{
@@ -129,10 +114,9 @@ namespace CPTester.Tests
 			return rows;
 		}
 
-		[SkippableFact]
+		[Fact]
 		public void XmlStoreSavesRecallsMovesAndDeletesCards()
 		{
-			Skip.If(XmlTextBare(), "FormMain.ConvertStringForXML is still bare");
 			NewApp("");
 			CardStoreJob(() => new CXmlCardDatabase(FormMain.msMelveRelDir));
 		}
@@ -145,10 +129,9 @@ namespace CPTester.Tests
 			CardStoreJob(() => new CSqlCardDatabase(FormMain.msMelveRelDir));
 		}
 
-		[SkippableFact]
+		[Fact]
 		public void StoreSwitchMovesTheCardsBothWays()
 		{
-			Skip.If(XmlTextBare(), "FormMain.ConvertStringForXML is still bare");
 			NewApp("");
 			CXmlCardDatabase xml = new CXmlCardDatabase(FormMain.msMelveRelDir);
 			xml.AddGroup("General");
@@ -259,14 +242,11 @@ namespace CPTester.Tests
 			FormMain.encryptCardIndex = false;
 		}
 
-		[SkippableFact]
+		[Fact]
 		public void BatchIsCreatedRunClosedExportedAndResumed()
 		{
-			Skip.If(XmlTextBare(), "FormMain.ConvertStringForXML is still bare");
 			FormMain main = NewApp("");
-			FormMain.userlogin = FormMain.userlogin ?? (UserLogin)FormatterServices.GetUninitializedObject(typeof(UserLogin));
-			Skip.If(Bare(() => FormMain.userlogin.GetCurrentUser()), "UserLogin is still bare");
-			main.webBrowserReport = new WebBrowser();
+			UserTests.Login();
 			string app = FormMain.m_sAppPath;
 			Directory.CreateDirectory(app + "/LocalProfiles/Profiles");
 			Directory.CreateDirectory(app + "/LocalProfiles/Terminals");
@@ -293,7 +273,6 @@ namespace CPTester.Tests
 			main.currentBatch = batch;
 			batch.active = true;
 			File.WriteAllText(FormMain.m_sLogPath + "\\lastcard.xml", "<cardtest><SIGNATURE></SIGNATURE></cardtest>");
-			FormMain.engineeringLog = (EngLog)FormatterServices.GetUninitializedObject(typeof(EngLog));
 			main.RegisterBatchResult("4111", true);
 			Assert.True(main.BatchAllowsCard("4111"));
 			main.RegisterBatchResult("4111", false);
@@ -315,6 +294,7 @@ namespace CPTester.Tests
 			Assert.Contains("<td>Cards</td><td>2</td>", cert);
 			Assert.Contains("<td>Failed cards</td><td>0</td>", cert);
 			Assert.Contains("<td>1</td><td><a href=\"card:card0001.xml\">4111</a>", cert);
+			Assert.Equal(3, cert.Split(new[] { "<td>Alice</td>" }, StringSplitOptions.None).Length - 1);
 			Assert.Equal(1, cert.Split(new[] { ">Fail</font>" }, StringSplitOptions.None).Length - 1);
 			Assert.Equal(2, cert.Split(new[] { ">Pass</font>" }, StringSplitOptions.None).Length - 1);
 
