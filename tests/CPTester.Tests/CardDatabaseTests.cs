@@ -19,14 +19,12 @@ namespace CPTester.Tests
 		FormMain main;
 
 		// The program started behind the licence check on a copy of its data with SavedCards (the
-		// shipped DBaseInfo.xml) and batchdata, saved cards and their index not encrypted.
+		// shipped DBaseInfo.xml), saved cards and their index not encrypted.
 		FormMain NewApp(string general)
 		{
 			string app = FormMainTests.CopyAppFolder();
 			Directory.CreateDirectory(app + "/SavedCards");
-			Directory.CreateDirectory(app + "/batchdata");
 			File.Copy(Path.Combine(Bin, "SavedCards/DBaseInfo.xml"), app + "/SavedCards/DBaseInfo.xml");
-			File.Copy(Path.Combine(Bin, "batchdata/batches.xml"), app + "/batchdata/batches.xml");
 			File.WriteAllText(app + "/genset.xml", "<CPTSettings><GENERAL><Tabstops>7</Tabstops>" + general + "</GENERAL><DEFAULT_PROFILE_SETTINGS>" +
 				"<defaultprofiledirectory>**APP**LocalProfiles</defaultprofiledirectory></DEFAULT_PROFILE_SETTINGS></CPTSettings>");
 			main = new FormMain(app);

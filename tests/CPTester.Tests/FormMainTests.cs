@@ -18,7 +18,7 @@ namespace CPTester.Tests
 		internal static string CopyAppFolder()
 		{
 			string app = ToolRunner.TempFolder();
-			foreach (string item in new[] { "genset.xml", "entext.txt", "html", "Liveries", "Log", "scripts", "specs" })
+			foreach (string item in new[] { "genset.xml", "entext.txt", "html", "Liveries", "Log", "scripts", "specs", "LocalProfiles", "batchdata" })
 				Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, item), Path.Combine(app, item));
 			return app;
 		}

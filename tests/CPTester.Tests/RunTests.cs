@@ -3,7 +3,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization;
 using System.Windows.Forms;
 using System.Xml;
 using Xunit;
@@ -11,65 +10,52 @@ using Xunit;
 namespace CPTester.Tests
 {
 	[Collection("Program")]
-	public class RunTests
+	public class RunTests : IDisposable
 	{
 		const string Pan = "4761739001010010";
 		// The records of the shipped test card: Track 2 Equivalent Data, PAN and expiry date
 		const string Track2 = "<prim><tag>57</tag><value>" + Pan + "D49121010000000000000F</value></prim>";
 		const string Records = Track2 + "<prim><tag>5A</tag><value>" + Pan + "</value></prim><prim><tag>5F24</tag><value>491231</value></prim>";
+		readonly string cwd = Directory.GetCurrentDirectory();
+		readonly uint licence = Permissions.authorisations;
+		readonly UserLogin userlogin = FormMain.userlogin;
+		FormMain started;
 
-		// The program as its start-up leaves it, behind the licence check: the shipped data files
-		// in a folder of their own, the settings, the language, the engineering log, the
-		// certificate and the Tcl interpreter, on a main form whose start-up is not run.
-		static FormMain Start(string genset = "")
+		// The start behind the licence check on a copy of the shipped data, Alice logged on; with
+		// the simulator, the contact simulator the reader setup saved opens (CE_CARD_SIM).
+		FormMain Start(bool simulator = false)
 		{
-			string app = ToolRunner.TempFolder();
-			foreach (string dir in new[] { "scripts", "html", "Liveries", "LocalProfiles" })
-			{
-				foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, dir), "*", SearchOption.AllDirectories))
-				{
-					string copy = app + file.Substring(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/').Length);
-					Directory.CreateDirectory(Path.GetDirectoryName(copy));
-					File.Copy(file, copy);
-				}
-			}
-			Directory.CreateDirectory(app + "/Log");
-			File.WriteAllText(app + "/genset.xml", "<CPTSettings><Installation><Location>Test Lab</Location></Installation>"
-				+ "<DEFAULT_PROFILE_SETTINGS><defaultprofiledirectory>**APP**LocalProfiles</defaultprofiledirectory></DEFAULT_PROFILE_SETTINGS>"
-				+ genset + "</CPTSettings>");
-			FormMain.m_sAppPath = app;
-			FormMain.m_sHtmlPath = app + "/html";
-			FormMain.m_sTclPath = app + "/scripts";
-			FormMain.m_sLogPath = app + "/Log";
-			FormMain.m_sLiveriesPath = app + "/Liveries";
-			FormMain.mGenSetAccess = new CGeneralSettingsAccess(app + "/genset.xml");
-			FormMain.productName = "CPT";
-			FormMain.swVersion = "3.53.1";
-			FormMain.lang = new Language();
-			FormMain.defaultEmbossing = new[] { "", "", "", "", "" };
-			FormMain.keepLivery = false;
+			string app = FormMainTests.CopyAppFolder();
+			if (simulator)
+				File.WriteAllText(app + "/readercollection.xml", "<CardReaders><Reader index=\"1\" Selected=\"1\">1</Reader></CardReaders>");
+			started = new FormMain(app);
+			if (simulator)
+				Permissions.authorisations |= (uint)cpvAuths.CardSim;
+			started.StartReaders();
+			started.StartMainWindow();
+			UserTests.Login();
+			return started;
+		}
+
+		public void Dispose()
+		{
+			Permissions.authorisations = licence;
+			FormMain.userlogin = userlogin;
+			Directory.SetCurrentDirectory(cwd);
+			FormMain.cardReader.Clear();
+			FormMain.selectedReaders = new[] { -1, -1, -1, -1 };
+			FormMain.readerSets = new CardReaderSet[2];
 			FormMain.currentReader = null;
-
-			FormMain form = (FormMain)FormatterServices.GetUninitializedObject(typeof(FormMain));
-			GC.SuppressFinalize(form);
-			FormMain.currentInstance = FormMain.mainForm = form;
-			form.treeViewDetailedResults = new TreeView();
-			form.pictureBoxReader1 = new PictureBox();
-			form.pictureBoxReader2 = new PictureBox();
-			form.encKeyA = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 };
-			form.encKeyB = new byte[] { 8, 7, 6, 5, 4, 3, 2, 1 };
-			form.currentProfile = app + "\\LocalProfiles\\Profiles\\Payment.xrm";
-			form.scriptVersions = new ScriptVersions();
-
-			TabControl tabs = new TabControl();
-			TabPage page = new TabPage();
-			WebBrowser certificate = new WebBrowser();
-			tabs.TabPages.Add(page);
-			page.Controls.Add(certificate);
-			FormMain.summary = new SummaryScreen(certificate, new PictureBox(), new RichTextBox());
-			FormMain.engineeringLog = new EngLog(new WebBrowser());
-			FormMain.tcl = new TclInterpreter(form);
-			return form;
+			FormMain.initComplete = false;
+			foreach (Form open in Application.OpenForms.Cast<Form>().ToList())
+			{
+				open.Dispose();
+			}
+			if (started != null)
+			{
+				started.Dispose();
+				Directory.Delete(FormMain.m_sAppPath, true);
+			}
 		}
 
 		[Fact]
@@ -148,8 +134,8 @@ namespace CPTester.Tests
 			string report = FormMain.m_sHtmlPath + "\\testreport.htm";
 			TclInterpreter.BuildReport(FormMain.tcl, report, 0, "tester");
 			string html = File.ReadAllText(report);
-			Assert.Contains("<h1>CPT - Test Report</h1>", html);
-			Assert.Contains("Serial 0/0, Test Lab - version 3.53.1, scripts EMV 4.3.1 - user tester - ", html);
+			Assert.Contains("<h1>" + FormMain.productName + " - Test Report</h1>", html);
+			Assert.Contains("Serial 0/0, Test Lab - version " + FormMain.swVersion + ", scripts EMV 4.3.1 - user tester - ", html);
 			Assert.Contains("Scenario Payment - card 476173******0010", html);
 			Assert.Contains("Stages: S1<br>S2</p>", html);
 			Assert.Contains("Applications: A0000000031010</p>", html);
@@ -211,21 +197,6 @@ namespace CPTester.Tests
 			return nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodes(n.Nodes))).ToArray();
 		}
 
-		// The run writes the operator's name
-		static bool NoUserLogin()
-		{
-			FormMain.userlogin = FormMain.userlogin ?? (UserLogin)FormatterServices.GetUninitializedObject(typeof(UserLogin));
-			try
-			{
-				FormMain.userlogin.GetCurrentUser();
-				return false;
-			}
-			catch (Exception)
-			{
-				return true;
-			}
-		}
-
 		// The window's card loop, until it reaches the state
 		static void WaitFor(FormMain form, FormMain.SystemState state)
 		{
@@ -237,47 +208,12 @@ namespace CPTester.Tests
 			Assert.Equal(state, form.GetCurrentState());
 		}
 
-		// The start behind the licence check, on a copy of the shipped data with the contact
-		// simulator saved by the reader setup; the window is shown and its card loop runs
-		static void Launch(Action<FormMain, CSimReader> use)
+		// The window shown and its card loop running on the simulator
+		void Launch(Action<FormMain, CSimReader> use)
 		{
-			string app = ToolRunner.TempFolder();
-			string bin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/');
-			foreach (string file in Directory.GetFiles(bin, "*", SearchOption.AllDirectories))
-			{
-				string name = file.Substring(bin.Length + 1);
-				if (new[] { "scripts/", "html/", "Liveries/", "LocalProfiles/", "Log/", "batchdata/", "entext.txt", "genset.xml" }.Any(name.StartsWith))
-				{
-					Directory.CreateDirectory(Path.GetDirectoryName(app + "/" + name));
-					File.Copy(file, app + "/" + name);
-				}
-			}
-			File.WriteAllText(app + "/readercollection.xml", "<CardReaders><Reader index=\"1\" Selected=\"1\">1</Reader></CardReaders>");
-			string cwd = Directory.GetCurrentDirectory();
-			uint licence = Permissions.authorisations;
-			FormMain form = new FormMain(app);
-			try
-			{
-				Permissions.authorisations |= (uint)cpvAuths.CardSim;
-				form.StartReaders();
-				form.StartMainWindow();
-				form.Show();
-				use(form, (CSimReader)FormMain.cardReader[0]);
-			}
-			finally
-			{
-				Permissions.authorisations = licence;
-				Directory.SetCurrentDirectory(cwd);
-				FormMain.cardReader.Clear();
-				FormMain.selectedReaders = new[] { -1, -1, -1, -1 };
-				FormMain.readerSets = new CardReaderSet[2];
-				FormMain.currentReader = null;
-				FormMain.initComplete = false;
-				foreach (Form open in Application.OpenForms.Cast<Form>().ToList())
-				{
-					open.Dispose();
-				}
-			}
+			FormMain form = Start(true);
+			form.Show();
+			use(form, (CSimReader)FormMain.cardReader[0]);
 		}
 
 		[Fact]
@@ -310,10 +246,9 @@ namespace CPTester.Tests
 			});
 		}
 
-		[SkippableFact]
+		[Fact]
 		public void TheShippedScenarioPassesAGoodCardAndFailsABadOne()
 		{
-			Skip.If(NoUserLogin(), "UserLogin is still bare");
 			Launch((form, reader) =>
 			{
 				BatchData batch = new BatchData { active = true, saveMode = BatchData.MelveRelMode.None, info = new[] { "", "", "" } };
@@ -338,6 +273,7 @@ namespace CPTester.Tests
 				Assert.Contains("57 13 47 61 73 XX XX XX 00 10 D4", log.Replace("\n            ", ""));
 				string report = File.ReadAllText(FormMain.m_sHtmlPath + "/testreport.htm");
 				Assert.Contains("Scenario Payment - card 476173******0010", report);
+				Assert.Contains(" - user Alice - ", report);
 				Assert.DoesNotContain(Pan, report);
 				Assert.True(File.Exists(FormMain.m_sLogPath + "/CPTLog.enc"));
 
@@ -362,10 +298,9 @@ namespace CPTester.Tests
 			});
 		}
 
-		[SkippableFact]
+		[Fact]
 		public void TheScenarioModeDecidesWhichStagesRunAndTheVerdict()
 		{
-			Skip.If(NoUserLogin(), "UserLogin is still bare");
 			FormMain form = Start();
 			string root = FormMain.mGenSetAccess.GetDefaultProfileDirectory();
 			ProfileDefinition profile = new ProfileDefinition();
