@@ -1,13 +1,12 @@
 // The main window's Tools entries, from the started program behind the licence check: program
 // settings, CA public keys, DES key sets, the specification library, the Tcl utility and remote
 // units; and the key format and key-list rules they rest on. Dialogs are answered from a timer.
-// Tests whose path runs through members still declared bare (MemoryTextBox, UserLogin) report
-// themselves skipped until those are written.
+// The Tcl utility test, whose path runs through MemoryTextBox, still declared bare, reports itself
+// skipped until that is written.
 using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Serialization;
 using System.Windows.Forms;
 using Xunit;
 
@@ -296,7 +295,7 @@ namespace CPTester.Tests
 			});
 		}
 
-		[SkippableFact]
+		[Fact]
 		public void RemoteUnitShowsItsBatchesCardsAndUsageLog()
 		{
 			string app = FormMainTests.CopyAppFolder();
@@ -306,12 +305,12 @@ namespace CPTester.Tests
 			File.WriteAllText(Path.Combine(remote, "batchdata", "batches.xml"), "<batches><batch name=\"Night run\" info1=\"Lot 7\" folder=\"batch00001\"/></batches>");
 			File.WriteAllText(Path.Combine(app, "RemoteInstallations.xml"), "<RemoteInstallations><Unit name=\"Lab 2\"><App>" + remote +
 				"</App><MelveRel>" + remote + "\\SavedCards</MelveRel></Unit></RemoteInstallations>");
-			FormMain.userlogin = (UserLogin)FormatterServices.GetUninitializedObject(typeof(UserLogin));
+			UserLogin userlogin = FormMain.userlogin;
 			try
 			{
-				Skip.If(Bare(() => FormMain.userlogin.SetPermision(FormMain.userlogin.GetCurrentUserLevel(), new string('1', (int)Permissions.Perms.MAX_PERMISSIONS))), "UserLogin is still bare");
 				FormMainTests.RunStart(app, (uint)cpvAuths.Manager, form =>
 				{
+					UserTests.Login();
 					Directory.CreateDirectory(Path.Combine(remote, "SavedCards"));
 					CXmlCardDatabase db = new CXmlCardDatabase(remote + "\\SavedCards");
 					db.AddGroup("General");
@@ -356,13 +355,13 @@ namespace CPTester.Tests
 						f.Close();
 					});
 					Menu(form, "remoteUsageLog");
-					Assert.Contains("Card passed:  \"4111111111111111\"", log);
+					Assert.Contains("Card passed: \"4111111111111111\"", log);
 					Assert.DoesNotContain("Corruption", log);
 				});
 			}
 			finally
 			{
-				FormMain.userlogin = null;
+				FormMain.userlogin = userlogin;
 				Directory.Delete(remote, true);
 			}
 		}
