@@ -2,7 +2,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization;
 using System.Windows.Forms;
 using System.Xml;
 using Xunit;
@@ -12,50 +11,34 @@ namespace CPTester.Tests
 	[Collection("Program")]
 	public class CPVTests : IDisposable
 	{
-		readonly string dir = ToolRunner.TempFolder();
-		readonly FormMain form = (FormMain)FormatterServices.GetUninitializedObject(typeof(FormMain));
+		readonly string dir = FormMainTests.CopyAppFolder(), cwd = Directory.GetCurrentDirectory();
+		readonly FormMain form;
 		readonly uint authorisations = Permissions.authorisations;
-		readonly string appPath = FormMain.m_sAppPath, tclPath = FormMain.m_sTclPath, logPath = FormMain.m_sLogPath, htmlPath = FormMain.m_sHtmlPath;
-		readonly CGeneralSettingsAccess genSet = FormMain.mGenSetAccess;
-		readonly TclInterpreter tcl = FormMain.tcl;
 		readonly PVT_Utility pvt = FormMain.pvtUtility;
-		readonly FormMain instance = FormMain.currentInstance;
-		readonly EngLog engLog = FormMain.engineeringLog;
 
-		// An install folder holding the shipped CPV tables and scripts, with the CPV and GPR licence flags set
+		// The program started behind the licence check with the CPV and GPR licence flags, on a copy
+		// of its data and the shipped CPV tables
 		public CPVTests()
 		{
-			GC.SuppressFinalize(form);
 			string bin = AppDomain.CurrentDomain.BaseDirectory;
-			foreach (string file in Directory.GetFiles(bin, "*", SearchOption.AllDirectories).Where(f => f.Contains("NortaVex") || f.Contains("CPV_")))
+			foreach (string file in Directory.GetFiles(bin, "*", SearchOption.AllDirectories).Where(f => f.Contains("NortaVex")))
 			{
 				string copy = dir + file.Substring(bin.TrimEnd('/').Length);
 				Directory.CreateDirectory(Path.GetDirectoryName(copy));
 				File.Copy(file, copy);
 			}
-			FormMain.m_sAppPath = FormMain.m_sLogPath = FormMain.m_sHtmlPath = dir;
-			FormMain.m_sTclPath = dir + "/scripts";
-			FormMain.mGenSetAccess = new CGeneralSettingsAccess(dir + "/genset.xml");
-			FormMain.currentInstance = form;
-			FormMain.pvtUtility = null;
-			form.treeViewDetailedResults = new TreeView();
+			form = new FormMain(dir);
 			Permissions.authorisations |= (uint)cpvAuths.McCpv | (uint)cpvAuths.Gccpvr;
-			FormMain.tcl = new TclInterpreter(form);
-			FormMain.tcl.Command("proc progress args {}");	// the main window's progress bar is not part of these tests
+			form.StartMainWindow();
+			FormMain.pvtUtility = null;
 		}
 
 		public void Dispose()
 		{
+			form.Dispose();
 			Permissions.authorisations = authorisations;
-			FormMain.m_sAppPath = appPath;
-			FormMain.m_sTclPath = tclPath;
-			FormMain.m_sLogPath = logPath;
-			FormMain.m_sHtmlPath = htmlPath;
-			FormMain.mGenSetAccess = genSet;
-			FormMain.tcl = tcl;
 			FormMain.pvtUtility = pvt;
-			FormMain.currentInstance = instance;
-			FormMain.engineeringLog = engLog;
+			Directory.SetCurrentDirectory(cwd);
 			Directory.Delete(dir, true);
 		}
 
@@ -112,13 +95,12 @@ namespace CPTester.Tests
 			Assert.Equal("MCW_001=pass MCW_002=fail MCW_004=warning MCW_005=pass", Summary(tests));
 			Assert.Equal("Expiration Date missing: Tag 5F24 missing", tests[1].InnerText);
 			Assert.Contains("set sXR_CVC1_Offset(2) \"4\"", File.ReadAllText(dir + "/scripts/CPV_Tests.tcl"));
-			Assert.Contains("<BRAND>MasterCard</BRAND>", File.ReadAllText(dir + "/CPV_ICS.xml"));
+			Assert.Contains("<BRAND>MasterCard</BRAND>", File.ReadAllText(dir + "/Log/CPV_ICS.xml"));
 		}
 
-		[Fact(Skip = "EngLog needs HTML_Search, still in Pending.cs")]
+		[Fact]
 		public void CardImageImportedIsTestedPerApplication()
 		{
-			FormMain.engineeringLog = new EngLog(new WebBrowser());
 			File.WriteAllText(dir + "/made.xml", "<CARD_IMAGE><HEADER><CARD_NAME>Test Card</CARD_NAME></HEADER><CARD><CONTACT>"
 				+ "<APPLICATION AID=\"A0000000041010\"><ICS><BRAND>MasterCard</BRAND><DOMESTIC>NO</DOMESTIC><PROFILE>Credit</PROFILE>"
 				+ "<PIN_ENCRYPTED>NO</PIN_ENCRYPTED><CAM>SDA</CAM><PLATFORM>EMV Chip</PLATFORM><OFFSETCVC1TRACK1>0</OFFSETCVC1TRACK1>"
@@ -195,7 +177,7 @@ namespace CPTester.Tests
 		[Fact]
 		public void ImageSignatureCheck()
 		{
-			EngLog log = (EngLog)FormatterServices.GetUninitializedObject(typeof(EngLog));	// the check uses nothing of the log window
+			EngLog log = FormMain.engineeringLog;
 			File.WriteAllText(dir + "/made.xml", "<CARD_IMAGE><HEADER><CARD_NAME>5413330089010012</CARD_NAME></HEADER><CARD/>"
 				+ "<TRAILER><SIGNATURE></SIGNATURE></TRAILER></CARD_IMAGE>");
 			log.AddSignature(dir + "/made.xml", dir + "/image.xml", false);
