@@ -14,7 +14,6 @@ namespace CPTester.Tests
 	[Collection("Program")]
 	public class AroundTests
 	{
-		const string Waits = "needs UserLogin (issue 10): the engineering log names the user";
 		const string Atr = "<atr interface=\"contact\"><cold>3B6800000073C84013009000</cold>\n</atr>\n\n";
 		const string Prompt = "<command user=\"Data\"><prompt>PIN?</prompt><input>1234</input></command>";
 
@@ -87,21 +86,6 @@ namespace CPTester.Tests
 		static TreeNode[] Nodes(TreeNodeCollection nodes)
 		{
 			return nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodes(n.Nodes))).ToArray();
-		}
-
-		// The operator, as the log-in leaves it; false while UserLogin is not written
-		static bool LoggedIn()
-		{
-			FormMain.userlogin = new UserLogin();
-			try
-			{
-				FormMain.userlogin.GetCurrentUser();
-				return true;
-			}
-			catch (NotImplementedException)
-			{
-				return false;
-			}
 		}
 
 		// Scenario "Prompt": one stage that reads the card, asks for a PIN and fails on a wrong one
@@ -184,12 +168,12 @@ namespace CPTester.Tests
 			((Button)find.Controls.Find("buttonFirst", true)[0]).PerformClick();
 		}
 
-		[SkippableFact]
+		[Fact]
 		public void ReplayAnswersThePromptFromTheRecording()
 		{
 			Run("", form =>
 			{
-				Skip.IfNot(LoggedIn(), Waits);
+				FormMain.userlogin = new UserLogin();
 				Replay(form, PromptRecording);
 				string[] tree = Tree(form);
 				Assert.Equal(new[] { "ATR 3B6800000073C84013009000", "Select 9000", "PIN 1234", "ATC 9F360200019000" }, tree.Skip(2));
@@ -212,12 +196,12 @@ namespace CPTester.Tests
 			});
 		}
 
-		[SkippableFact]
+		[Fact]
 		public void ExportsCarryTheReplayedTest()
 		{
 			Run("", form =>
 			{
-				Skip.IfNot(LoggedIn(), Waits);
+				FormMain.userlogin = new UserLogin();
 				Replay(form, PromptRecording);
 				string dir = FormMain.m_sLogPath + "/";
 
@@ -240,12 +224,12 @@ namespace CPTester.Tests
 			});
 		}
 
-		[SkippableFact]
+		[Fact]
 		public void AutoSaveFilesEachCardAndRecallShowsItAgain()
 		{
 			Run("<AutoSaveEnabled>1</AutoSaveEnabled><AutoSaveByBIN>1</AutoSaveByBIN>", form =>
 			{
-				Skip.IfNot(LoggedIn(), Waits);
+				FormMain.userlogin = new UserLogin();
 				foreach (bool encrypted in new[] { false, true })
 				{
 					FormMain.encryptSavedCards = encrypted;

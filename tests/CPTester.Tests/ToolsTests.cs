@@ -74,12 +74,6 @@ namespace CPTester.Tests
 				throw ex;
 		}
 
-		static bool Bare(Action a)
-		{
-			try { a(); return false; }
-			catch (Exception) { return true; }
-		}
-
 		[Fact]
 		public void SettingsChangeIsSavedAndReadBack()
 		{
@@ -275,10 +269,9 @@ namespace CPTester.Tests
 			});
 		}
 
-		[SkippableFact]
+		[Fact]
 		public void TclUtilityRunsACommandAndShowsAVariable()
 		{
-			Skip.If(Bare(() => new MemoryTextBox(new ComboBox(), "TclCommand", 20)), "MemoryTextBox is still bare");
 			FormMainTests.RunStart(FormMainTests.CopyAppFolder(), (uint)cpvAuths.Cat, form =>
 			{
 				Menu(form, "tclUtility");
