@@ -159,7 +159,8 @@ namespace CPTester
 
 		public void closeBatchToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			CloseCurrentBatch();
+			if (currentBatch != null && currentBatch.active)
+				CloseCurrentBatch();
 		}
 
 		/// <summary>
