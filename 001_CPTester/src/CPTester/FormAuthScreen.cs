@@ -218,6 +218,10 @@ namespace CPTester
         private void FormAuthScreen_FormClosing(object sender, FormClosingEventArgs e)
         {
             FormMain.currentInstance.suspendReaderPolling = false;
+            // Mono makes the message boxes shown here owned forms; let go now, else a finalizer lays
+            // this form out again after its text box fonts are freed, which ends the program.
+            foreach (Form owned in OwnedForms)
+                RemoveOwnedForm(owned);
         }
 
         /// <summary>
