@@ -25,7 +25,7 @@ namespace CPTester.Tests
 		public void EveryEntryOpensAndClosesWithoutError()
 		{
 			string app = FormMainTests.CopyAppFolder(), bin = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/');
-			foreach (string file in new[] { "LocalProfiles", "SavedCards", "batchdata" }.SelectMany(d => Directory.GetFiles(Path.Combine(bin, d), "*", SearchOption.AllDirectories)))
+			foreach (string file in new[] { "SavedCards" }.SelectMany(d => Directory.GetFiles(Path.Combine(bin, d), "*", SearchOption.AllDirectories)))
 			{
 				Directory.CreateDirectory(Path.GetDirectoryName(app + file.Substring(bin.Length)));
 				File.Copy(file, app + file.Substring(bin.Length));
