@@ -30,6 +30,7 @@ namespace CPTester
 					currentProfile = loader.GetSelectedFile();
 					mGenSetAccess.SetDefaultProfile(currentProfile, true);
 					peventLog.LogEvent(ProfileEventLog.EventCode.ev_selected, ProfileDefinition.GetProfileNameFromPath(currentProfile), "");
+					eventLog.LogEvent(CEventLog.EventCode.ev_profile_loaded, ProfileDefinition.GetProfileNameFromPath(currentProfile));
 					ShowScenario();
 				}
 			}

@@ -84,6 +84,8 @@ namespace CPTester
 			// No user logged on (log-on cancelled): the program ends.
 			if (!LogOnAtStart())
 				Load += delegate { Close(); };
+			else if (!string.IsNullOrEmpty(currentProfile))
+				eventLog.LogEvent(CEventLog.EventCode.ev_profile_loaded, ProfileDefinition.GetProfileNameFromPath(currentProfile));
 			if (mGenSetAccess.GetConfigInt("GENERAL", "AutoUpdate", 1) != 0)
 				CheckForUpdates(false);
 		}
