@@ -336,7 +336,7 @@ namespace CPTester.Tests
 			Assert.Equal("LAB", access.GetCodeFromFullPath(folder.FullName));
 			Assert.Equal(accessList.Duplications.Both, access.CheckDuplication("LAB", folder));
 			Assert.Equal(accessList.Duplications.Directory, access.CheckDuplication("XY", folder));
-			Assert.Equal(accessList.Duplications.Directory, access.CheckDuplication("LAB", new DirectoryInfo(root + "\\Profiles")));
+			Assert.Equal(accessList.Duplications.Code, access.CheckDuplication("LAB", new DirectoryInfo(root + "\\Profiles")));
 			access.RemoveCode(folder);
 			Assert.Null(new accessList(root + "\\Profiles").GetDirFromCode("LAB"));
 		}

@@ -77,7 +77,7 @@ namespace CPTester
 
         /// <summary>
         /// A folder already mapped wins over a code check: same code gives Both, any other code
-        /// gives Directory. A code used by another folder also reports Directory, never Code.
+        /// gives Directory. A code used by another folder gives Code.
         /// </summary>
         public Duplications CheckDuplication(string code, DirectoryInfo dir)
         {
@@ -92,7 +92,7 @@ namespace CPTester
             }
 
             if (GetDirFromCode(code) != null)
-                return Duplications.Directory;
+                return Duplications.Code;
 
             return Duplications.None;
         }
