@@ -157,6 +157,27 @@ namespace CPTester.Tests
 			Assert.True(login.Allowed(FormMain.UserPermissions.RESUME_BATCH));
 		}
 
+		// Apply with nothing changed keeps the grade as loaded, "None" being no access code; a code
+		// still clears the three scenario-changing rights.
+		[Fact]
+		public void PermissionsApplyUnchangedKeepsScenarioRights()
+		{
+			UserLogin login = Login();
+			Settings("<DEFAULT_PROFILE_SETTINGS><access code=\"Lab\">Demo</access></DEFAULT_PROFILE_SETTINGS>");
+			Answer<FormPermissions>(f => ((Button)Find(f, "buttonApply")).PerformClick());
+			main.menuPermissions_Click(null, EventArgs.Empty);
+			Assert.Equal(new string('1', (int)Permissions.Perms.MAX_PERMISSIONS), login.GetPermission(1));
+
+			Answer<FormPermissions>(f =>
+			{
+				((ComboBox)Find(f, "comboAccessCodes")).SelectedIndex = 1;
+				((Button)Find(f, "buttonApply")).PerformClick();
+			});
+			main.menuPermissions_Click(null, EventArgs.Empty);
+			Assert.Equal('0', login.GetPermission(1)[(int)Permissions.Perms.ALLOW_EDIT_CURRENT_PROFILE]);
+			Assert.EndsWith("PLab", login.GetPermission(1));
+		}
+
 		[Fact]
 		public void LogOffIsLogged()
 		{

@@ -446,12 +446,12 @@ namespace CPTester
 		}
 
 		/// <summary>
-		/// Also wired to TextUpdate. Any entry with non-empty text clears the three
+		/// Also wired to TextUpdate. A code (any entry after "None") clears the three
 		/// scenario-changing boxes.
 		/// </summary>
 		private void comboAccessCodes_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
-			if (comboAccessCodes.Text.Length > 0)
+			if (comboAccessCodes.SelectedIndex > 0)
 			{
 				checkBoxEditCurrentProfile.Checked = false;
 				checkBoxProfileManagementCreateNewProfile.Checked = false;
