@@ -369,12 +369,13 @@ namespace CPTester.Tests
 				db.Open();
 				OdbcCommand old = new OdbcCommand("INSERT INTO ProfileEventLog VALUES (?, ?, 6, 'too old')", db);
 				old.Parameters.AddWithValue("?", name);
-				old.Parameters.AddWithValue("?", DateTime.Now.AddDays(-40));
+				old.Parameters.AddWithValue("?", DateTime.Today.AddDays(-40).AddHours(13).AddMinutes(48));
 				old.ExecuteNonQuery();
 			}
 			string history = FormMain.peventLog.GetLogForProfile(name);
 			Assert.Contains("saved once", history);
-			Assert.Contains("too old", history);
+			// Times on the 24-hour clock.
+			Assert.Contains("13:48 Scenario created: too old", history);
 			Assert.Equal("", FormMain.peventLog.GetLogForProfile("no " + name));
 
 			new ProfileEventLog(30);

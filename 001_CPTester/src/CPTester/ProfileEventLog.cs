@@ -106,8 +106,7 @@ namespace CPTester
                         // Rows with no date are skipped.
                         if (!reader.IsDBNull(0))
                         {
-                            // hh is the 12-hour clock with no AM or PM mark.
-                            selectString += reader.GetDateTime(reader.GetOrdinal("DateSave")).ToString("dd-MMM-yyyy hh:mm");
+                            selectString += reader.GetDateTime(reader.GetOrdinal("DateSave")).ToString("dd-MMM-yyyy HH:mm");
                             evtIdx = reader.GetInt16(1);                           
                             selectString += " " + FormMain.lang.GetMessage(evtRef[evtIdx]);
                             selectString += " " + reader.GetString(2);
