@@ -240,11 +240,11 @@ namespace CPTester.Tests
 			CEnabler first = null;
 			List<string> titles = Dialogs(() => first = new CEnabler(), f =>
 			{
-				Find<TextBox>(f, "textBoxSerial").Text = "4321/77";
+				Find<TextBox>(f, "textBoxSerial").Text = "4321/5678";
 				Find<Button>(f, "buttonOK").PerformClick();
 			});
 			Assert.Equal(new[] { "Installation" }, titles);
-			Assert.Equal("4321/0077", FormMain.mGenSetAccess.GetConfigString("Installation", "SerialNo", ""));
+			Assert.Equal("4321/5678", FormMain.mGenSetAccess.GetConfigString("Installation", "SerialNo", ""));
 			Assert.Equal(new CEnabler().GetInstallationCode(), first.GetInstallationCode());
 		}
 

@@ -39,7 +39,7 @@ namespace CPTester
 				UInt32.TryParse(parts[1].Trim(), out low);
 			}
 			serialNum = (high << 16) + (low & 0xfff);
-			FormMain.mGenSetAccess.SetConfigString("Installation", "SerialNo", high.ToString("0000") + "/" + (low & 0xfff).ToString("0000"), true);
+			FormMain.mGenSetAccess.SetConfigString("Installation", "SerialNo", high.ToString("0000") + "/" + low.ToString("0000"), true);
 			DialogResult = DialogResult.OK;
 			Close();
 		}
