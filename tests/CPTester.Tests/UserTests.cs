@@ -1,7 +1,10 @@
 // Users, grade permissions and the usage log: log on/off, user control, FormPermissions, exports,
 // daily reports, card login, and the password, permission-string and suspension rules.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -176,6 +179,38 @@ namespace CPTester.Tests
 			main.menuPermissions_Click(null, EventArgs.Empty);
 			Assert.Equal('0', login.GetPermission(1)[(int)Permissions.Perms.ALLOW_EDIT_CURRENT_PROFILE]);
 			Assert.EndsWith("PLab", login.GetPermission(1));
+		}
+
+		// Each entry the grade refuses says so, in whichever menu; View/Edit Current Scenario opens
+		// to view with the view right alone, and says so only when both are refused.
+		[Fact]
+		public void RefusedEntriesSaySo()
+		{
+			UserLogin login = Login();
+			Assert.Null(login.Enrol("Bob", 2, "bob123"));
+			string none = new string('0', (int)Permissions.Perms.MAX_PERMISSIONS);
+			login.SetPermision(2, none.Remove((int)Permissions.Perms.ALLOW_VIEW_CURRENT_PROFILE, 1).Insert((int)Permissions.Perms.ALLOW_VIEW_CURRENT_PROFILE, "1"));
+			Assert.Equal(UserLogin.LogOnResult.LR_OK, login.LogOn("Bob", "bob123"));
+			main.currentProfile = Path.Combine(dir, "S.xrm");
+			List<string> shown = new List<string>();
+			Timer closer = new Timer { Interval = 100 };
+			closer.Tick += delegate
+			{
+				foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToList())
+				{
+					shown.Add(f is FormProfileEditor ? "editor" : (string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
+					f.Close();
+				}
+			};
+			closer.Start();
+			Action<string> click = entry => typeof(FormMain).GetMethod(entry + "ToolStripMenuItem_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { null, EventArgs.Empty });
+			foreach (string entry in new[] { "programSettings", "loadScenario", "backupCards", "editScenario" })
+				click(entry);
+			login.SetPermision(2, none);
+			click("editScenario");
+			closer.Dispose();
+			string refused = "Not allowed for Operator 2";
+			Assert.Equal(new[] { refused, refused, refused, "editor", refused }, shown);
 		}
 
 		[Fact]

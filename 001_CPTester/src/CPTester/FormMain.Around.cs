@@ -104,7 +104,7 @@ namespace CPTester
 
 		private void exportEngLogHtmlToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			string path = AskSaveFile(ToolPermission(Permissions.Perms.ALLOW_VIEW_ENGINEERING_LOG), "HTML (*.html)|*.html", "");
+			string path = AskSaveFile(!Refused(Permissions.Perms.ALLOW_VIEW_ENGINEERING_LOG), "HTML (*.html)|*.html", "");
 			if (path.Length > 0)
 			{
 				engineeringLog.ExportFile(path);
@@ -113,7 +113,7 @@ namespace CPTester
 
 		private void exportEngLogTextToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			string path = AskSaveFile(ToolPermission(Permissions.Perms.ALLOW_VIEW_ENGINEERING_LOG), "Text (*.txt)|*.txt", "");
+			string path = AskSaveFile(!Refused(Permissions.Perms.ALLOW_VIEW_ENGINEERING_LOG), "Text (*.txt)|*.txt", "");
 			if (path.Length > 0)
 			{
 				engineeringLog.ExportText(path);
@@ -122,7 +122,7 @@ namespace CPTester
 
 		private void exportCardTestDataToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			string path = AskSaveFile(ToolPermission(Permissions.Perms.ALLOW_EXPORT_CARD_TEST_DATA), "Card test data (*.xml)|*.xml", mGenSetAccess.GetExportCardTestDataPath());
+			string path = AskSaveFile(!Refused(Permissions.Perms.ALLOW_EXPORT_CARD_TEST_DATA), "Card test data (*.xml)|*.xml", mGenSetAccess.GetExportCardTestDataPath());
 			if (path.Length > 0)
 			{
 				mGenSetAccess.SetExportCardTestDataPath(path, true);
@@ -143,7 +143,7 @@ namespace CPTester
 
 		private void exportDetailedResultsToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			string path = AskSaveFile(ToolPermission(Permissions.Perms.ALLOW_EXPORT_DETAILED_RESULTS_TREE), "Detailed results (*.xml)|*.xml", "");
+			string path = AskSaveFile(!Refused(Permissions.Perms.ALLOW_EXPORT_DETAILED_RESULTS_TREE), "Detailed results (*.xml)|*.xml", "");
 			if (path.Length > 0)
 			{
 				ExportDetailedResults(path);
@@ -165,7 +165,7 @@ namespace CPTester
 
 		private void exportCertificateToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			string path = AskSaveFile(ToolPermission(Permissions.Perms.ALLOW_EXPORT_CARD_TEST_CERTIFICATE), "HTML (*.html)|*.html", "");
+			string path = AskSaveFile(!Refused(Permissions.Perms.ALLOW_EXPORT_CARD_TEST_CERTIFICATE), "HTML (*.html)|*.html", "");
 			if (path.Length > 0)
 			{
 				File.Copy(summary.GetPathName(), path, true);
@@ -174,7 +174,7 @@ namespace CPTester
 
 		private void exportTestReportToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			string path = AskSaveFile(ToolPermission(Permissions.Perms.ALLOW_EXPORT_TEST_REPORT), "HTML (*.htm)|*.htm|RTF (*.rtf)|*.rtf|PDF (*.pdf)|*.pdf|XML (*.xml)|*.xml", mGenSetAccess.GetExportTestReport());
+			string path = AskSaveFile(!Refused(Permissions.Perms.ALLOW_EXPORT_TEST_REPORT), "HTML (*.htm)|*.htm|RTF (*.rtf)|*.rtf|PDF (*.pdf)|*.pdf|XML (*.xml)|*.xml", mGenSetAccess.GetExportTestReport());
 			if (path.Length > 0)
 			{
 				mGenSetAccess.SetExportTestReport(path, true);
@@ -207,7 +207,7 @@ namespace CPTester
 		{
 			OpenFileDialog ofd = new OpenFileDialog();
 			ofd.Filter = "Card test data (*.xml;*.bir)|*.xml;*.bir";
-			if (ToolPermission(Permissions.Perms.ALLOW_IMPORT_TEST_RESULTS) && !string.IsNullOrEmpty(currentProfile) && ofd.ShowDialog() == DialogResult.OK)
+			if (!Refused(Permissions.Perms.ALLOW_IMPORT_TEST_RESULTS) && !string.IsNullOrEmpty(currentProfile) && ofd.ShowDialog() == DialogResult.OK)
 			{
 				RunImportedXMLFile(CardFileXML(ofd.FileName));
 			}
@@ -218,7 +218,7 @@ namespace CPTester
 			OpenFileDialog ofd = new OpenFileDialog();
 			ofd.Filter = "Saved cards (*.xml;*.bir)|*.xml;*.bir";
 			ofd.InitialDirectory = msMelveRelDir;
-			if (ToolPermission(Permissions.Perms.ALLOW_CARD_RECALL) && ofd.ShowDialog() == DialogResult.OK)
+			if (!Refused(Permissions.Perms.ALLOW_CARD_RECALL) && ofd.ShowDialog() == DialogResult.OK)
 			{
 				RecoverSaveDataXMLFile(ofd.FileName);
 			}
@@ -459,7 +459,7 @@ namespace CPTester
 		{
 			shortcutTarget = contextMenuShortcuts.SourceControl;
 			ShortCutButtonInfo info = shortcutTarget.Tag as ShortCutButtonInfo;
-			e.Cancel = !ToolPermission(Permissions.Perms.ALLOW_ASSIGN_SHORTCUTS) || tabControlShortcuts.TabPages.Count == 0;
+			e.Cancel = Refused(Permissions.Perms.ALLOW_ASSIGN_SHORTCUTS) || tabControlShortcuts.TabPages.Count == 0;
 			assignShortcutToolStripMenuItem.Enabled = !string.IsNullOrEmpty(currentProfile);
 			removeShortcutToolStripMenuItem.Enabled = info != null;
 			moveShortcutUpToolStripMenuItem.Enabled = info != null && !info.first;

@@ -49,7 +49,7 @@ namespace CPTester
 		private void cpvImageFilesToolStripMenuItem_DropDownOpening(object sender, EventArgs e)
 		{
 			foreach (ToolStripItem item in cpvImageFilesToolStripMenuItem.DropDownItems)
-				item.Enabled = ToolPermission(Permissions.Perms.ALLOW_CPV_FILES);
+				item.Enabled = userlogin == null || userlogin.Allowed(Permissions.Perms.ALLOW_CPV_FILES);
 			exportCardImageFileToolStripMenuItem.Enabled &= engineeringLog.CPVDataAvailable();
 		}
 

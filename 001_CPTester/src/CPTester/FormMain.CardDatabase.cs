@@ -43,7 +43,7 @@ namespace CPTester
 			SaveFileDialog sfd = new SaveFileDialog();
 			sfd.Filter = "Card and batch backup (*.zip)|*.zip";
 			sfd.FileName = "Cards " + DateTime.Now.ToString("yyyy-MM-dd") + ".zip";
-			if (ToolPermission(Permissions.Perms.ALLOW_EXPORT_ENTIRE_SYSTEM) && sfd.ShowDialog() == DialogResult.OK)
+			if (!Refused(Permissions.Perms.ALLOW_EXPORT_ENTIRE_SYSTEM) && sfd.ShowDialog() == DialogResult.OK)
 				BackupCardsAndBatches(sfd.FileName);
 		}
 
@@ -51,7 +51,7 @@ namespace CPTester
 		{
 			OpenFileDialog ofd = new OpenFileDialog();
 			ofd.Filter = "Card and batch backup (*.zip)|*.zip";
-			if (ToolPermission(Permissions.Perms.ALLOW_IMPORT_ENTIRE_SYSTEM) && ofd.ShowDialog() == DialogResult.OK)
+			if (!Refused(Permissions.Perms.ALLOW_IMPORT_ENTIRE_SYSTEM) && ofd.ShowDialog() == DialogResult.OK)
 				RestoreCardsAndBatches(ofd.FileName);
 		}
 

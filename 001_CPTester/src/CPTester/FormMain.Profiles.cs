@@ -14,15 +14,9 @@ namespace CPTester
 	/// </summary>
 	public partial class FormMain
 	{
-		// The current user's grade allows it (UserLogin.Allowed).
-		private static bool ProfilePermission(Permissions.Perms perm)
-		{
-			return userlogin.Allowed(perm);
-		}
-
 		private void loadScenarioToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			if (ProfilePermission(Permissions.Perms.ALLOW_PROFILE_LOAD))
+			if (!Refused(Permissions.Perms.ALLOW_PROFILE_LOAD))
 			{
 				ProfileLoader loader = new ProfileLoader(".xrm", "Load Scenario", null);
 				if (loader.ShowDialog() == DialogResult.OK)
@@ -41,8 +35,8 @@ namespace CPTester
 		/// </summary>
 		private void editScenarioToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			bool edit = ProfilePermission(Permissions.Perms.ALLOW_EDIT_CURRENT_PROFILE);
-			if (!string.IsNullOrEmpty(currentProfile) && (edit || ProfilePermission(Permissions.Perms.ALLOW_VIEW_CURRENT_PROFILE)))
+			bool edit = userlogin.Allowed(Permissions.Perms.ALLOW_EDIT_CURRENT_PROFILE);
+			if (!string.IsNullOrEmpty(currentProfile) && (edit || !Refused(Permissions.Perms.ALLOW_VIEW_CURRENT_PROFILE)))
 			{
 				FormProfileEditor editor = new FormProfileEditor(currentProfile, edit);
 				if (editor.ShowDialog() == DialogResult.OK)
@@ -57,7 +51,7 @@ namespace CPTester
 		/// </summary>
 		private void newScenarioToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			if (ProfilePermission(Permissions.Perms.ALLOW_PROFILE_MANAGEMENT_CREATE_NEW_PROFILE))
+			if (!Refused(Permissions.Perms.ALLOW_PROFILE_MANAGEMENT_CREATE_NEW_PROFILE))
 			{
 				FormProfileEditor editor = new FormProfileEditor(null, true);
 				if (editor.ShowDialog() == DialogResult.OK)
@@ -71,7 +65,7 @@ namespace CPTester
 		{
 			OpenFileDialog ofd = new OpenFileDialog();
 			ofd.Title = "Import a Version 2 Profile";
-			if (ProfilePermission(Permissions.Perms.ALLOW_IMPORT_PROFILE) && ofd.ShowDialog() == DialogResult.OK)
+			if (!Refused(Permissions.Perms.ALLOW_IMPORT_PROFILE) && ofd.ShowDialog() == DialogResult.OK)
 			{
 				string name = ImportV2Profile(ofd.FileName);
 				if (name.Length > 0)
@@ -95,7 +89,7 @@ namespace CPTester
 			SaveFileDialog sfd = new SaveFileDialog();
 			sfd.Filter = "Scenario export (*.xml)|*.xml";
 			sfd.FileName = ProfileDefinition.ConvertNameToFile(ProfileDefinition.GetProfileNameFromPath(currentProfile ?? "")) + ".xml";
-			if (ProfilePermission(Permissions.Perms.ALLOW_EXPORT_PROFILE) && !string.IsNullOrEmpty(currentProfile) && sfd.ShowDialog() == DialogResult.OK)
+			if (!Refused(Permissions.Perms.ALLOW_EXPORT_PROFILE) && !string.IsNullOrEmpty(currentProfile) && sfd.ShowDialog() == DialogResult.OK)
 			{
 				ExportScenario(sfd.FileName);
 			}
@@ -114,7 +108,7 @@ namespace CPTester
 			OpenFileDialog ofd = new OpenFileDialog();
 			ofd.Filter = "Scenario export (*.xml)|*.xml|All Files (*.*)|*.*";
 			ofd.InitialDirectory = mGenSetAccess.GetConfigString("GENERAL", "p_import", "");
-			if (ProfilePermission(Permissions.Perms.ALLOW_IMPORT_PROFILE) && ofd.ShowDialog() == DialogResult.OK)
+			if (!Refused(Permissions.Perms.ALLOW_IMPORT_PROFILE) && ofd.ShowDialog() == DialogResult.OK)
 			{
 				string path = ImportScenario(ofd.FileName);
 				MessageBox.Show("Imported as scenario \"" + ProfileDefinition.GetProfileNameFromPath(path) + "\"", "Scenario Import", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -166,7 +160,7 @@ namespace CPTester
 			SaveFileDialog sfd = new SaveFileDialog();
 			sfd.Filter = "Scenario backup (*.zip)|*.zip";
 			sfd.FileName = "Scenarios " + DateTime.Now.ToString("yyyy-MM-dd") + ".zip";
-			if (ProfilePermission(Permissions.Perms.ALLOW_PROFILE_MANAGEMENT_BACKUP_PROFILES) && sfd.ShowDialog() == DialogResult.OK)
+			if (!Refused(Permissions.Perms.ALLOW_PROFILE_MANAGEMENT_BACKUP_PROFILES) && sfd.ShowDialog() == DialogResult.OK)
 			{
 				BackupScenarios(sfd.FileName);
 			}
@@ -184,7 +178,7 @@ namespace CPTester
 		{
 			OpenFileDialog ofd = new OpenFileDialog();
 			ofd.Filter = "Scenario backup (*.zip)|*.zip";
-			if (ProfilePermission(Permissions.Perms.ALLOW_PROFILE_MANAGEMENT_RESTORE_BACKUP) && ofd.ShowDialog() == DialogResult.OK
+			if (!Refused(Permissions.Perms.ALLOW_PROFILE_MANAGEMENT_RESTORE_BACKUP) && ofd.ShowDialog() == DialogResult.OK
 				&& MessageBox.Show("Scenarios and stages in the backup replace those of the same name.\r\nContinue ?", "Restore Scenarios", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.Yes)
 			{
 				RestoreScenarios(ofd.FileName);

@@ -93,7 +93,7 @@ namespace CPTester
 		/// </summary>
 		private void readerSetupToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			if (ToolPermission(Permissions.Perms.ALLOW_EDIT_READER_SETTINGS))
+			if (!Refused(Permissions.Perms.ALLOW_EDIT_READER_SETTINGS))
 			{
 				suspendReaderPolling = true;
 				new FormReaderSetupDefault().ShowDialog();

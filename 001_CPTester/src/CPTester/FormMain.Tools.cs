@@ -13,13 +13,6 @@ namespace CPTester
 	/// </summary>
 	public partial class FormMain
 	{
-		// The grade's permission, asked of UserLogin; until a user store is joined (userlogin
-		// null) the entries stay open.
-		private static bool ToolPermission(Permissions.Perms perm)
-		{
-			return userlogin == null || ProfilePermission(perm);
-		}
-
 		private void toolsToolStripMenuItem_DropDownOpening(object sender, EventArgs e)
 		{
 			tclUtilityToolStripMenuItem.Visible = Permissions.Authorised("CE_CAT") != 0;
@@ -28,7 +21,7 @@ namespace CPTester
 
 		private void programSettingsToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			if (ToolPermission(Permissions.Perms.ALLOW_EDIT_PROGRAM_SETTINGS))
+			if (!Refused(Permissions.Perms.ALLOW_EDIT_PROGRAM_SETTINGS))
 			{
 				new FormProgSettings().ShowDialog();
 			}
@@ -36,7 +29,7 @@ namespace CPTester
 
 		private void importPublicKeyToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			if (ToolPermission(Permissions.Perms.ALLOW_PUBLIC_KEYS_IMPORT_PUBLIC_KEYS))
+			if (!Refused(Permissions.Perms.ALLOW_PUBLIC_KEYS_IMPORT_PUBLIC_KEYS))
 			{
 				new FormPubkeyImport().ShowDialog();
 			}
@@ -47,7 +40,7 @@ namespace CPTester
 		/// </summary>
 		private void editPublicKeyToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			if (ToolPermission(Permissions.Perms.ALLOW_PUBLIC_KEYS_IMPORT_PUBLIC_KEYS))
+			if (!Refused(Permissions.Perms.ALLOW_PUBLIC_KEYS_IMPORT_PUBLIC_KEYS))
 			{
 				ListBox keys = new ListBox();
 				crypt.pubKeys.LoadListBox(keys);
@@ -73,7 +66,7 @@ namespace CPTester
 		/// </summary>
 		private void mergePublicKeysToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			if (ToolPermission(Permissions.Perms.ALLOW_PUBLIC_KEYS_IMPORT_PUBLIC_KEYS) && ToolPermission(Permissions.Perms.ALLOW_PUBLIC_KEYS_SAVE_PUBLIC_KEYS))
+			if (!Refused(Permissions.Perms.ALLOW_PUBLIC_KEYS_IMPORT_PUBLIC_KEYS) && !Refused(Permissions.Perms.ALLOW_PUBLIC_KEYS_SAVE_PUBLIC_KEYS))
 			{
 				OpenFileDialog ofd = new OpenFileDialog();
 				ofd.Filter = "Public Key Files(*.xml;*.ini;*.sep)|*.xml;*.ini;*.sep|All Files(*.*)|*.*";
@@ -86,7 +79,7 @@ namespace CPTester
 
 		private void savePublicKeysToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			if (ToolPermission(Permissions.Perms.ALLOW_PUBLIC_KEYS_SAVE_PUBLIC_KEYS))
+			if (!Refused(Permissions.Perms.ALLOW_PUBLIC_KEYS_SAVE_PUBLIC_KEYS))
 			{
 				crypt.SavePublicKeys(m_sKeyPath);
 			}
@@ -105,7 +98,7 @@ namespace CPTester
 		// Non-modal; the utility clears tclUtil when it closes.
 		private void tclUtilityToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			if (ToolPermission(Permissions.Perms.ALLOW_TCL_UTILITY))
+			if (!Refused(Permissions.Perms.ALLOW_TCL_UTILITY))
 			{
 				if (tclUtil == null)
 				{
@@ -122,7 +115,7 @@ namespace CPTester
 		/// </summary>
 		private void selectRemoteUnitToolStripMenuItem_Click(object sender, EventArgs e)
 		{
-			if (ToolPermission(Permissions.Perms.ALLOW_MANAGEMENT_CONSOLE))
+			if (!Refused(Permissions.Perms.ALLOW_MANAGEMENT_CONSOLE))
 			{
 				currentRemoteUnit.DeSelect();
 				XmlDocument doc = new XmlDocument();

@@ -109,9 +109,11 @@ namespace CPTester
 				CEventLog.WriteTestReport(logFile, sd.FileName, false);
 		}
 
+		// The grade's permission, asked of UserLogin, and the user told when it is refused; until a
+		// user store is joined (userlogin null) the entries stay open.
 		bool Refused(Permissions.Perms perm)
 		{
-			if (userlogin.Allowed(perm))
+			if (userlogin == null || userlogin.Allowed(perm))
 				return false;
 			MessageBox.Show("Not allowed for " + mGenSetAccess.GetUserGradeName(userlogin.GetCurrentUserLevel()), productName,
 				MessageBoxButtons.OK, MessageBoxIcon.Stop);
