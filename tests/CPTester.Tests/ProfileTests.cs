@@ -227,23 +227,36 @@ namespace CPTester.Tests
 			Assert.Equal("D 75", FormMain.tcl.GetVar("amount"));
 		}
 
-		// The main window's load entry: the scenario picked in ProfileLoader becomes current and
-		// its history records the choice.
+		// The main window's load, new and save-as entries: the scenario picked in ProfileLoader, or
+		// saved from the scenario editor, becomes current, named in the banner and genset, and its
+		// history records the choice.
 		[Fact]
-		public void LoadScenarioMakesItCurrent()
+		public void LoadNewAndSaveAsMakeTheScenarioCurrent()
 		{
 			SetUserPermissions("");
-			File.WriteAllText(root + "\\Profiles\\" + demo + "\\S.xrm", "<cpt_profile><mode>1</mode></cpt_profile>");
+			string folder = root + "\\Profiles\\" + demo;
+			File.WriteAllText(folder + "\\S.xrm", "<cpt_profile><mode>1</mode></cpt_profile>");
 			Answer(f => f is ProfileLoader, f =>
 			{
 				TreeView tree = Find<TreeView>(f, "treeView1");
 				tree.SelectedNode = Nodes(tree.Nodes).First(n => n.Text == "S");
 				Click(f, "okButton");
 			}, DialogResult.OK);
-			typeof(FormMain).GetMethod("loadScenarioToolStripMenuItem_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { null, EventArgs.Empty });
-			Assert.Equal(demo + "\\S", ProfileDefinition.GetProfileNameFromPath(main.currentProfile));
+			Current("loadScenario", demo + "\\S");
+			Answer(f => f is FormProfileEditor, f => ((FormProfileEditor)f).Save(folder + "\\N.xrm"), DialogResult.OK);
+			Current("newScenario", demo + "\\N");
+			Answer(f => f is FormProfileEditor, f => ((FormProfileEditor)f).Save(folder + "\\M.xrm"), DialogResult.OK);
+			Current("editScenario", demo + "\\M");
+		}
+
+		// Runs the main window's entry; the scenario of that name is then the current one.
+		void Current(string entry, string name)
+		{
+			typeof(FormMain).GetMethod(entry + "ToolStripMenuItem_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { null, EventArgs.Empty });
+			Assert.Equal(name, ProfileDefinition.GetProfileNameFromPath(main.currentProfile));
+			Assert.Equal(name, FormMain.summary.heading[0]);
 			Assert.Equal(main.currentProfile, FormMain.mGenSetAccess.GetDefaultProfile());
-			Assert.NotEmpty(FormMain.peventLog.GetLogForProfile(demo + "\\S"));
+			Assert.Contains("Scenario loaded:", FormMain.peventLog.GetLogForProfile(name));
 		}
 
 		[Fact]

@@ -21,17 +21,27 @@ namespace CPTester
 				ProfileLoader loader = new ProfileLoader(".xrm", "Load Scenario", null);
 				if (loader.ShowDialog() == DialogResult.OK)
 				{
-					currentProfile = loader.GetSelectedFile();
-					mGenSetAccess.SetDefaultProfile(currentProfile, true);
-					peventLog.LogEvent(ProfileEventLog.EventCode.ev_selected, ProfileDefinition.GetProfileNameFromPath(currentProfile), "");
-					eventLog.LogEvent(CEventLog.EventCode.ev_profile_loaded, ProfileDefinition.GetProfileNameFromPath(currentProfile));
-					ShowScenario();
+					SelectScenario(loader.GetSelectedFile());
 				}
 			}
 		}
 
 		/// <summary>
+		/// The scenario becomes the current one: shown, kept in genset for the next start, and
+		/// recorded in its history and the usage log.
+		/// </summary>
+		private void SelectScenario(string path)
+		{
+			currentProfile = path;
+			mGenSetAccess.SetDefaultProfile(currentProfile, true);
+			peventLog.LogEvent(ProfileEventLog.EventCode.ev_selected, ProfileDefinition.GetProfileNameFromPath(currentProfile), "");
+			eventLog.LogEvent(CEventLog.EventCode.ev_profile_loaded, ProfileDefinition.GetProfileNameFromPath(currentProfile));
+			ShowScenario();
+		}
+
+		/// <summary>
 		/// Opens the current scenario for editing, or only to view it without the edit permission.
+		/// Saved under a new name, that scenario becomes the current one.
 		/// </summary>
 		private void editScenarioToolStripMenuItem_Click(object sender, EventArgs e)
 		{
@@ -39,9 +49,9 @@ namespace CPTester
 			if (!string.IsNullOrEmpty(currentProfile) && (edit || !Refused(Permissions.Perms.ALLOW_VIEW_CURRENT_PROFILE)))
 			{
 				FormProfileEditor editor = new FormProfileEditor(currentProfile, edit);
-				if (editor.ShowDialog() == DialogResult.OK)
+				if (editor.ShowDialog() == DialogResult.OK && editor.GetProfilePath() != currentProfile)
 				{
-					currentProfile = editor.GetProfilePath();
+					SelectScenario(editor.GetProfilePath());
 				}
 			}
 		}
@@ -56,7 +66,7 @@ namespace CPTester
 				FormProfileEditor editor = new FormProfileEditor(null, true);
 				if (editor.ShowDialog() == DialogResult.OK)
 				{
-					currentProfile = editor.GetProfilePath();
+					SelectScenario(editor.GetProfilePath());
 				}
 			}
 		}
