@@ -296,14 +296,15 @@ namespace CPTester.Tests
 			string remote = FormMainTests.CopyAppFolder();
 			Directory.CreateDirectory(Path.Combine(remote, "batchdata"));
 			File.WriteAllText(Path.Combine(remote, "batchdata", "batches.xml"), "<batches><batch name=\"Night run\" info1=\"Lot 7\" folder=\"batch00001\"/></batches>");
-			File.WriteAllText(Path.Combine(app, "RemoteInstallations.xml"), "<RemoteInstallations><Unit name=\"Lab 2\"><App>" + remote +
-				"</App><MelveRel>" + remote + "\\SavedCards</MelveRel></Unit></RemoteInstallations>");
 			UserLogin userlogin = FormMain.userlogin;
 			try
 			{
 				FormMainTests.RunStart(app, (uint)cpvAuths.Manager, form =>
 				{
 					UserTests.Login();
+					// Units added while the program runs; the second one's folders are missing.
+					File.WriteAllText(Path.Combine(app, "RemoteInstallations.xml"), "<RemoteInstallations><Unit name=\"Lab 2\"><App>" + remote +
+						"</App><MelveRel>" + remote + "\\SavedCards</MelveRel></Unit><Unit name=\"Lab 3\"><App>" + remote + "\\none</App><MelveRel/></Unit></RemoteInstallations>");
 					Directory.CreateDirectory(Path.Combine(remote, "SavedCards"));
 					CXmlCardDatabase db = new CXmlCardDatabase(remote + "\\SavedCards");
 					db.AddGroup("General");
@@ -317,7 +318,7 @@ namespace CPTester.Tests
 
 					When<FormListSelect>(f =>
 					{
-						Assert.Equal(new[] { "Lab 2" }, Find<ListBox>(f, "listBoxItems").Items.Cast<string>());
+						Assert.Equal(new[] { "Lab 2", "Lab 3" }, Find<ListBox>(f, "listBoxItems").Items.Cast<string>());
 						Press(f, "okButton");
 					});
 					Menu(form, "selectRemoteUnit");
@@ -350,6 +351,21 @@ namespace CPTester.Tests
 					Menu(form, "remoteUsageLog");
 					Assert.Contains("Card passed: \"4111111111111111\"", log);
 					Assert.DoesNotContain("Corruption", log);
+
+					string said = null;
+					When<FormListSelect>(f =>
+					{
+						Find<ListBox>(f, "listBoxItems").SelectedIndex = 1;
+						Press(f, "okButton");
+					});
+					When(f => f.GetType().Name == "MessageBoxForm", f =>
+					{
+						said = f.Text + ": " + f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f);
+						Press(f, "OK");
+					});
+					Menu(form, "selectRemoteUnit");
+					Assert.Equal("Remote Units: Cannot read the folders of the remote unit \"Lab 3\"", said);
+					Assert.False(form.currentRemoteUnit.active);
 				});
 			}
 			finally

@@ -117,17 +117,15 @@ namespace CPTester
 		{
 			if (!Refused(Permissions.Perms.ALLOW_MANAGEMENT_CONSOLE))
 			{
-				currentRemoteUnit.DeSelect();
-				XmlDocument doc = new XmlDocument();
-				doc.Load(Path.Combine(m_sAppPath, "RemoteInstallations.xml"));
-				XmlNodeList units = doc.GetElementsByTagName("Unit");
+				currentRemoteUnit = new RemoteDataView(this, Path.Combine(m_sAppPath, "RemoteInstallations.xml"));
+				XmlNodeList units = currentRemoteUnit.xmlDoc.GetElementsByTagName("Unit");
 				string[] names = new string[units.Count];
 				for (int i = 0; i < names.Length; i++)
 					names[i] = units[i].Attributes["name"].Value;
 				FormListSelect list = new FormListSelect(remoteUnitsToolStripMenuItem.Text.Replace("&", ""), names, names, 0);
 				if (list.ShowDialog() == DialogResult.OK && list.GetSelectedIndex() >= 0 && !currentRemoteUnit.Select(names[list.GetSelectedIndex()]))
 				{
-					MessageBox.Show(names[list.GetSelectedIndex()], lang.GetMessage(278), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+					MessageBox.Show(lang.GetMessage(279) + " \"" + names[list.GetSelectedIndex()] + "\"", remoteUnitsToolStripMenuItem.Text.Replace("&", ""), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				}
 				remoteBatchesToolStripMenuItem.Enabled = remoteCardDatabaseToolStripMenuItem.Enabled = remoteUsageLogToolStripMenuItem.Enabled = currentRemoteUnit.active;
 			}

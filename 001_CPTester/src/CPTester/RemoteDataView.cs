@@ -11,7 +11,7 @@ namespace CPTester
     /// </summary>
     public class RemoteDataView
     {
-        private System.Xml.XmlDocument xmlDoc;
+        public System.Xml.XmlDocument xmlDoc;
 
         public string m_sHtmlPath;
         public string m_sTclPath;
