@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using Xunit;
@@ -295,6 +296,61 @@ namespace CPTester.Tests
 
 				// The open batch took each card under the PAN shown
 				Assert.Equal(new[] { "476173******0010 False", "**************** True" }, batch.results.Cast<BatchCard>().Select(c => c.id + " " + c.Failed()));
+			});
+		}
+
+		// The window after the shipped scenario passed the shipped card, and the file named in the
+		// save dialog of a File > Export entry
+		void AfterShippedRun(Action<FormMain, string> check)
+		{
+			Launch((form, reader) =>
+			{
+				reader.InsertCard(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "simcards", "democard.xml"));
+				WaitFor(form, FormMain.SystemState.SS_TEST_DONE);
+				Assert.Equal(SummaryScreen.TestDecisionState.PASS, FormMain.summary.Decision);
+				check(form, FormMain.m_sLogPath + "/export");
+			});
+		}
+
+		// Clicks the entry, names the file in Mono's save dialog, and closes the message boxes that
+		// follow; what they said
+		static string Export(FormMain form, string entry, string file)
+		{
+			BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+			string said = "";
+			Timer answer = new Timer { Interval = 100 };
+			answer.Tick += delegate
+			{
+				foreach (Form open in Application.OpenForms.Cast<Form>().ToList())
+				{
+					if (open.GetType().Name == "DialogForm" && open.Visible)
+					{
+						object dialog = open.GetType().GetField("owner", flags).GetValue(open);
+						typeof(FileDialog).GetMethod("SetFileAndDirectory", flags).Invoke(dialog, new object[] { file });
+						open.BeginInvoke((Action)((Button)typeof(FileDialog).GetField("openSaveButton", flags).GetValue(dialog)).PerformClick);
+					}
+					else if (open.GetType().Name == "MessageBoxForm")
+					{
+						said += open.GetType().GetField("msgbox_text", flags).GetValue(open);
+						open.Close();
+					}
+				}
+			};
+			answer.Start();
+			((ToolStripMenuItem)typeof(FormMain).GetField(entry, flags).GetValue(form)).PerformClick();
+			answer.Dispose();
+			return said;
+		}
+
+		[Fact]
+		public void TheCertificateExportHoldsTheMaskedPanAndTheVerdict()
+		{
+			AfterShippedRun((form, file) =>
+			{
+				Export(form, "exportCertificateToolStripMenuItem", file + ".html");
+				string certificate = File.ReadAllText(file + ".html");
+				Assert.Contains("476173******0010", certificate);
+				Assert.Contains(">PASS<", certificate);
 			});
 		}
 

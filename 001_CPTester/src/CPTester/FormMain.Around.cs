@@ -168,7 +168,7 @@ namespace CPTester
 			string path = AskSaveFile(ToolPermission(Permissions.Perms.ALLOW_EXPORT_CARD_TEST_CERTIFICATE), "HTML (*.html)|*.html", "");
 			if (path.Length > 0)
 			{
-				File.Copy(summary.GetPathName(), path, true);
+				summary.HtmlSummaryExport(path);
 			}
 		}
 
