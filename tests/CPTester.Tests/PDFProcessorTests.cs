@@ -31,7 +31,7 @@ namespace CPTester.Tests
 			Assert.Empty(Directory.GetFileSystemEntries(dir));
 		}
 
-		static string PdfText(string pdf, string option, string tool = "pdftotext")
+		internal static string PdfText(string pdf, string option, string tool = "pdftotext")
 		{
 			ProcessStartInfo psi = new ProcessStartInfo(tool, (option ?? "") + " \"" + pdf + "\"" + (tool == "pdftotext" ? " -" : ""))
 			{

@@ -355,6 +355,22 @@ namespace CPTester.Tests
 		}
 
 		[Fact]
+		public void TheReportExportWritesThePdf()
+		{
+			AfterShippedRun((form, file) =>
+			{
+				foreach (string tool in new[] { "PDFProcessor.exe", "IronPdf.dll" })
+					File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, tool), Path.Combine(FormMain.m_sAppPath, tool));
+				Export(form, "exportTestReportToolStripMenuItem", file + ".pdf");
+				// the converter is not waited for
+				string text = "";
+				for (DateTime end = DateTime.Now.AddSeconds(60); !text.Contains("Scenario Payment") && DateTime.Now < end; form.Pause(500))
+					text = File.Exists(file + ".pdf") ? PDFProcessorTests.PdfText(file + ".pdf", null) : "";
+				Assert.Contains("Scenario Payment - card 476173******0010", text);
+			});
+		}
+
+		[Fact]
 		public void TheScenarioModeDecidesWhichStagesRunAndTheVerdict()
 		{
 			FormMain form = Start();

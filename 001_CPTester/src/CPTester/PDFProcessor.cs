@@ -42,7 +42,7 @@ namespace CPTester
             
             // The converter is started without waiting, so the PDF may not exist yet when this
             // method returns.
-            Process.Start(FormMain.m_sAppPath + "\\PDFProcessor.exe", cmd);
+            Process.Start(Path.Combine(FormMain.m_sAppPath, "PDFProcessor.exe"), cmd);
         }
 
         /// <summary>
