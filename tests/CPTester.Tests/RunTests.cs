@@ -371,6 +371,19 @@ namespace CPTester.Tests
 		}
 
 		[Fact]
+		public void AReportTypeTheRunDidNotBuildIsSaidToBeMissing()
+		{
+			AfterShippedRun((form, file) =>
+			{
+				foreach (string ext in new[] { ".rtf", ".xml" })
+				{
+					Assert.Equal("This report type was not produced by the test.", Export(form, "exportTestReportToolStripMenuItem", file + ext));
+					Assert.False(File.Exists(file + ext));
+				}
+			});
+		}
+
+		[Fact]
 		public void TheScenarioModeDecidesWhichStagesRunAndTheVerdict()
 		{
 			FormMain form = Start();

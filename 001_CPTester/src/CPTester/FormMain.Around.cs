@@ -193,6 +193,10 @@ namespace CPTester
 			{
 				PDFProcessor.CreatePDFReport(m_sHtmlPath + "\\testreport_pdf.htm", path);
 			}
+			else if (!File.Exists(m_sHtmlPath + "\\testreport" + ext))
+			{
+				MessageBox.Show(lang.GetMessage(620), productName);
+			}
 			else
 			{
 				File.Copy(m_sHtmlPath + "\\testreport" + ext, path, true);
