@@ -154,13 +154,13 @@ namespace CPTester.Tests
 			});
 		}
 
-		static FormFind OpenFind(FormMain form)
+		internal static FormFind OpenFind(FormMain form)
 		{
 			Field<ToolStripMenuItem>(form, "findToolStripMenuItem").PerformClick();
 			return Application.OpenForms.OfType<FormFind>().Single();
 		}
 
-		static void Search(FormFind find, string text, bool matchCase, bool wholeWord)
+		internal static void Search(FormFind find, string text, bool matchCase, bool wholeWord)
 		{
 			find.Controls.Find("findString", true)[0].Text = text;
 			((CheckBox)find.Controls.Find("checkUseCase", true)[0]).Checked = matchCase;

@@ -384,6 +384,17 @@ namespace CPTester.Tests
 		}
 
 		[Fact]
+		public void FindOnTheReportTabMarksTheReportItShows()
+		{
+			AfterShippedRun((form, file) =>
+			{
+				form.tabControl1.SelectedIndex = (int)FormMain.MainScreenMode.SCREEN_REPORT;
+				AroundTests.Search(AroundTests.OpenFind(form), "Alice", false, false);
+				Assert.Contains("<span style=\"background-color: yellow\">Alice</span>", File.ReadAllText(FormMain.m_sHtmlPath + "/testreport.htm"));
+			});
+		}
+
+		[Fact]
 		public void TheScenarioModeDecidesWhichStagesRunAndTheVerdict()
 		{
 			FormMain form = Start();

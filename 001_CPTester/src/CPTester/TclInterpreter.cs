@@ -3449,7 +3449,7 @@ namespace CPTester
             output.Close();
             template.Close();
 
-            if (htm % 2 == 0) // Only do HTML reports
+            if (htm == 0) // Only the HTML report the report tab shows
                 reportFinder = new HTML_Search(report);
             if (htm == 3 /*xml*/ && FormMain.mGenSetAccess.GetConfigInt("XmlReport", "GenerateReport", 0) == 1)
                 xmlrep.insertChecksum(report, xmlChkSumNode, xmlChkSumRng);
