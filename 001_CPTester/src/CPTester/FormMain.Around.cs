@@ -168,7 +168,7 @@ namespace CPTester
 			string path = AskSaveFile(!Refused(Permissions.Perms.ALLOW_EXPORT_CARD_TEST_CERTIFICATE), "HTML (*.html)|*.html", "");
 			if (path.Length > 0)
 			{
-				File.Copy(summary.GetPathName(), path, true);
+				summary.HtmlSummaryExport(path);
 			}
 		}
 
@@ -192,6 +192,10 @@ namespace CPTester
 			if (ext == ".pdf")
 			{
 				PDFProcessor.CreatePDFReport(m_sHtmlPath + "\\testreport_pdf.htm", path);
+			}
+			else if (!File.Exists(m_sHtmlPath + "\\testreport" + ext))
+			{
+				MessageBox.Show(lang.GetMessage(620), productName);
 			}
 			else
 			{
