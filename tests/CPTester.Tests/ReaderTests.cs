@@ -1,9 +1,11 @@
 // Tests of the card readers: the card simulator answering through a reader set, the reader setup
-// saving readercollection.xml and the start opening it again, and the rules they rest on.
+// saving readercollection.xml and the start opening it again, a serial reader's setup, and the rules
+// they rest on.
 using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
 using Xunit;
@@ -159,6 +161,46 @@ namespace CPTester.Tests
 			FormMain.OpenReaderCollection();
 			Assert.Empty(FormMain.cardReader);
 			Assert.Null(FormMain.currentReader);
+		}
+
+		// Acts on the form that matches once it shows.
+		static Timer When(Func<Form, bool> which, Action<Form> act)
+		{
+			Timer timer = new Timer { Interval = 100 };
+			timer.Tick += delegate
+			{
+				Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && which(f));
+				if (form != null)
+				{
+					timer.Stop();
+					act(form);
+				}
+			};
+			timer.Start();
+			return timer;
+		}
+
+		[Fact]
+		public void SerialReaderSetupShowsAndANoDeviceAddReportsTheFailure()
+		{
+			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "genset.xml"), Path.Combine(dir, "genset.xml"));
+			FormReaderSetupDefault setup = new FormReaderSetupDefault();
+			MenuItem sankyo = AddMenu(setup).Single(m => m.Text == CCardReader.strReaderName[(int)R.Sankyo3R1]);
+			using (When(f => f.GetType().Name == "FormSankyo3R1Setup", f =>
+			{
+				Find<TextBox>(f, "textBoxPort").Text = "COM7";
+				Find<Button>(f, "buttonOK").PerformClick();
+			}))
+				sankyo.MenuItems[0].PerformClick();	// Setup
+			Assert.Equal("COM7", FormMain.mGenSetAccess.GetConfigString("GENERAL", "Sankyo3R1Port", ""));
+
+			// With no device on the port, Add asks for the port again and then reports the failure.
+			string report = null;
+			using (When(f => f.GetType().Name == "FormSankyo3R1Setup", f => f.Close()))
+			using (When(f => f.GetType().Name == "MessageBoxForm", f => { report = (string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f); f.Close(); }))
+				sankyo.MenuItems[1].PerformClick();	// Add
+			Assert.Equal("Sankyo 3R1 could not be opened.", report);
+			Assert.Empty(FormMain.cardReader);
 		}
 
 		[Fact]

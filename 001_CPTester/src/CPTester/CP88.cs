@@ -163,7 +163,6 @@ namespace CPTester
 					sio.Handshake = Handshake.None;
 					sio.RtsEnable = true;
 					sio.ReadTimeout = 100;
-					sio.DiscardNull = false;
 					// The dongle is created with a fixed seed here, and Initialise later rekeys it
 					// from the reader's challenge.
 					enigma = new CP88Dongle(1234);

@@ -163,7 +163,6 @@ namespace CPTester
                 sio.Handshake = Handshake.None;
                 sio.RtsEnable = true;
                 sio.ReadTimeout = 100;
-                sio.DiscardNull = false;
                 byte[] command = new byte[] { 0xDF, 0x4D, 0 };
                 byte[] result;
                 int resultCode = OTICommand(OTICommands.GET, command, out result);

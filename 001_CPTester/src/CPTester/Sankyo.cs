@@ -129,7 +129,6 @@ namespace CPTester
 				sio.RtsEnable = true;
 				sio.DtrEnable = true;
 				sio.ReadTimeout = 500;
-				sio.DiscardNull = false;
 				// SendCommand returns true on failure, so a port that gives no model reply is
 				// closed and AttemptOpen reports false.
 				if (SendCommand(SankyoCommands.SKO_REVISION, "7", 1000))// try to get CP88 model

@@ -129,7 +129,6 @@ namespace CPTester
 				sio.RtsEnable = true;
 				sio.DtrEnable = true;
 				sio.ReadTimeout = 500;
-				sio.DiscardNull = false;
 				// Waits up to one second for the reader to raise CTS before any command is sent.
 				int timeout = Environment.TickCount + 1000;
 				bool reader = sio.CtsHolding;
@@ -1235,7 +1234,7 @@ namespace CPTester
 			{
 				// Only saves the text. Properties reopens the port through InitPort, which also
 				// accepts bare numbers.
-				FormMain.mGenSetAccess.SetConfigString("GENERAL", "Sankyo3R1Port", textBoxPort.Text, false);
+				FormMain.mGenSetAccess.SetConfigString("GENERAL", "Sankyo3R1Port", textBoxPort.Text, true);
 				this.DialogResult = System.Windows.Forms.DialogResult.OK;
 			}
 		}

@@ -127,7 +127,6 @@ namespace CPTester
                     sio.Handshake = Handshake.None;
                     sio.RtsEnable = true;
                     sio.ReadTimeout = 100;
-                    sio.DiscardNull = false;
                 }
             }
             else
