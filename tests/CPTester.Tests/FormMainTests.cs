@@ -14,12 +14,13 @@ namespace CPTester.Tests
 	public class FormMainTests
 	{
 		// A copy of the program's data folder (the build puts it beside the tests), so the start
-		// writes nothing there.
+		// writes nothing there; with a reader setup saved with no reader, so the start asks for none.
 		internal static string CopyAppFolder()
 		{
 			string app = ToolRunner.TempFolder();
 			foreach (string item in new[] { "genset.xml", "entext.txt", "html", "Liveries", "Log", "scripts", "specs", "LocalProfiles", "batchdata" })
 				Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, item), Path.Combine(app, item));
+			File.WriteAllText(Path.Combine(app, "readercollection.xml"), "<CardReaders/>");
 			return app;
 		}
 

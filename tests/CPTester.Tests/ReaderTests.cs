@@ -1,6 +1,6 @@
 // Tests of the card readers: the card simulator answering through a reader set, the reader setup
-// saving readercollection.xml and the start opening it again, a serial reader's setup, and the rules
-// they rest on.
+// saving readercollection.xml and the start opening it again (or asking for it on the first start),
+// a serial reader's setup, and the rules they rest on.
 using System;
 using System.Collections;
 using System.IO;
@@ -178,6 +178,28 @@ namespace CPTester.Tests
 			};
 			timer.Start();
 			return timer;
+		}
+
+		[Fact]
+		public void FirstStartShowsTheReaderSetupAndKeepsWhatItSaves()
+		{
+			string app = FormMainTests.CopyAppFolder();
+			File.Delete(Path.Combine(app, "readercollection.xml"));
+			using (When(f => f is FormReaderSetupDefault, setup =>
+			{
+				AddMenu(setup).Single(m => m.Text == CCardReader.strReaderName[(int)R.CT_CARD_SIM_CONTACT]).PerformClick();
+				Find<ListBox>(setup, "listBoxConnected").SelectedIndex = 0;
+				Find<Button>(setup, "buttonPrimary").PerformClick();
+				Find<Button>(setup, "buttonSave").PerformClick();
+			}))
+			{
+				FormMainTests.RunStart(app, (uint)cpvAuths.CardSim, form =>
+				{
+					Assert.Equal(R.CT_CARD_SIM_CONTACT, FormMain.cardReader.Cast<CCardReader>().Single().rdrType);
+					Assert.True(FormMain.currentReader.IsIncluded((CCardReader)FormMain.cardReader[0]));
+					Assert.Contains("Selected=\"1\">1</Reader>", File.ReadAllText(Path.Combine(app, "readercollection.xml")));
+				});
+			}
 		}
 
 		[Fact]

@@ -32,6 +32,7 @@ namespace CPTester.Tests
 				Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, item), Path.Combine(app, item));
 			// A script manifest, read at the start for GetScriptVersion
 			File.WriteAllText(Path.Combine(app, "scripts", "emv.xml"), "<ScriptManifest><Header><title>EMV</title><version>4.3.1</version><created>01-06-2018</created></Header></ScriptManifest>");
+			File.WriteAllText(Path.Combine(app, "readercollection.xml"), "<CardReaders/>");
 			form = new FormMain(app);
 			Permissions.Clear();
 			Permissions.authorisations |= Licence;

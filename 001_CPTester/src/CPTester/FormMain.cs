@@ -149,10 +149,14 @@ namespace CPTester
 		}
 
 		// The readers the setup dialogs saved in readercollection.xml; the simulator opens only with
-		// CE_CARD_SIM, so the tests open them after setting their licence flags.
+		// CE_CARD_SIM, so the tests open them after setting their licence flags. With none saved yet
+		// the first-run setup is shown, and the readers it saves stay open as from Tools > Reader Setup.
 		internal void StartReaders()
 		{
-			OpenReaderCollection();
+			if (File.Exists(m_sAppPath + "\\readercollection.xml"))
+				OpenReaderCollection();
+			else
+				new FormReaderSetupDefault(true).ShowDialog();
 		}
 
 		/// <summary>
