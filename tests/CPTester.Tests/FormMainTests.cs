@@ -55,6 +55,10 @@ namespace CPTester.Tests
 			{
 				Permissions.Clear();
 				FormMain.initComplete = false;
+				FormMain.cardReader.Clear();
+				FormMain.selectedReaders = new[] { -1, -1, -1, -1 };
+				FormMain.readerSets = new CardReaderSet[2];
+				FormMain.currentReader = null;
 				Directory.SetCurrentDirectory(cwd);
 				form?.Dispose();
 				Directory.Delete(app, true);

@@ -289,6 +289,24 @@ namespace CPTester.Tests
 		}
 
 		[Fact]
+		public void TclUtilityCommandsAnswerFromTheCardOutsideATest()
+		{
+			string app = FormMainTests.CopyAppFolder();
+			File.WriteAllText(Path.Combine(app, "readercollection.xml"), "<CardReaders><Reader index=\"1\" Selected=\"1\">1</Reader></CardReaders>");
+			File.WriteAllText(Path.Combine(app, "card.xml"), "<cardsim><chip><atr><cold>3B6800000073C84013009000</cold></atr><application id='A0000000031010' select='hex'>"
+				+ "<fci><prim><tag>84</tag><value>A0000000031010</value></prim></fci></application></chip></cardsim>");
+			FormMainTests.RunStart(app, (uint)(cpvAuths.Cat | cpvAuths.CardSim), form =>
+			{
+				((CSimReader)FormMain.cardReader[0]).InsertCard(Path.Combine(app, "card.xml"));
+				Menu(form, "tclUtility");
+				Find<ComboBox>(FormMain.tclUtil, "commandCombo").Text = "return \"[hexstring [reader activate]]|[hexstring [card Select [makebinary A0000000031010]]]\"";
+				Press(FormMain.tclUtil, "commandGo");
+				Assert.Equal("3B 68 00 00 00 73 C8 40 13 00 90 00 |6F 09 84 07 A0 00 00 00 03 10 10 90 00 ", Find<TextBox>(FormMain.tclUtil, "CommandResult").Text);
+				FormMain.tclUtil.Close();
+			});
+		}
+
+		[Fact]
 		public void RemoteUnitShowsItsBatchesCardsAndUsageLog()
 		{
 			string app = FormMainTests.CopyAppFolder();

@@ -434,7 +434,7 @@ namespace CPTester
 		}
 		public void RecordData(byte[] sData, string title)
 		{
-			if (suppressLogging)
+			if (suppressLogging || !cacheOpen)
 			{
 				return;
 			}
