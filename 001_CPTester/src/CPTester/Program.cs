@@ -26,6 +26,18 @@ namespace CPTester
 				Application.EnableVisualStyles();
 				Application.SetCompatibleTextRenderingDefault(false);
 				Application.AddMessageFilter(new CMessageFilter());
+				// Mono makes the message boxes a dialog shows its owned forms and keeps them there; once
+				// the dialog's fonts are freed a finalizer lays it out again, which ends the program. So
+				// each open form lets go of its owned forms when its window goes, after its last handler
+				// (FormClosed can come first: Mono raises it as a button sets the DialogResult).
+				Application.Idle += delegate
+				{
+					foreach (Form form in Application.OpenForms)
+					{
+						form.HandleDestroyed -= ReleaseOwnedForms;
+						form.HandleDestroyed += ReleaseOwnedForms;
+					}
+				};
 
 				try
 				{
@@ -43,6 +55,12 @@ namespace CPTester
 			{
 				MessageBox.Show("An Instance of CXT3000v3 is already running on this computer\r\nIt is not possible to run two instances simultaneously", "Error Starting Application.", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 			}
+		}
+
+		static void ReleaseOwnedForms(object sender, EventArgs e)
+		{
+			foreach (Form owned in ((Form)sender).OwnedForms)
+				((Form)sender).RemoveOwnedForm(owned);
 		}
 
 		public static void ReportError(String errorData, bool TCL)
