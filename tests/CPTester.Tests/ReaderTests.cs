@@ -200,6 +200,17 @@ namespace CPTester.Tests
 					Assert.Contains("Selected=\"1\">1</Reader>", File.ReadAllText(Path.Combine(app, "readercollection.xml")));
 				});
 			}
+
+			// Cancel after adding, changes not saved: the start goes on with no reader.
+			app = FormMainTests.CopyAppFolder();
+			File.Delete(Path.Combine(app, "readercollection.xml"));
+			using (When(f => f.GetType().Name == "MessageBoxForm", f => f.DialogResult = DialogResult.No))
+			using (When(f => f is FormReaderSetupDefault, setup =>
+			{
+				AddMenu(setup).Single(m => m.Text == CCardReader.strReaderName[(int)R.CT_CARD_SIM_CONTACT]).PerformClick();
+				Find<Button>(setup, "buttonClose").PerformClick();
+			}))
+				FormMainTests.RunStart(app, (uint)cpvAuths.CardSim, form => Assert.Empty(FormMain.cardReader));
 		}
 
 		[Fact]

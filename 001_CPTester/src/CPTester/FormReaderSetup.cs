@@ -108,6 +108,8 @@ namespace CPTester
         public FormReaderSetup(bool firstTime)
         {
             InitializeComponent ();
+            initialReaders = (int[])FormMain.selectedReaders.Clone();
+            initialcardReader = new ArrayList(FormMain.cardReader);
             UpdateConnectedList();
             buttonAlternate.Enabled = true;
             buttonPrimary.Enabled = true;

@@ -66,12 +66,13 @@ namespace CPTester
         }
 
 		/// <summary>
-		/// Unlike the default constructor, this one takes no Cancel snapshot. It leaves altered and
-		/// dongleOK at their field default of false.
+		/// It leaves altered and dongleOK at their field default of false.
 		/// </summary>
 		public FormReaderSetupDefault (bool firstTime) 
 		{
 			InitializeComponent();
+			initialReaders = (int[])FormMain.selectedReaders.Clone();
+			initialcardReader = new ArrayList(FormMain.cardReader);
 			UpdateConnectedList();
 			// UpdateConnectedList ran its selection sync while first_time was still false, which
 			// disabled these buttons with nothing selected. They are turned back on here.
@@ -626,7 +627,7 @@ namespace CPTester
 			// This form is hidden while the advanced dialog is open, then closed once that dialog
 			// returns.
 			this.Hide ( ) ;
-			FormReaderSetup frs = new FormReaderSetup ( ) ;
+			FormReaderSetup frs = first_time ? new FormReaderSetup ( true ) : new FormReaderSetup ( ) ;
 			frs.Owner = this ;
 			frs.ShowDialog ( );
 			Close();			
