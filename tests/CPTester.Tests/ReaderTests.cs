@@ -163,54 +163,35 @@ namespace CPTester.Tests
 			Assert.Null(FormMain.currentReader);
 		}
 
-		// Acts on the form that matches once it shows.
-		static Timer When(Func<Form, bool> which, Action<Form> act)
-		{
-			Timer timer = new Timer { Interval = 100 };
-			timer.Tick += delegate
-			{
-				Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && which(f));
-				if (form != null)
-				{
-					timer.Stop();
-					act(form);
-				}
-			};
-			timer.Start();
-			return timer;
-		}
-
 		[Fact]
 		public void FirstStartShowsTheReaderSetupAndKeepsWhatItSaves()
 		{
 			string app = FormMainTests.CopyAppFolder();
 			File.Delete(Path.Combine(app, "readercollection.xml"));
-			using (When(f => f is FormReaderSetupDefault, setup =>
+			ToolsTests.When(f => f is FormReaderSetupDefault, setup =>
 			{
 				AddMenu(setup).Single(m => m.Text == CCardReader.strReaderName[(int)R.CT_CARD_SIM_CONTACT]).PerformClick();
 				Find<ListBox>(setup, "listBoxConnected").SelectedIndex = 0;
 				Find<Button>(setup, "buttonPrimary").PerformClick();
 				Find<Button>(setup, "buttonSave").PerformClick();
-			}))
+			});
+			FormMainTests.RunStart(app, (uint)cpvAuths.CardSim, form =>
 			{
-				FormMainTests.RunStart(app, (uint)cpvAuths.CardSim, form =>
-				{
-					Assert.Equal(R.CT_CARD_SIM_CONTACT, FormMain.cardReader.Cast<CCardReader>().Single().rdrType);
-					Assert.True(FormMain.currentReader.IsIncluded((CCardReader)FormMain.cardReader[0]));
-					Assert.Contains("Selected=\"1\">1</Reader>", File.ReadAllText(Path.Combine(app, "readercollection.xml")));
-				});
-			}
+				Assert.Equal(R.CT_CARD_SIM_CONTACT, FormMain.cardReader.Cast<CCardReader>().Single().rdrType);
+				Assert.True(FormMain.currentReader.IsIncluded((CCardReader)FormMain.cardReader[0]));
+				Assert.Contains("Selected=\"1\">1</Reader>", File.ReadAllText(Path.Combine(app, "readercollection.xml")));
+			});
 
 			// Cancel after adding, changes not saved: the start goes on with no reader.
 			app = FormMainTests.CopyAppFolder();
 			File.Delete(Path.Combine(app, "readercollection.xml"));
-			using (When(f => f.GetType().Name == "MessageBoxForm", f => f.DialogResult = DialogResult.No))
-			using (When(f => f is FormReaderSetupDefault, setup =>
+			ToolsTests.When(f => f.GetType().Name == "MessageBoxForm", f => f.DialogResult = DialogResult.No);
+			ToolsTests.When(f => f is FormReaderSetupDefault, setup =>
 			{
 				AddMenu(setup).Single(m => m.Text == CCardReader.strReaderName[(int)R.CT_CARD_SIM_CONTACT]).PerformClick();
 				Find<Button>(setup, "buttonClose").PerformClick();
-			}))
-				FormMainTests.RunStart(app, (uint)cpvAuths.CardSim, form => Assert.Empty(FormMain.cardReader));
+			});
+			FormMainTests.RunStart(app, (uint)cpvAuths.CardSim, form => Assert.Empty(FormMain.cardReader));
 		}
 
 		[Fact]
@@ -219,19 +200,19 @@ namespace CPTester.Tests
 			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "genset.xml"), Path.Combine(dir, "genset.xml"));
 			FormReaderSetupDefault setup = new FormReaderSetupDefault();
 			MenuItem sankyo = AddMenu(setup).Single(m => m.Text == CCardReader.strReaderName[(int)R.Sankyo3R1]);
-			using (When(f => f.GetType().Name == "FormSankyo3R1Setup", f =>
+			ToolsTests.When(f => f.GetType().Name == "FormSankyo3R1Setup", f =>
 			{
 				Find<TextBox>(f, "textBoxPort").Text = "COM7";
 				Find<Button>(f, "buttonOK").PerformClick();
-			}))
-				sankyo.MenuItems[0].PerformClick();	// Setup
+			});
+			sankyo.MenuItems[0].PerformClick();	// Setup
 			Assert.Equal("COM7", FormMain.mGenSetAccess.GetConfigString("GENERAL", "Sankyo3R1Port", ""));
 
 			// With no device on the port, Add asks for the port again and then reports the failure.
 			string report = null;
-			using (When(f => f.GetType().Name == "FormSankyo3R1Setup", f => f.Close()))
-			using (When(f => f.GetType().Name == "MessageBoxForm", f => { report = (string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f); f.Close(); }))
-				sankyo.MenuItems[1].PerformClick();	// Add
+			ToolsTests.When(f => f.GetType().Name == "FormSankyo3R1Setup", f => f.Close());
+			ToolsTests.When(f => f.GetType().Name == "MessageBoxForm", f => { report = (string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f); f.Close(); });
+			sankyo.MenuItems[1].PerformClick();	// Add
 			Assert.Equal("Sankyo 3R1 could not be opened.", report);
 			Assert.Empty(FormMain.cardReader);
 		}

@@ -20,7 +20,7 @@ namespace CPTester.Tests
 
 		// Acts on the form that matches on the second tick that finds it open, so it has shown.
 		// A failing act closes the form.
-		static void When(Func<Form, bool> which, Action<Form> act)
+		internal static void When(Func<Form, bool> which, Action<Form> act)
 		{
 			Timer timer = new Timer { Interval = 150 };
 			Form seen = null;
