@@ -114,7 +114,7 @@ namespace CPTester.Tests
 		[Fact]
 		public void NoLicenceLeavesLicensedFeaturesOff()
 		{
-			string[] licensedCommands = { "DES", "AES", "ShowGPICSDialog", "GetGPRTestCase", "GetGPRResultsFolder", "ShowICSDialog", "GetCPVTestInfo", "GetCPVVersion" };
+			string[] licensedCommands = { "DES", "AES", "ShowGPICSDialog", "GetGPRTestCase", "GetGPRResultsFolder", "ShowICSDialog", "GetCPVTestInfo", "GetCPVVersion", "GetVEPARTransaction" };
 			RunStart(CopyAppFolder(), 0, form =>
 			{
 				Assert.Equal(0u, Permissions.authorisations);
@@ -124,7 +124,7 @@ namespace CPTester.Tests
 					Assert.Equal("", FormMain.tcl.Command("info commands " + command));
 
 				// The same interpreter built with the flags on has them.
-				Permissions.authorisations |= (uint)(cpvAuths.HostSim | cpvAuths.Gccpvr | cpvAuths.McCpv);
+				Permissions.authorisations |= (uint)(cpvAuths.HostSim | cpvAuths.Gccpvr | cpvAuths.McCpv | cpvAuths.Vepar);
 				TclInterpreter licensed = new TclInterpreter(form);
 				foreach (string command in licensedCommands)
 					Assert.Equal(command, licensed.Command("info commands " + command));

@@ -17,10 +17,10 @@ using R = CPTester.CCardReader.SupportedReaders;
 namespace CPTester.Tests
 {
 	// The program started once behind the licence check, with host simulation (DES, AES),
-	// contactless, the card simulator and CAT tracing licensed, on a copy of its data folder.
+	// contactless, the card simulator, CAT tracing and VEPAR licensed, on a copy of its data folder.
 	public class TclProgram : IDisposable
 	{
-		public const uint Licence = (uint)(cpvAuths.HostSim | cpvAuths.Contactless | cpvAuths.CardSim | cpvAuths.Cat);
+		public const uint Licence = (uint)(cpvAuths.HostSim | cpvAuths.Contactless | cpvAuths.CardSim | cpvAuths.Cat | cpvAuths.Vepar);
 		public readonly string app;
 		public readonly FormMain form;
 		readonly string cwd = Directory.GetCurrentDirectory();
@@ -527,6 +527,30 @@ namespace CPTester.Tests
 				Permissions.authorisations |= TclProgram.Licence;
 				Trace.Listeners.Remove(listener);
 				program.form.holdcard = false;
+			}
+		}
+
+		[Fact]
+		public void VeparTransactionListsTheRecordedCommands()
+		{
+			FormMain.currentReader = FormMain.readerSets[0] = new CardReaderSet(Simulator(false), null, 1);
+			FormMain.userlogin = new UserLogin();	// as the start leaves it
+			FormMain.engineeringLog.Open();
+			try
+			{
+				Tcl("reader activate; SetCPVRecordMode SPN; card Select [makebinary A0000000031010]");
+				XmlDocument partialNames = new XmlDocument();
+				partialNames.LoadXml(Tcl("GetVEPARTransaction 0"));
+				Assert.Equal(new[] { "Select Application|00A4040007A0000000031010|6F098407A00000000310109000" }, partialNames.SelectNodes("/PartialName/APDU").Cast<XmlElement>()
+					.Select(apdu => apdu.GetAttribute("Name") + "|" + apdu["Command"].InnerText + "|" + apdu["Response"].InnerText));
+				Assert.Equal("error: Numeric argument required|error: Insufficient Arguments", Try("GetVEPARTransaction x") + "|" + Try("GetVEPARTransaction"));
+			}
+			finally
+			{
+				FormMain.engineeringLog.Close();
+				FormMain.userlogin = null;
+				FormMain.currentReader = null;
+				FormMain.readerSets = new CardReaderSet[2];
 			}
 		}
 

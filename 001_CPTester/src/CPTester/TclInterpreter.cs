@@ -1255,6 +1255,10 @@ namespace CPTester
                 tcl.CreateCommand("GetGPRTestCase", new TclTkInterface.Tcl_CmdProc(GetGPRTestCase));
                 tcl.CreateCommand("GetGPRResultsFolder", new TclTkInterface.Tcl_CmdProc(GetGPRResultsFolder));
             }
+
+            // VEPAR view of the engineering log
+            if (Permissions.Authorised("CE_VEPAR") != 0)
+                tcl.CreateCommand("GetVEPARTransaction", new TclTkInterface.Tcl_CmdProc(GetVEPARTransaction));
             
              // CPV Operations
             if (Permissions.Authorised("CE_MC_CPV") != 0)
