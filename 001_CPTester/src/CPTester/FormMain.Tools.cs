@@ -117,15 +117,16 @@ namespace CPTester
 		{
 			if (!Refused(Permissions.Perms.ALLOW_MANAGEMENT_CONSOLE))
 			{
+				string title = remoteUnitsToolStripMenuItem.Text.Replace("&", "");
 				currentRemoteUnit = new RemoteDataView(this, Path.Combine(m_sAppPath, "RemoteInstallations.xml"));
 				XmlNodeList units = currentRemoteUnit.xmlDoc.GetElementsByTagName("Unit");
 				string[] names = new string[units.Count];
 				for (int i = 0; i < names.Length; i++)
 					names[i] = units[i].Attributes["name"].Value;
-				FormListSelect list = new FormListSelect(remoteUnitsToolStripMenuItem.Text.Replace("&", ""), names, names, 0);
+				FormListSelect list = new FormListSelect(title, names, names, 0);
 				if (list.ShowDialog() == DialogResult.OK && list.GetSelectedIndex() >= 0 && !currentRemoteUnit.Select(names[list.GetSelectedIndex()]))
 				{
-					MessageBox.Show(lang.GetMessage(279) + " \"" + names[list.GetSelectedIndex()] + "\"", remoteUnitsToolStripMenuItem.Text.Replace("&", ""), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+					MessageBox.Show(lang.GetMessage(279) + " \"" + names[list.GetSelectedIndex()] + "\"", title, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				}
 				remoteBatchesToolStripMenuItem.Enabled = remoteCardDatabaseToolStripMenuItem.Enabled = remoteUsageLogToolStripMenuItem.Enabled = currentRemoteUnit.active;
 			}
