@@ -321,6 +321,14 @@ namespace CPTester.Tests
 			Assert.Equal(3, resumed.GetTotalTests());
 			Assert.Equal("Lab", resumed.profile.name);
 			Assert.True(File.Exists((string)resumed.profile.sequence[0]));
+
+			// A retest by a user whose name holds an ampersand leaves a batch file that reloads.
+			Assert.Null(FormMain.userlogin.Enrol("R&D", UserLogin.SYSTEM_MANAGER, "Zebra42q"));
+			Assert.Equal(UserLogin.LogOnResult.LR_OK, FormMain.userlogin.LogOn("R&D", "Zebra42q"));
+			resumed.RegisterCardResult("5500", false);
+			resumed = new BatchData();
+			resumed.LoadBatchData(folder + "\\summary.bnc");
+			Assert.Equal(4, resumed.GetTotalTests());
 		}
 
 		[Fact]

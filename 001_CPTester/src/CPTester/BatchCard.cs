@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Security;
 
 namespace CPTester
 {
@@ -83,14 +84,14 @@ namespace CPTester
 
 	    public void WriteXML(EncryptFileStream op)
 	    {
-		    op.WriteLine("  <card id=\"" + id + "\">");
+		    op.WriteLine("  <card id=\"" + SecurityElement.Escape(id) + "\">");
             foreach (Test t in testList)
             {
-			    // The user, when and saveFile values are written without XML escaping.
+			    // The user, when and saveFile values are written with XML escaping.
 			    op.Write("  <test result=\"" + (t.failed ? "Fail" : "Pass") + "\" ");
-			    op.Write("user=\"" + t.user + "\" when=\"" + t.when + "\">");
+			    op.Write("user=\"" + SecurityElement.Escape(t.user) + "\" when=\"" + SecurityElement.Escape(t.when) + "\">");
 			    if (t.saveFile != null)
-				    op.Write(t.saveFile);
+				    op.Write(SecurityElement.Escape(t.saveFile));
 			    op.WriteLine("</test>");
 		    }
 		    op.WriteLine("  </card>");
