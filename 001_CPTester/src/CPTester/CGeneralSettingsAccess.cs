@@ -391,7 +391,7 @@ namespace CPTester
                 // Spaces become underscores so the name can be used as an element name; other
                 // characters that are not valid in a name will make CreateNode throw.
                 string sOKUserName = username.Replace(' ', '_');
-                XmlNode pn = sn.SelectSingleNode(sOKUserName);
+                XmlNode pn = sn[sOKUserName];
                 if (pn == null)
                 {
                     pn = xdoc.CreateNode(XmlNodeType.Element, sOKUserName, null);
@@ -426,7 +426,7 @@ namespace CPTester
                 if (sOKUserName.Length == 0)
                     return false;
 
-                XmlNode pn = sn.SelectSingleNode(sOKUserName);
+                XmlNode pn = sn[sOKUserName];
 
                 if (pn == null)
                     return false;
