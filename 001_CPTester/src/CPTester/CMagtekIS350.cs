@@ -566,6 +566,7 @@ namespace CPTester
                 Marshal.Copy(readerContext, 0, hpContext, 14);
                 ret = McpSet(handle, hpContext);
                 Marshal.Copy(hpContext, readerContext, 0, 14);
+                readerContext[9] = 0;
 
                 if (ret == IntPtr.Zero)
                 {
@@ -1433,7 +1434,7 @@ namespace CPTester
             {           // Switch card mode
                 int mode = 0;
                 // A missing or non-numeric mode leaves 0, which selects the internal card.
-                int.TryParse(items[1], out mode);
+                int.TryParse(items.Length > 1 ? items[1] : string.Empty, out mode);
                 SetCardMode(mode);
             }
             return string.Empty;
