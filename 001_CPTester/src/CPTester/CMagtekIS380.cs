@@ -35,10 +35,10 @@ namespace CPTester
                     DoLedCommand(args);
 			        break;
 		        case "C":
-                    // A missing or non-numeric mode falls back to 0, but a bare "C" with no
-                    // argument throws on args[1].
+                    // A missing or non-numeric mode falls back to 0.
                     int mode = 0;
-                    Int32.TryParse(args[1], out mode);
+                    if( args.Length > 1 )
+                        Int32.TryParse(args[1], out mode);
                     SetCardMode(mode);
                     break;
                 case "M":
