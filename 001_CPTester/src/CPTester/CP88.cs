@@ -106,9 +106,9 @@ namespace CPTester
 			
 			for ( i = 0 ; i < theseports.Length && port != theseports[i] ; i++ ) ;
 
-			// The COM1..COM9 search runs only when the configured port is missing and more than
-			// one port exists. With exactly one port, i equals Length and no port is opened.
-			if ( i == theseports.Length && i > 1 )
+			// The COM1..COM9 search runs only when the configured port is missing and at least
+			// one port exists.
+			if ( i == theseports.Length && i > 0 )
 			{
 				// we were not able to find the configured port, then try COM1 to COM9
 				int j = -1;
@@ -591,7 +591,7 @@ namespace CPTester
 			// follow-up reply arrives.
 			if ( sw[0] == 'l' )		/* CLA: Error in P3, re-issue  */
 			{
-				// This changes lastAPDU in place, and lastAPDU holds the caller's own array passed
+				// This changes lastAPDU in place, and lastAPDU holds a copy of the array passed
 				// to APDU.
 				lastAPDU[4] = sw[1];
 				// The follow-up commands are sent without waiting because the caller is already
@@ -709,7 +709,7 @@ namespace CPTester
 		/* Returns a string containing reader type and firmware info */
 		public override string GetReaderInfo()
 		{
-			return "XAC P88\r\nVersion " + version + "\r\nPort " + sio.PortName;
+			return "XAC P88\r\nVersion " + version + "\r\nPort " + (sio != null ? sio.PortName : String.Empty);
 		}
 
 		public override byte[] APDU(byte[] apdu)
@@ -719,9 +719,10 @@ namespace CPTester
 			
 			cardResponse = null;
 			FormMain.engineeringLog.CardSend(apdu);
-			// This reference is kept so that a status 0x6C or 0x61 reply can rebuild and resend
+			// A copy is kept so that a status 0x6C or 0x61 reply can rebuild and resend
 			// the command.
-			lastAPDU = apdu;
+			lastAPDU = new byte[Math.Max(apdu.Length, 5)];
+			Array.Copy(apdu, lastAPDU, apdu.Length);
 			
 			// only completes when the async response arrives
 			SendCommand(P88Commands.P88_ASYNC, apdu, apdu.Length, 3000, true);
