@@ -113,7 +113,7 @@ namespace CPTester
             Marshal.Copy(data, 0, buffer, data.Length);
             IfdWrite(usbHandle, buffer, data.Length);
             Marshal.FreeHGlobal(buffer);
-            return WaitForResponse(timeout) > 0;
+            return WaitForResponse(timeout) > (timeout > 0 ? 1 : 0);
         }
 
         // 0 = read failed, 1 = nothing received, 2 = message received and evaluated
@@ -324,7 +324,7 @@ namespace CPTester
                             break;
                         }
                         status = LocalPoll();
-                    } while (status == 0);
+                    } while (status < 2);
                 }
             }
             return status;
