@@ -51,6 +51,7 @@ namespace CPTester
         public void InsertCard(string simPath)
         {
             card = new CardSimulator(simPath, "1234");
+            magDataSent = false;
             lastSimFile = simPath;
         }
 
@@ -102,7 +103,7 @@ namespace CPTester
             {
                 status = ReaderStatus.RS_CardPresent;
                 // Mag data is reported as available until it has been read once; magDataSent is
-                // not reset when a new card goes in.
+                // reset when a new card goes in.
                 if (!magDataSent)
                 {
                     if (card.magtracks.Length > 0)
