@@ -229,6 +229,7 @@ namespace CPTester.Tests
 			FormMain.encryptCardIndex = true;
 			CXmlCardDatabase db = new CXmlCardDatabase(FormMain.msMelveRelDir);
 			db.AddGroup("Secret_group");
+			db.AddCardToGroup("Secret_group", "4111111111111111", 45000.25, "", "", "", "", "card0001.xml");
 			db.Dispose();
 			Assert.False(File.Exists(dir + "cards.xml"));
 			Assert.DoesNotContain("Secret_group", File.ReadAllText(dir + "cards.bnc"));
@@ -240,6 +241,10 @@ namespace CPTester.Tests
 			FormMain.encryptCardIndex = false;
 			db = new CXmlCardDatabase(FormMain.msMelveRelDir);
 			Assert.Equal(new[] { "Secret_group" }, db.GetCardGroups());
+			// The converted index is written at once, before any change.
+			db.Dispose();
+			Assert.Contains("<Secret_group", File.ReadAllText(dir + "cards.xml"));
+			db = new CXmlCardDatabase(FormMain.msMelveRelDir);
 			db.AddGroup("Open");
 			db.Dispose();
 			Assert.False(File.Exists(dir + "cards.bnc"));

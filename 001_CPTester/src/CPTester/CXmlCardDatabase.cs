@@ -41,6 +41,7 @@ namespace CPTester {
                             // Load the Xml
                             msFilename = msSavedFilePath + "\\cards.xml";
                             xFile = File.Open(msFilename, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                            Save();
                         }
                         else {
                             proceed = false;
@@ -61,6 +62,7 @@ namespace CPTester {
                                 xFile.Close();
                                 File.Delete(msFilename);
                                 msFilename = msSavedFilePath + "\\cards.bnc";
+                                Save();
                             }
                             else {
                                 xmlnorm = false;
@@ -70,6 +72,10 @@ namespace CPTester {
                 }
                 catch (Exception e) {
                     Program.ReportError(e.Message, false);
+                    if (xFile != null) {
+                        xFile.Close();
+                        xFile = null;
+                    }
                     continue;
                 }
                 break;
@@ -104,6 +110,7 @@ namespace CPTester {
                             // Load the Xml
                             msFilename = FormMain.m_sAppPath + "\\SavedCards\\cards.xml";
                             xFile = File.Open(msFilename, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                            Save();
                         }
                     }
                     else {
@@ -122,6 +129,7 @@ namespace CPTester {
                                 xFile = null;
                                 File.Delete(msFilename);
                                 msFilename = FormMain.m_sAppPath + "\\SavedCards\\cards.bnc";
+                                Save();
                             }
                         }
                     }
