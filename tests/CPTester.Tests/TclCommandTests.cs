@@ -662,6 +662,8 @@ namespace CPTester.Tests
 				+ "[hash256 abc [makebinary ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad]]|[hexstring [hash abc [makebinary 0000000000000000000000000000000000000000]] 4 0]\""));
 			// RSA keeps the data's length; a decryption's leading zeros are dropped
 			Assert.Equal("00 01 |01 ", Tcl("return \"[hexstring [encrypt [makebinary 0001] [makebinary 0CA1] [makebinary 11]]]|[hexstring [decrypt [makebinary 0001] [makebinary 0CA1] [makebinary 0AC1]]]\""));
+			// Data whose first byte has its top bit set is read as a positive number
+			Assert.Equal("CF", Tcl("hexstring [encrypt [makebinary 91] [makebinary 0CA1] [makebinary 11]] 0 0"));
 		}
 
 		[Fact]

@@ -111,7 +111,8 @@ namespace CPTester
             if (cipherData == null)
                 throw new ArgumentNullException("cipherData");
 
-            // Reverses the caller's array in place so that BigInteger reads it as little-endian.
+            // Reverses a copy of the caller's array so that BigInteger reads it as little-endian.
+            cipherData = (byte[])cipherData.Clone();
             Array.Reverse(cipherData);
 
             byte[] temp;
@@ -157,18 +158,14 @@ namespace CPTester
         }
 
         /// <summary>
-        /// Raw RSA: the output is plain^exp mod modulus, with no padding scheme. The input is
-        /// copied first, so the caller's array is not reversed.
+        /// Raw RSA: the output is plain^exp mod modulus, with no padding scheme. GetBig reads a
+        /// copy of the input, so the caller's array is not reversed.
         /// </summary>
         public int PublicEncryption(byte[] keymod, byte[] exp, byte[] cipherData, out byte[] plain)
         {
             int result = 0;
 
-            byte[] temp = new byte[cipherData.Length];
-            Array.Copy(cipherData, temp, cipherData.Length);
-            Array.Reverse(temp);
-
-            BigInteger cipherBig = new BigInteger(temp);
+            BigInteger cipherBig = GetBig(cipherData);
             BigInteger expBig = GetBig(exp);
             BigInteger keymodBig = GetBig(keymod);
 
@@ -535,7 +532,7 @@ namespace CPTester
                 Temp[0] = (byte)(0x80 ^ IVEncr[0]);
                 for (i = 1; i < 8; i++)
                     Temp[i] = (byte)(IVEncr[i]);
-                DesEncrypt(Temp, out IVEncr, key, 0, IV);
+                DesEncrypt(Temp, out IVEncr, key, 0, is1stBlock ? @in : IV);
             }
 
             // Key offset 8 selects the second key half for the decrypt step.
