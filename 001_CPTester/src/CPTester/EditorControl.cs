@@ -133,7 +133,7 @@ namespace CPTester
 				}
 				// The type list is ordered so that index minus 4 gives textVariant: Text 0, Hex 1,
 				// Decimal 2, which picks the T, H or D tag in OutputString. An unknown type name
-				// ends the loop at 7 and falls to text with textVariant 3.
+				// ends the loop at 7 and falls to plain text with the T tag.
 				textVariant = typecode - 4;
 				switch( typecode )
 				{
@@ -185,6 +185,7 @@ namespace CPTester
 						break;
 					default:
 						mode = EditorControlType.EC_TEXT;
+						textVariant = 0;
 						break;
 				}
 			}
@@ -384,21 +385,21 @@ namespace CPTester
 		}
 
 		/// <summary>
-		/// On entering the field, the watermark default is cleared only when no real value was
-		/// stored yet.
+		/// On entering the field, the default is cleared only while it is shown as watermark
+		/// text.
 		/// </summary>
 		private void ThisTBHasFocus( Object sender, EventArgs e )
 		{
 			if( sender.Equals( textBox ) )
 			{
 				TextBox tb = (TextBox)sender;
-				if( initialValue.Length == 0 ) tb.Text = "";
+				if( tb.ForeColor == watermark ) tb.Text = "";
 				tb.ForeColor = textColor;
 			}
 		}
 		/// <summary>
 		/// Leaving the field empty shows the default again in watermark colour. Non-empty text
-		/// becomes the new initialValue, so later focus changes keep it.
+		/// keeps the normal text colour, so later focus changes keep it.
 		/// </summary>
 		private void ThisTBWasLeft( Object sender, EventArgs e )
 		{
@@ -407,7 +408,7 @@ namespace CPTester
 				TextBox tb = (TextBox)sender;
 				if( tb.TextLength > 0 )
 				{
-					initialValue = tb.Text;
+					tb.ForeColor = textColor;
 				}
 				else
 				{
@@ -513,8 +514,8 @@ namespace CPTester
 					if( selLength > 0 )
 					{
 						int num = 0;
-						int.TryParse( codes[ind], out num );
-						if( found == num )
+						if( ( codes[ind] == sel.Trim() )
+							|| ( int.TryParse( codes[ind], out num ) && int.TryParse( sel.Trim(), out found ) && ( found == num ) ) )
 						{
 							combo.SelectedIndex = ind;
 							selected = true;
@@ -609,7 +610,7 @@ namespace CPTester
 								}
 								// Multiline text is stored as one string, with its lines joined by
 								// '|', under tag M.
-								return "set " + variableName + " [list M \"" + this.EncodeSpecialChars( strTemp ) + "\"]";
+								return "set " + variableName + " [list M \"" + this.EncodeSpecialChars( strTemp.Replace( "\\", "\\\\" ).Replace( "\"", "\\\"" ) ) + "\"]";
 							}
 							// Backslashes are doubled first, so the escapes added later are not
 							// themselves doubled.
