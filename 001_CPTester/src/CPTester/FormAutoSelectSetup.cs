@@ -557,7 +557,7 @@ namespace CPTester
 						{
 							// Any line starting with "value" is treated as a header, including a
 							// data row whose value begins with that text.
-							if (!stringLine.Trim().StartsWith("value"))	//Skip header
+							if (!stringLine.Trim().StartsWith("value") && stringLine.IndexOf(',') >= 0)	//Skip header and lines without a comma
 							{
 								// A plain comma split with no quoting, matching what Export
 								// writes.
