@@ -85,6 +85,8 @@ namespace CPTester
             {
                 string mess = excp.ToString();
                 MessageBox.Show(mess, "Problem with Batch Database File");
+                xmlDoc = new XmlDocument();
+                xmlDoc.AppendChild(xmlDoc.CreateElement("batches"));
             }
 
             // Headers 1 to 3 come from settings. Header 0 keeps the caption that SetupMessages
