@@ -128,7 +128,7 @@ namespace CPTester
                     carddatabase.AddGroup("General");
                 }
                 listViewCardGroups.Items[0].Selected = true;
-                m_sSelectedCardGroup = listViewCardGroups.Items[0].Text;
+                m_sSelectedCardGroup = CCardDatabase.HideSpaces(listViewCardGroups.Items[0].Text);
                 UpdateCardsListView();
             }
         }
@@ -356,7 +356,7 @@ namespace CPTester
 
                 // Several selected rows disable Recall and Save Changes, since those act on a
                 // single record.
-                SetButtonState(false, false, true, true, true);
+                SetButtonState(false, false, FormMain.userlogin.Allowed(FormMain.UserPermissions.CARD_DATABASE_DELETE), true, true);
 
                 toolStripButtonSaveReditedCard.Enabled = false;
                 toolStripLabelSaveEditedCard.Enabled = false;
