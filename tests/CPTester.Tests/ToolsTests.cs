@@ -91,6 +91,10 @@ namespace CPTester.Tests
 					Find<CheckBox>(f, "checkBoxEncryptIndex").Checked = true;
 					Find<CheckBox>(f, "checkBoxMaskCN").Checked = true;
 					Find<ComboBox>(f, "comboBoxLanguage").SelectedIndex = 1;
+					// No to "save changes?" goes back to the dialog with the edits kept.
+					Answer("No");
+					Press(f, "buttonOK");
+					Assert.Equal(DialogResult.None, f.DialogResult);
 					Answer("Yes");
 					Press(f, "buttonOK");
 				});

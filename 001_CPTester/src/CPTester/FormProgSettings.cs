@@ -202,7 +202,10 @@ namespace CPTester
 
 			dresult = MessageBox.Show ("Are you sure you want to save changes?", "Warning", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
 			if (dresult == DialogResult.No) 
+				{
+				this.DialogResult = DialogResult.None;
 				return;
+				}
 
 			// save the general settings
 			FormMain.mGenSetAccess.SetConfigString ("GENERAL", "LogOffEnabled", checkLogOff.Checked ? "1" : "0", false);
@@ -460,7 +463,10 @@ namespace CPTester
 
 			dresult = MessageBox.Show ("Any changes will be lost, really discard?", "Warning", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
 			if (dresult == DialogResult.No) 
+				{
+				this.DialogResult = DialogResult.None;
 				return;
+				}
 
 
 			Close ();
