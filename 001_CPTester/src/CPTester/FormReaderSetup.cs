@@ -21,8 +21,8 @@ namespace CPTester
         private bool cl_allowed = false;
         private bool first_time;
         /// <summary>
-        /// These snapshots are static, so every instance shares them. Only the parameterless
-        /// constructor fills them, and Cancel restores from them.
+        /// These snapshots are static, so every instance shares them. Both constructors fill
+        /// them, and Cancel restores from them.
         /// </summary>
         public static int[] initialReaders;
         public static ArrayList initialcardReader;
@@ -668,12 +668,11 @@ namespace CPTester
                     break;
                 }
             }
-            // Outside first-time setup an add is not marked as an unsaved change, so Cancel will
-            // not prompt for it.
+            // Outside first-time setup the list is refreshed without closing the setup window.
             if (!first_time)
             {
                 UpdateConnectedList2();
-                altered = false;
+                altered = true;
             }
             else
             {
@@ -797,6 +796,7 @@ namespace CPTester
                 // If the removed reader filled slot 0 or 1, that slot falls back to index 0
                 // because no match is found for it.
                 FormMain.selectedReaders[0] = FormMain.selectedReaders[1] = 0;
+                FormMain.selectedReaders[2] = FormMain.selectedReaders[3] = -1;
                 // restore primary and alternate readers
                 for ( int i = 0; i < FormMain.cardReader.Count; i++ )
                 {
