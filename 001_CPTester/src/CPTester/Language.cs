@@ -74,7 +74,7 @@ namespace CPTester
                     pos = str.IndexOf('|');
                     if (pos > 0)
                     {
-                        if (!int.TryParse(str.Substring(2, pos - 3), out idx))
+                        if (!int.TryParse(str.Substring(2, pos - 2), out idx))
                             idx = -1;
                     }
                     else
@@ -85,7 +85,7 @@ namespace CPTester
                         posEnd = str.LastIndexOf('|');
 
                         // When the header line has no closing '|', the text continues over the
-                        // following lines until a line with a '|' after its first character.
+                        // following lines until a line that contains a '|'.
                         // posEnd then marks the last character of the joined text, which is left
                         // out of the text.
                         if (posEnd <= pos)  // Dialog Text on rest of lines
@@ -95,7 +95,7 @@ namespace CPTester
                             {
                                 str = str + "\r\n" + str1;
                                 posEnd = str1.LastIndexOf('|');
-                                if (posEnd > 0)
+                                if (posEnd >= 0)
                                     break;
                                 str1 = tr.ReadLine();
                             }
