@@ -276,6 +276,7 @@ namespace CPTester
             do {
                 GetCommByte();
                 if (Environment.TickCount > timeLimit) {
+                    commState = 0;
                     return true;
                 }
             } while (commState != 6);
@@ -677,7 +678,7 @@ namespace CPTester
                     mifareAuthBlock = sector - 1;
                     break;
                 case MifareCommands.MF_Authenticate:
-                    if ((block >> 4) != mifareAuthBlock)
+                    if ((block >> 2) != mifareAuthBlock)
                         MifareCommand(MifareCommands.MF_LoadKey, (block >> 2) + 1, mifareKeyMode, mifareLastKey);
                     cmd = new byte[4];
                     cmd[0] = 0xB0;
@@ -810,10 +811,7 @@ namespace CPTester
                             // Turns the frame into GET RESPONSE 00 C0 00 00 Le, with Le taken from
                             // SW2 on each round. Data is collected without the intermediate status
                             // words. Only the final status word is appended at the end.
-                            send[3] = 0;
-                            send[4] = 0xC0;
-                            send[5] = 0;
-                            send[6] = 0;
+                            send = new byte[] { 0xDF, 0x11, 5, 0, 0xC0, 0, 0, 0 };
                             while (recd[recdPtr].value.Length > 1 && (recd[recdPtr].value[recd[recdPtr].value.Length - 2] == 0x61 || recd[recdPtr].value[recd[recdPtr].value.Length - 2] == 0x6c)) {
                                 send[7] = recd[recdPtr].value[recd[recdPtr].value.Length - 1];
                                 OTICommand(OTICommands.DO, send, out result);
