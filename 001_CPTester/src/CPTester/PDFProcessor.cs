@@ -242,6 +242,7 @@ namespace CPTester
                 s = indoc.ReadLine();
             }
 
+            indoc.Close();
             outdoc.Close();
         }
     }
