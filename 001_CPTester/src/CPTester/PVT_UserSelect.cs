@@ -226,7 +226,7 @@ namespace CPTester
                         string match = "None";
                         // Matches are concatenated into one string, and a code with no entry adds
                         // nothing.
-                        if (Pa.stdProfileMatching[Pa.spRef].TryGetValue(s, out match))   // Ensure o/p is a string not object
+                        if (Pa.stdProfileMatching[spSpecRef].TryGetValue(s, out match))   // Ensure o/p is a string not object
                             allowedStdProfiles += match;
                     }
 		        }
@@ -606,7 +606,7 @@ namespace CPTester
                         // Every kept record must have nextNode, since n2 is used unchecked. With
                         // box null (the MAS4C step) only the filtering happens.
                         XmlNode n2 = sofar[i].SelectSingleNode(nextNode);      
-                        if (box.FindString(n2.InnerText) < 0)     // Don't want it there already
+                        if (box.FindStringExact(n2.InnerText) < 0)     // Don't want it there already
                             box.Items.Add(n2.InnerText);
                     }
                 }
@@ -643,7 +643,7 @@ namespace CPTester
                 {
                     xn2.Add(n);                                     // Node is allowed, keep it
                     XmlNode n2 = n.SelectSingleNode("Brand");
-                    if (comboBox_Brand.FindString(n2.InnerText) < 0) // Build up combo box
+                    if (comboBox_Brand.FindStringExact(n2.InnerText) < 0) // Build up combo box
                         comboBox_Brand.Items.Add(n2.InnerText);
                 }
             }
