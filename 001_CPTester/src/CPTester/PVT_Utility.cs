@@ -258,10 +258,11 @@ namespace CPTester
 				if (records[i].StartsWith("PIL"))
 					continue;
 				string[] criterias = records[i].Split(chSplitter);
-				if (!criterias[0].StartsWith(currentTableName))
+				if ((aScript == null) || !criterias[0].StartsWith(currentTableName))
 				{
 					if (aScript != null)
 						aScript.Close();
+					aScript = null;
 					int iNdx;
 					for (iNdx = 0; iNdx < scriptLibraries.Length; iNdx++)
 					{
@@ -275,6 +276,8 @@ namespace CPTester
 					if (iNdx < scriptLibraries.Length)
 						aScript = File.OpenText(tablesFolder + scriptLibraries[iNdx]);
 				}
+				if (aScript == null)
+					continue;
 				while ((scriptLine != null) && (!scriptLine.Contains(criterias[0])))
 					scriptLine = aScript.ReadLine();
 				if ((scriptLine != null) && (criterias[1] != "Deleted"))
@@ -317,15 +320,15 @@ namespace CPTester
 			}
 
 			// Write Finishing lines and then close
-			aFile.WriteLine("set sXR_BRAND \"" + saCriterias_Brand + "\"");
-			aFile.WriteLine("set sXR_DOMESTIC \"" + saCriterias_Domestic.ToUpper() + "\"");
-			aFile.WriteLine("set sXR_PROFILE \"" + saCriterias_Profile + "\"");
-			aFile.WriteLine("set sXR_PIN_ENCRYPTED \"" + saCriterias_PIN_Encrypted.ToUpper() + "\"");
-			aFile.WriteLine("set sXR_CAM \"" + saCriterias_CAM + "\"");
-			aFile.WriteLine("set sXR_PLATFORM \"" + saCriterias_Techno + "\"");
-			aFile.WriteLine("set sXR_ISSUER_FORM \"" + sIssuer_Form + "\"");
-			aFile.WriteLine("set sXR_STANDARDPROFILE \"" + saCriterias_StdProfile + "\"");
-			aFile.WriteLine("set sXR_MAS4C \"" + saCriterias_MAS4C + "\"");
+			aFile.WriteLine("set sXR_BRAND \"" + Utilities.EscapeTclQuoted(saCriterias_Brand) + "\"");
+			aFile.WriteLine("set sXR_DOMESTIC \"" + Utilities.EscapeTclQuoted(saCriterias_Domestic.ToUpper()) + "\"");
+			aFile.WriteLine("set sXR_PROFILE \"" + Utilities.EscapeTclQuoted(saCriterias_Profile) + "\"");
+			aFile.WriteLine("set sXR_PIN_ENCRYPTED \"" + Utilities.EscapeTclQuoted(saCriterias_PIN_Encrypted.ToUpper()) + "\"");
+			aFile.WriteLine("set sXR_CAM \"" + Utilities.EscapeTclQuoted(saCriterias_CAM) + "\"");
+			aFile.WriteLine("set sXR_PLATFORM \"" + Utilities.EscapeTclQuoted(saCriterias_Techno) + "\"");
+			aFile.WriteLine("set sXR_ISSUER_FORM \"" + Utilities.EscapeTclQuoted(sIssuer_Form) + "\"");
+			aFile.WriteLine("set sXR_STANDARDPROFILE \"" + Utilities.EscapeTclQuoted(saCriterias_StdProfile) + "\"");
+			aFile.WriteLine("set sXR_MAS4C \"" + Utilities.EscapeTclQuoted(saCriterias_MAS4C) + "\"");
 			aFile.WriteLine("source [scriptpath CPV_Ftr.tcl]");
 			aFile.Close();
 

@@ -662,7 +662,7 @@ namespace CPTester
 		/// <summary>
 		/// Escape characters that Tcl would substitute inside a double-quoted word.
 		/// </summary>
-		private static string EscapeTclQuoted(string text)
+		internal static string EscapeTclQuoted(string text)
 		{
 			if (string.IsNullOrEmpty(text))
 				return string.Empty;
