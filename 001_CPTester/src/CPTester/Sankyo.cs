@@ -340,6 +340,7 @@ namespace CPTester
 			{
 				if (Environment.TickCount > to)
 				{
+					commState = 0;
 					return true;
 				}
 			}
@@ -857,9 +858,9 @@ namespace CPTester
 						cardResponse[oldLen + i - 5] = msgBuffer[i];
 					}
 				}
-				// The integer division rounds down. A delay of 2 or 3 gives 1000 ms, and a delay
-				// of 1 gives 0.
-				SendCommand(SankyoCommands.SKO_CL_CARD, '4', wrkinfo, timeoutdelay / 2 * 1000);
+				// Half the configured delay is used. A delay of 2 gives 1000 ms, and a delay
+				// of 1 gives 500 ms.
+				SendCommand(SankyoCommands.SKO_CL_CARD, '4', wrkinfo, timeoutdelay * 1000 / 2);
 				return false;
 			}
 			if (apduState == 0) // Reply to the GET RESPONSE
