@@ -277,7 +277,7 @@ namespace CPTester
 				}
 				catch
 				{
-					return false;
+					return true;
 				}
 				// Must be set before polling so that Poll expects the ACK first.
 				commState = 1;
@@ -285,7 +285,10 @@ namespace CPTester
 				while (!Poll())
 				{
 					if (Environment.TickCount > timer)
+					{
+						commState = 0;
 						return true;
+					}
 				}
 				return false;
 			}
@@ -1063,7 +1066,8 @@ namespace CPTester
 					break;
 				case "Z":			// Put the test card into the mode you expect it to be in
 					// "Z n" sets the card mode used by ActivateCard, APDU and DeactivateCard.
-					int.TryParse(items[1], out cardMode);
+					if (items.Length > 1)
+						int.TryParse(items[1], out cardMode);
 					break;
 				default:
 					break;
