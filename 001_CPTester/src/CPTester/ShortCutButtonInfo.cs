@@ -85,7 +85,7 @@ namespace CPTester
                         ok = true;
                     }
                     else
-                        usedNum = thisNum + 1;
+                        usedNum = System.Math.Max(usedNum, thisNum + 1);
                 }
             }
 
