@@ -436,17 +436,17 @@ namespace CPTester
         {
             Boolean result = true;
 
-            // Only a message whose first buffered byte is 2 is evaluated; the command is then read
-            // from index 3 and card presence from index 4.
-            if (msgBuffer[0] != 2)
+            // Only a message whose first buffered byte has the top bit set is evaluated; the
+            // command is read from index 0 and card presence from index 1.
+            if ((msgBuffer[0] & 0x80) != 0x80)
             {
                 return false;
             }
 
-            switch (msgBuffer[3])
+            switch (msgBuffer[0])
             {
                 case (byte) Commands.SIM_POLL:
-                    cardPresent = (msgBuffer[4] != 0);
+                    cardPresent = (msgBuffer[1] != 0);
                     if (cardPresent)
                     {
                         // ATR holds 4 bytes, so a message longer than 5 bytes overflows it here.
@@ -483,8 +483,8 @@ namespace CPTester
 
         public override string GetReaderInfo()
         {
-            // Throws if the port failed to open, because sio is then null.
-            return "Card Simulator Diagnostic\r\nPort " + sio.PortName;
+            // The port name is left empty if the port failed to open, because sio is then null.
+            return "Card Simulator Diagnostic\r\nPort " + (sio != null ? sio.PortName : "");
         }
 
         public override byte[] APDU(byte[] apdu)
