@@ -227,10 +227,9 @@ namespace CPTester
             {
                 TextReader tr = File.OpenText(path);
                 // The editor tag is expected on the second line, so the first line is read and
-                // discarded. A file with fewer than two lines leaves textLine null and StartsWith
-                // throws.
+                // discarded. A file with fewer than two lines leaves textLine empty.
                 textLine = tr.ReadLine();
-                textLine = tr.ReadLine();
+                textLine = tr.ReadLine() ?? string.Empty;
                 tr.Close();
 
                 if (textLine.StartsWith("#<EDIT>"))
@@ -335,8 +334,8 @@ namespace CPTester
 
         /// <summary>
         /// Builds item and array elements from the current Tcl values of every variable named in
-        /// the script's editor layout. Values and names are inserted without XML escaping. Returns
-        /// an empty string when the layout is missing or unreadable.
+        /// the script's editor layout. Values are XML-escaped; names are inserted without escaping.
+        /// Returns an empty string when the layout is missing or unreadable.
         /// </summary>
         public static string MakeICSXML(string tclScript)
         {
@@ -383,7 +382,7 @@ namespace CPTester
                 norValue = "";
                 normals.TryGetValue(key, out norValue);
                 sb.AppendLine("<item><tclVar>" + key + "</tclVar><value>" +
-                  norValue + "</value></item>");
+                  System.Security.SecurityElement.Escape(norValue) + "</value></item>");
             }
 
             foreach (var arr in arrays)
@@ -401,7 +400,7 @@ namespace CPTester
                     if (eachName[i].Length > 0)
                     {
                         sb.AppendLine("<item id=\""+ eachName[i] + "\">" +
-                        FormMain.tcl.GetVar(arr + "(" + eachName[i] + ")") + "</item>");
+                        System.Security.SecurityElement.Escape(FormMain.tcl.GetVar(arr + "(" + eachName[i] + ")")) + "</item>");
                     }
                 }
 
