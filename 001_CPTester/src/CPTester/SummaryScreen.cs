@@ -907,7 +907,7 @@ namespace CPTester
 									image++;
 								// When no table entry matches, flags fall back to 0 rather than
 								// leaving the previous card's flags in place.
-								imageFlags = (image >= imgGifs.Length ? 0 : imgGifs[image]);
+								imageFlags = (image >= imgGifs.Length ? 0 : image);
 								// The old name is "lchip" plus one or two digits plus ".gif", so
 								// the length is 10 for one digit and 11 for two, e.g. "lchip7.gif"
 								// or "lchip10.gif".
@@ -946,16 +946,20 @@ namespace CPTester
 						if(pos > 0)
 						{
 							// Takes the file name between "liveries/" and the next quote; a
-							// missing file is replaced with Default.png only in the token line,
-							// not in Livery.
+							// missing file is replaced with Default.png in the token line and in
+							// Livery.
 							string liver = fn.Substring(pos+9);
 							start = liver.IndexOf('"');
 							liver = liver.Substring(0, start);
 						    if (!File.Exists(FormMain.m_sLiveriesPath + "\\" + liver))
 						    {
 						        tokens[ln] = tokens[ln].Replace(liver, "Default.png");
+						        liver = "Default.png";
 						    }
+						    Livery = liver;
 						}
+						else
+							SetLivery(fn.Trim());
 					}
 					else if (fn.Contains("!--Line0--"))
 					{
