@@ -112,6 +112,7 @@ namespace CPTester
                 --countDown;
                 
                 // trackOne looks like this:- %B6000000999999990^DOE/JANE ((M=YB=SP=S;AC?
+                int t1Start = -1, t1End = -1;
                 int indx = raw.IndexOfAny(new char[] { '%', '\"', '&' });
                 if (indx >= 0)
                 {
@@ -124,6 +125,8 @@ namespace CPTester
                         (raw.Substring(indx + 1, tIndx - indx - 1).Contains('^')))   // range must be greater than one & must contain PAN delim
                     {
                         opData[0] = raw.Substring(indx + 1, tIndx - indx - 1);
+                        t1Start = indx;
+                        t1End = tIndx;
                     }
                 }
 
@@ -134,6 +137,8 @@ namespace CPTester
 
                 // trackTwo looks like this:- ;600000099999999=120620100000000?%
                 indx = raw.IndexOfAny(new char[] { ';', '+' });
+                if (indx > t1Start && indx < t1End)   // sentinel lies inside track one, look after it
+                    indx = raw.IndexOfAny(new char[] { ';', '+' }, t1End);
                 if (indx >= 0)
                 {
                     int tIndx = raw.IndexOf('?', indx);   // ignore the ?
