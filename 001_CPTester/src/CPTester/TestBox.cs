@@ -1108,7 +1108,7 @@ namespace CPTester
                 //check for overwriting
                 string[] lines = File.ReadAllLines(path);
                 foreach(string line in lines)
-                    if(line.StartsWith(index))
+                    if(line.Split(' ')[0] == index)
                         return true; //warn that overwrite will be performed
             }
 
@@ -1138,7 +1138,7 @@ namespace CPTester
                 newline += " " + key.ToUpper();
             //search for existing entry
             for (int i = 0; i < lines.Length; i++)
-                if (lines[i].StartsWith(index))
+                if (lines[i].Split(' ')[0] == index)
                 {
                     lines[i] = newline;
                     existed = true;
@@ -1157,7 +1157,7 @@ namespace CPTester
             string[] lines= File.ReadAllLines(path);
             index = index.Trim(new Char[]{'\r','\n','\t',' '});
             for (int i = 0; i < lines.Length; i++)
-                if (lines[i].StartsWith(index))
+                if (lines[i].Split(' ')[0] == index)
                 {
                     string[] keys = lines[i].Split(' ');
 
@@ -1176,7 +1176,7 @@ namespace CPTester
             {
                 string[] lines = File.ReadAllLines(path);
                 index = index.Trim(new Char[] { '\r', '\n', '\t', ' ' });
-                string[] newlines = lines.Where(line => !line.StartsWith(index)).ToArray();
+                string[] newlines = lines.Where(line => line.Split(' ')[0] != index).ToArray();
                 File.WriteAllLines(path, newlines);
                 return true;
             }
