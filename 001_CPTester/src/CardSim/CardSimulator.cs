@@ -265,6 +265,7 @@ namespace CardSim
 
 			cardApps.Clear();
 			activeApp = null;
+			pseActive = false;
 
 			if(getDataTags != null)
 				getDataTags = null;
