@@ -816,7 +816,7 @@ namespace CardSim
 
 			for (i = 0; i < 8; i++)
 				pad0[i] = 0x00;
-			if (command.Length > 13)
+			if (command.Length > 14)
 			{
 				pad0[0] = command[13];
 				pad0[1] = command[14];
@@ -998,7 +998,7 @@ namespace CardSim
 			bool hasPIN, encipher;
 			PrimitiveTLV tlvAtc, tlvPIN;
 			byte[] messageBlocks = new byte[128], bakCryptogram1 = new byte[8], MAC1 = new byte[16], UDK = new byte[16], UDK2 = new byte[16], source;
-			int i, j, k, m, n;
+			int i, j, k = 5, m, n;
 			byte[] SW12 = new byte[2];
 
 			int lengthMAC = 8;
@@ -1125,8 +1125,9 @@ namespace CardSim
 				ByteCopy(messageBlocks, 15, command, 5, lengthPIN);
 
 			source = new byte[15 + lengthPIN];
+			ByteCopy(source, 0, messageBlocks, 0, 15 + lengthPIN);
 
-			security.Des(messageBlocks, out MAC1, sessionKeyMAC, Crypto.DESFlags.DES_CRYPTOGRAM);
+			security.Des(source, out MAC1, sessionKeyMAC, Crypto.DESFlags.DES_CRYPTOGRAM);
 			ByteCopy(source, 0, command, i, lengthMAC);
 			if (!CardSimulator.ByteCompare(MAC1, source, lengthMAC))
 			{
@@ -1135,11 +1136,11 @@ namespace CardSim
 					if (encipher)
 					{
 						source = new byte[lengthPIN];
-						ByteCopy(source, 0, command, 5, lengthPIN);
+						ByteCopy(source, 0, command, k, lengthPIN);
 						DES3Decrypt(source, out messageBlocks, sessionKeyEnc);
 					}
 					else
-						ByteCopy(messageBlocks, 0, command, 5, lengthPIN);
+						ByteCopy(messageBlocks, 0, command, k, lengthPIN);
 
 					// For blocks over 8 bytes, the first byte is skipped. The low nibble of the
 					// next byte gives the digit count, and the digits follow as packed BCD. For
