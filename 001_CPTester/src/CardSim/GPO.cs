@@ -137,8 +137,8 @@ namespace CardSim
             fx.aipLoaded = false;
             fx.aip = 0;
 
-            // Each tag 82 or 94 adds the same shared variant again, so variants holds repeated
-            // references to one set of data.
+            // Each tag 94 adds a copy of the variant, sharing one AFL list; tag 82 also updates the
+            // copies already added, so the order of the tags does not matter.
             foreach (XmlNode child in root.SelectNodes("Tag"))
             {
                 XmlNode attrib = child.Attributes.GetNamedItem("id");
@@ -151,6 +151,8 @@ namespace CardSim
                         if (!int.TryParse(child.InnerText, System.Globalization.NumberStyles.HexNumber, null, out fx.aip))
                             continue;
                         fx.aipLoaded = true;
+                        for (int v = 0; v < variants.Count; v++)
+                            variants[v] = fx;
                         continue;
                     case "94":
                         for (int i = 0; i < child.InnerText.Length; i += 8)
@@ -304,10 +306,11 @@ namespace CardSim
                                     ok = true;
                                     if (td.value.Length != t.value.Length)
                                         break;
+                                    ok = false;
                                     for (i = 0; i < td.value.Length; i++)
-                                        if (td.value[i] == t.value[i])
+                                        if (td.value[i] != t.value[i])
                                         {
-                                            ok = false;
+                                            ok = true;
                                             break;
                                         }
                                 }
