@@ -53,7 +53,8 @@ namespace CardSim
 	    public void LoadXml(XmlNode xNode)
 	    {
             int Length;
-            if (!int.TryParse(xNode.Attributes.GetNamedItem("length").InnerText, out Length))
+            XmlNode lengthAttr = xNode.Attributes.GetNamedItem("length");
+            if (lengthAttr == null || !int.TryParse(lengthAttr.InnerText, out Length))
             {
                 Length = 0;
             }
@@ -495,6 +496,7 @@ namespace CardSim
 			n += sdaDataLen;
 
 			// We've now found all of the data so we can complete the data block.
+			if (sdaDataLen > sdaData.Length) sdaData = new byte[sdaDataLen];
 			for (i = 0; i < sdaDataLen; i++)
 			{
 				// Kept for MakeICCCert, whose hash must also cover the same static data.
@@ -516,7 +518,7 @@ namespace CardSim
 		public void MakeICCCert(CardApplication app)
 		{
 			PrimitiveTLV ptlv;
-			byte[] data = new byte[512];			// Should be bigger than the static data
+			byte[] data = new byte[512 + sdaDataLen];			// Should be bigger than the static data
 			byte[] hash = new byte[20];				// SHA1 digest always 20 bytes
 			byte[] hash2 = new byte[20];			// Second hash without the static data
 			byte[] result = new byte[issKeyLength];	// Default for static key
