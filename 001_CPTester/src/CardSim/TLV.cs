@@ -192,7 +192,7 @@ namespace CardSim
 
 		public void LoadFromXML(XmlElement root)
 		{
-			foreach (XmlElement el in root)
+			foreach (XmlElement el in root.SelectNodes("*"))
 			{
 				if (el.Name == "tag")
 				{
@@ -200,7 +200,7 @@ namespace CardSim
 				}
 				else if (el.Name == "value")
 				{
-					foreach (XmlElement vel in el)
+					foreach (XmlElement vel in el.SelectNodes("*"))
 					{
 						if (vel.Name == "constr")
 						{
