@@ -26,7 +26,8 @@ namespace TickleSharp
 			}
 
 			TclTkInterface.Tcl_Init(ip);
-            cbProcs = new Dictionary<string, TclTkInterface.Tcl_CmdProc>();
+            if (cbProcs == null)
+                cbProcs = new Dictionary<string, TclTkInterface.Tcl_CmdProc>();
 
             // Each new instance replaces the single static callback, so every interpreter
             // dispatches through the same cbProcs lookup.
