@@ -322,11 +322,15 @@ namespace ProfileCompare {
             int start=0, end=inputLine.Length;
             // TCL variables will either be a scalar/list between quotes or a list definition
             if (inputLine.StartsWith(@"[list")) {
-                start = inputLine.IndexOf('"', 6);
+                start = inputLine.Length >= 6 ? inputLine.IndexOf('"', 6) : -1;
                 // IndexOf returns -1 when there is no quote, which fails this test. The value is
-                // then taken from index 9 to the end of the line.
+                // then taken from after "[list " up to the closing bracket or the end of the line.
                 if (start < 6) {
-                    start = 8;
+                    start = Math.Min(5, inputLine.Length - 1);
+                    end = inputLine.IndexOf(']', start + 1);
+                    if (end < start) {
+                        end = inputLine.Length;
+                    }
                 }
                 else {
                     end = inputLine.IndexOfAny(new char[] { '"', ']' }, start + 1);
@@ -424,8 +428,9 @@ namespace ProfileCompare {
                         // A value that does not parse leaves ind at 0, which shows the first
                         // choice.
                         Int32.TryParse(setting, out ind);
-                        // An index past the last choice also falls back to the first choice.
-                        if (ind >= pd.Length) {
+                        // An index past the last choice, or a negative one, also falls back to
+                        // the first choice.
+                        if (ind >= pd.Length || ind < 0) {
                             ind = 0;
                         }
                         return pd[ind];
