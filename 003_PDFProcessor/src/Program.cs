@@ -100,7 +100,7 @@ namespace PDFProcessor
 
                 // Add the FileSystemAccessRule to the security settings.
                 dSecurity.AddAccessRule(new FileSystemAccessRule(
-                    new SecurityIdentifier(WellKnownSidType.WorldSid, null),
+                    WindowsIdentity.GetCurrent().User,
                     FileSystemRights.FullControl, 
                     InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit,
                     PropagationFlags.NoPropagateInherit,
