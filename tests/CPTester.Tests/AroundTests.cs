@@ -1,4 +1,4 @@
-// Around the test run (issue 7), on the main window as the start leaves it behind the licence
+// Around the test run, on the main window as the start leaves it behind the licence
 // check: find in the result tabs, replay of a recorded test with a prompt, the exports, auto-save
 // and recall, automatic scenario selection, shortcut buttons, help and the inactivity timer.
 using System;

@@ -1,4 +1,4 @@
-// Running a scenario on a card (issue 6): the results file, finding text in the result pages, the
+// Running a scenario on a card: the results file, finding text in the result pages, the
 // test report's tokens, the Tcl SoftDialog, and whole runs of the shipped scenario.
 using System;
 using System.IO;
