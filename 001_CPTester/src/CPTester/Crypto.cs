@@ -481,18 +481,16 @@ namespace CPTester
         {
             byte[] IVEncr;
             byte[] Temp;
-            bool is1stBlock;
-            byte[] @in;
+            bool firstBlockDone;
+            byte[] zeroIV;
             int i;
             int j, si;
 
-			byte[] EightZeroBytes = new byte[8];
-			IVEncr = EightZeroBytes;
+			IVEncr = new byte[8];
 			Temp = new byte[8];
-            is1stBlock = false;
+            firstBlockDone = false;
 
-			byte[] LargeByteArray = new byte[8];
-            @in = LargeByteArray;
+            zeroIV = new byte[8];
             si = 0;
             j = 0;
             // Chaining is done by the XOR below. The first block uses IV; later blocks are
@@ -515,12 +513,12 @@ namespace CPTester
                     i++;
                 }
 
-                if (is1stBlock)
-                    DesEncrypt(Temp, out IVEncr, key, 0, @in);
+                if (firstBlockDone)
+                    DesEncrypt(Temp, out IVEncr, key, 0, zeroIV);
                 else
                 {
                     DesEncrypt(Temp, out IVEncr, key, 0, IV);
-                    is1stBlock = true;
+                    firstBlockDone = true;
                 }
             }
 
@@ -532,7 +530,7 @@ namespace CPTester
                 Temp[0] = (byte)(0x80 ^ IVEncr[0]);
                 for (i = 1; i < 8; i++)
                     Temp[i] = (byte)(IVEncr[i]);
-                DesEncrypt(Temp, out IVEncr, key, 0, is1stBlock ? @in : IV);
+                DesEncrypt(Temp, out IVEncr, key, 0, firstBlockDone ? zeroIV : IV);
             }
 
             // Key offset 8 selects the second key half for the decrypt step.
