@@ -101,9 +101,9 @@ namespace CPTester
 
             // 0 tries the driver first and 1 tries the serial port first; whichever fallback works
             // is saved as the new preference so the next start tries it first.
-            int portal = FormMain.mGenSetAccess.GetConfigInt("GENERAL", "MagtekComm", 0);
+            int commPreference = FormMain.mGenSetAccess.GetConfigInt("GENERAL", "MagtekComm", 0);
 
-            if (portal == 0)
+            if (commPreference == 0)
             {
                 if (InitialiseMcp())
                     return true;

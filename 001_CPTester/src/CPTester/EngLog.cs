@@ -2750,7 +2750,7 @@ namespace CPTester
 			XmlNode appNode;
 			XmlNodeList transacs;
 			int i, j;
-			appDefine dal;
+			appDefine appDef;
 
 			bool generateSelectionPrompts = (FormMain.mGenSetAccess.GetConfigInt("CPV", "ImageApps", 0) != 0);
 			FormSelectCPVApp nextApp = new FormSelectCPVApp();
@@ -2781,12 +2781,12 @@ namespace CPTester
 						{
 							for (j=0; j < transacs.Count; j++)
 							{
-								dal = new appDefine();
-								dal.skip = false;
-								dal.appIndex = i;
-								dal.cl = false;
-								dal.contextIndex = j;
-								mcAppList.Add(dal);
+								appDef = new appDefine();
+								appDef.skip = false;
+								appDef.appIndex = i;
+								appDef.cl = false;
+								appDef.contextIndex = j;
+								mcAppList.Add(appDef);
 								if (generateSelectionPrompts)
 								{
 									nextApp.AddApplication(aidData + " " + transacs[j].Attributes.GetNamedItem("ID"));
@@ -2795,12 +2795,12 @@ namespace CPTester
 						}
 						else
 						{
-							dal = new appDefine();
-							dal.skip = false;
-							dal.appIndex = i;
-							dal.cl = false;
-							dal.contextIndex = 0;
-							mcAppList.Add(dal);
+							appDef = new appDefine();
+							appDef.skip = false;
+							appDef.appIndex = i;
+							appDef.cl = false;
+							appDef.contextIndex = 0;
+							mcAppList.Add(appDef);
 							if (generateSelectionPrompts)
 							{
 								nextApp.AddApplication(aidData);
@@ -2809,12 +2809,12 @@ namespace CPTester
 					}
 					else
 					{
-						dal = new appDefine();
-						dal.skip = false;
-						dal.appIndex = i;
-						dal.cl = false;
-						dal.contextIndex = 0;
-						mcAppList.Add(dal);
+						appDef = new appDefine();
+						appDef.skip = false;
+						appDef.appIndex = i;
+						appDef.cl = false;
+						appDef.contextIndex = 0;
+						mcAppList.Add(appDef);
 						if (generateSelectionPrompts)
 						{
 							nextApp.AddApplication(aidData);
@@ -2848,12 +2848,12 @@ namespace CPTester
 						{
 							for (j=0; j < transacs.Count; j++)
 							{
-								dal = new appDefine();
-								dal.skip = false;
-								dal.appIndex = i;
-								dal.cl = true;
-								dal.contextIndex = j;
-								mcAppList.Add(dal);
+								appDef = new appDefine();
+								appDef.skip = false;
+								appDef.appIndex = i;
+								appDef.cl = true;
+								appDef.contextIndex = j;
+								mcAppList.Add(appDef);
 								if (generateSelectionPrompts)
 								{
 									nextApp.AddApplication("PayPass " + aidData + " " + transacs[j].Attributes.GetNamedItem("ID"));
@@ -2862,12 +2862,12 @@ namespace CPTester
 						}
 						else
 						{
-							dal = new appDefine();
-							dal.skip = false;
-							dal.appIndex = i;
-							dal.cl = true;
-							dal.contextIndex = 0;
-							mcAppList.Add(dal);
+							appDef = new appDefine();
+							appDef.skip = false;
+							appDef.appIndex = i;
+							appDef.cl = true;
+							appDef.contextIndex = 0;
+							mcAppList.Add(appDef);
 							if (generateSelectionPrompts)
 							{
 								nextApp.AddApplication("PayPass " + aidData);
@@ -2876,12 +2876,12 @@ namespace CPTester
 					}
 					else
 					{
-						dal = new appDefine();
-						dal.skip = false;
-						dal.appIndex = i;
-						dal.cl = true;
-						dal.contextIndex = 0;
-						mcAppList.Add(dal);
+						appDef = new appDefine();
+						appDef.skip = false;
+						appDef.appIndex = i;
+						appDef.cl = true;
+						appDef.contextIndex = 0;
+						mcAppList.Add(appDef);
 						if (generateSelectionPrompts)
 						{
 							nextApp.AddApplication("PayPass " + aidData);
@@ -2903,12 +2903,12 @@ namespace CPTester
 				j = 0;
 				while (j < mcAppList.Count)
 				{
-					dal = (appDefine) mcAppList[j];
+					appDef = (appDefine) mcAppList[j];
 					if ((i & (1 << j)) == 0)
 					{
-						dal.skip = true;
+						appDef.skip = true;
 					}
-					newList.Add(dal);
+					newList.Add(appDef);
 					j++;
 				}
 				mcAppList = newList;
@@ -3020,18 +3020,18 @@ namespace CPTester
 			XmlNode appNode = mcImageDoc.DocumentElement.SelectSingleNode("CARD");
 			#region Find the next King App...
 			result = 0x01;
-			appDefine fool = (appDefine) mcAppList[appSequence];
-			while (fool.skip && appSequence < mcAppList.Count - 1)
+			appDefine currentApp = (appDefine) mcAppList[appSequence];
+			while (currentApp.skip && appSequence < mcAppList.Count - 1)
 			{
-				fool = (appDefine) mcAppList[++appSequence];
+				currentApp = (appDefine) mcAppList[++appSequence];
 			}
-			if (fool.skip || appSequence >= mcAppList.Count)
+			if (currentApp.skip || appSequence >= mcAppList.Count)
 			{
 				return 0;
 			}
 			// Fill in the pre-app information (PSE, etc)
 			// Fill in the tcl settings
-			if (fool.cl)
+			if (currentApp.cl)
 			{
 				opNode = appNode.SelectSingleNode("CONTACTLESS");
 			}
@@ -3060,9 +3060,9 @@ namespace CPTester
 			apps = opNode.SelectNodes("APPLICATION");
 			if (tNode == null)
 			{
-				foreach (XmlNode zlgs in apps)
+				foreach (XmlNode appXml in apps)
 				{
-					cmdNodes = zlgs.SelectSingleNode("COMMANDS").SelectNodes("CMD");
+					cmdNodes = appXml.SelectSingleNode("COMMANDS").SelectNodes("CMD");
 					if (cmdNodes.Count > 0)
 					{
 						for (i=0; i < cmdNodes.Count; i++)
@@ -3080,13 +3080,13 @@ namespace CPTester
 			}
 			#endregion
 			#region Process CPV Image to TCL Equivalents
-			if (apps.Count > fool.appIndex)
+			if (apps.Count > currentApp.appIndex)
 			{
 				StreamWriter op = File.CreateText(FormMain.m_sTclPath + "\\MCImport.tcl");
 
 				op.WriteLine(mcCommonData);
 				// Fill in the contact/contactless application counters
-				if (fool.cl)
+				if (currentApp.cl)
 				{
 					op.WriteLine("set proxCard 1\nset applicationCount " + contactlessApps.ToString());
 				}
@@ -3105,9 +3105,9 @@ namespace CPTester
 					if (cmdNodes.Count > 0)
 					{
 						// Prepend a '00' byte for 14443 APDUs
-						op.WriteLine("set ATR \"" + (fool.cl ? "00" : "") + TclQuote(cmdNodes[0].InnerText) + "\"");
+						op.WriteLine("set ATR \"" + (currentApp.cl ? "00" : "") + TclQuote(cmdNodes[0].InnerText) + "\"");
 					}
-					if (fool.cl)
+					if (currentApp.cl)
 					{
 						tNode = opNode.SelectSingleNode("PPSE");
 					}
@@ -3160,21 +3160,21 @@ namespace CPTester
 				}
 
 				// Export the application data to the TCL environment
-				int crouchPad = FormMain.pvtUtility.WrTestsFile_XMLElement((XmlElement) apps[fool.appIndex]);
-				if (crouchPad != 0 || FormMain.pvtUtility.cvc1Offset[0] < 0 || FormMain.pvtUtility.cvc1Offset[1] < 0 || alwaysPromptForICS)
+				int icsWriteResult = FormMain.pvtUtility.WrTestsFile_XMLElement((XmlElement) apps[currentApp.appIndex]);
+				if (icsWriteResult != 0 || FormMain.pvtUtility.cvc1Offset[0] < 0 || FormMain.pvtUtility.cvc1Offset[1] < 0 || alwaysPromptForICS)
 				{
-					if (FormMain.pvtUtility.WrTestsFile_User((XmlElement) apps[fool.appIndex], null) != 0)
+					if (FormMain.pvtUtility.WrTestsFile_User((XmlElement) apps[currentApp.appIndex], null) != 0)
 					{
 						op.Close();
 						return 0;
 					}
 				}
-				if (!fool.cl && !FormMain.pvtUtility.saCriterias_StdProfile.StartsWith("N"))
+				if (!currentApp.cl && !FormMain.pvtUtility.saCriterias_StdProfile.StartsWith("N"))
 				{
 					FormMain.pvtUtility.contactStdProfile.Add(FormMain.pvtUtility.saCriterias_StdProfile);
 				}
 				#region Transaction contexts
-				tNode = apps[fool.appIndex].SelectSingleNode("TRANSACTION_CONTEXT_LIST");
+				tNode = apps[currentApp.appIndex].SelectSingleNode("TRANSACTION_CONTEXT_LIST");
 				if (tNode != null)
 				{
 					cmdNodes = tNode.SelectNodes("TRANSACTION_CONTEXT");
@@ -3188,15 +3188,15 @@ namespace CPTester
 							FormMain.tcl.SetVar("aliXR_Context(" + (i + 1).ToString() + ")", "{" + name.InnerText + "} {" + type.InnerText + "} {" + cmdNodes[i].InnerText + "}");
 						}
 					}
-					if (contextIDs.Count > fool.contextIndex)
+					if (contextIDs.Count > currentApp.contextIndex)
 					{
-						j = fool.contextIndex;
+						j = currentApp.contextIndex;
 					}
 					else
 					{
 						j = 0;
 					}
-					string aid = apps[fool.appIndex].Attributes.GetNamedItem("AID").InnerText;
+					string aid = apps[currentApp.appIndex].Attributes.GetNamedItem("AID").InnerText;
 					if (aid == null)
 					{
 						aid = "??";
@@ -3207,7 +3207,7 @@ namespace CPTester
 						transacSB = ((string) contextIDs[j]).Substring(0, ((string) contextIDs[j]).IndexOf('|'));
 						transaction = ((string) contextIDs[j]).Substring(transacSB.Length + 1);
 						FormMain.tcl.SetVar("iXR_TransactionContext", (j + 1).ToString());
-						FormMain.tcl.SetVar("stageName", "Application " + (fool.appIndex + 1).ToString() + " " + aid + " (" + transacSB + (fool.cl ? "-PP" : "") + ")");
+						FormMain.tcl.SetVar("stageName", "Application " + (currentApp.appIndex + 1).ToString() + " " + aid + " (" + transacSB + (currentApp.cl ? "-PP" : "") + ")");
 						if (j == 0)
 						{
 							result |= 0x04;
@@ -3219,29 +3219,29 @@ namespace CPTester
 					}
 					else
 					{
-						FormMain.tcl.SetVar("stageName", "Application " + (fool.appIndex + 1).ToString() + " " + aid + (fool.cl ? " (PP)" : ""));
+						FormMain.tcl.SetVar("stageName", "Application " + (currentApp.appIndex + 1).ToString() + " " + aid + (currentApp.cl ? " (PP)" : ""));
 					}
 				}
 				else
 				{
 					FormMain.tcl.Command("if [info exists aliXR_Context] { unset aliXR_Context }");
 					FormMain.tcl.Command("if [info exists iXR_TransactionContext] { unset iXR_TransactionContext }");
-					FormMain.tcl.SetVar("stageName", "Application " + (fool.appIndex + 1).ToString());
+					FormMain.tcl.SetVar("stageName", "Application " + (currentApp.appIndex + 1).ToString());
 				}
 				#endregion
 				// Fill in the Crypto information
-				tNode = apps[fool.appIndex].SelectSingleNode("CRYPTO");
+				tNode = apps[currentApp.appIndex].SelectSingleNode("CRYPTO");
 				op.WriteLine("if [info exists imageCrypto] { unset imageCrypto }");
 				if (tNode != null)
 				{
-					foreach (XmlNode scary in tNode.ChildNodes)
+					foreach (XmlNode cryptoNode in tNode.ChildNodes)
 					{
-						op.WriteLine("set imageCrypto(" + scary.Name + ") \"" + TclQuote(scary.InnerText) + "\"");
+						op.WriteLine("set imageCrypto(" + cryptoNode.Name + ") \"" + TclQuote(cryptoNode.InnerText) + "\"");
 					}
 				}
 				// Support old/new tag lists
 				// Check for old versions...
-				tNode = apps[fool.appIndex].SelectSingleNode("COMMANDS");
+				tNode = apps[currentApp.appIndex].SelectSingleNode("COMMANDS");
 				if ( tNode != null && tNode.HasChildNodes)
 				{
 					cmdNodes = tNode.SelectNodes("CMD");
@@ -3291,7 +3291,7 @@ namespace CPTester
 				}
 				else	// Nope, new version...  Big bang!
 				{
-					tNode = apps[fool.appIndex].SelectSingleNode("DATA_ELEMENTS");
+					tNode = apps[currentApp.appIndex].SelectSingleNode("DATA_ELEMENTS");
 					if (tNode != null)
 					{
 						cmdNodes = tNode.SelectNodes("TAGS");

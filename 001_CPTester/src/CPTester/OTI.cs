@@ -45,7 +45,7 @@ namespace CPTester
         /// </summary>
         private byte[] pollCommand = new byte[] { 0xDF, 0x7E, 1, 4 };
         private int reStartCounter;
-        private bool shutUpImSleeping;
+        private bool isSleeping;
         private bool saturn6000;
         private int mifareAuthBlock;
         private byte[] mifareLastKey = new byte[6];
@@ -98,18 +98,18 @@ namespace CPTester
             if (x1 >= 0 && x1 != tryFirst)
                 FormMain.mGenSetAccess.SetConfigString("GENERAL", "OTIPort", portList[x1], true);
             reStartCounter = 0;
-            shutUpImSleeping = false;
+            isSleeping = false;
         }
 
         public override void EnterSleep() {
             base.EnterSleep();
-            shutUpImSleeping = true;
+            isSleeping = true;
             Close();
         }
 
         public override void WakeUp() {
             base.WakeUp();
-            shutUpImSleeping = false;
+            isSleeping = false;
             // Each GetReaderStatus call counts this down, and ReStart runs when it reaches zero.
             // Until then the reader reports no card.
             reStartCounter = 10; //Allow a few seconds for the reader to wake up and respond on its Bluetooth link.
@@ -854,7 +854,7 @@ namespace CPTester
         /// reported.
         /// </summary>
         public override ReaderStatus GetReaderStatus() {
-            if (shutUpImSleeping)
+            if (isSleeping)
                 return ReaderStatus.RS_NoCard;    //Just to keep Saturn 5000 quiet while its too late to be awake.
             if (reStartCounter > 0) {
                 if (--reStartCounter == 0)
