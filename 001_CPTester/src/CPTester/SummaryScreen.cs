@@ -948,15 +948,15 @@ namespace CPTester
 							// Takes the file name between "liveries/" and the next quote; a
 							// missing file is replaced with Default.png in the token line and in
 							// Livery.
-							string liver = fn.Substring(pos+9);
-							start = liver.IndexOf('"');
-							liver = liver.Substring(0, start);
-						    if (!File.Exists(FormMain.m_sLiveriesPath + "\\" + liver))
+							string liveryFile = fn.Substring(pos+9);
+							start = liveryFile.IndexOf('"');
+							liveryFile = liveryFile.Substring(0, start);
+						    if (!File.Exists(FormMain.m_sLiveriesPath + "\\" + liveryFile))
 						    {
-						        tokens[ln] = tokens[ln].Replace(liver, "Default.png");
-						        liver = "Default.png";
+						        tokens[ln] = tokens[ln].Replace(liveryFile, "Default.png");
+						        liveryFile = "Default.png";
 						    }
-						    Livery = liver;
+						    Livery = liveryFile;
 						}
 						else
 							SetLivery(fn.Trim());
