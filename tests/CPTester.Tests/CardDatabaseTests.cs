@@ -229,6 +229,7 @@ namespace CPTester.Tests
 			FormMain.encryptCardIndex = true;
 			CXmlCardDatabase db = new CXmlCardDatabase(FormMain.msMelveRelDir);
 			db.AddGroup("Secret_group");
+			db.AddCardToGroup("Secret_group", "4111111111111111", 45000.25, "", "", "", "", "card0001.xml");
 			db.Dispose();
 			Assert.False(File.Exists(dir + "cards.xml"));
 			Assert.DoesNotContain("Secret_group", File.ReadAllText(dir + "cards.bnc"));
@@ -240,6 +241,10 @@ namespace CPTester.Tests
 			FormMain.encryptCardIndex = false;
 			db = new CXmlCardDatabase(FormMain.msMelveRelDir);
 			Assert.Equal(new[] { "Secret_group" }, db.GetCardGroups());
+			// The converted index is written at once, before any change.
+			db.Dispose();
+			Assert.Contains("<Secret_group", File.ReadAllText(dir + "cards.xml"));
+			db = new CXmlCardDatabase(FormMain.msMelveRelDir);
 			db.AddGroup("Open");
 			db.Dispose();
 			Assert.False(File.Exists(dir + "cards.bnc"));
@@ -321,6 +326,14 @@ namespace CPTester.Tests
 			Assert.Equal(3, resumed.GetTotalTests());
 			Assert.Equal("Lab", resumed.profile.name);
 			Assert.True(File.Exists((string)resumed.profile.sequence[0]));
+
+			// A retest by a user whose name holds an ampersand leaves a batch file that reloads.
+			Assert.Null(FormMain.userlogin.Enrol("R&D", UserLogin.SYSTEM_MANAGER, "Zebra42q"));
+			Assert.Equal(UserLogin.LogOnResult.LR_OK, FormMain.userlogin.LogOn("R&D", "Zebra42q"));
+			resumed.RegisterCardResult("5500", false);
+			resumed = new BatchData();
+			resumed.LoadBatchData(folder + "\\summary.bnc");
+			Assert.Equal(4, resumed.GetTotalTests());
 		}
 
 		[Fact]

@@ -101,9 +101,9 @@ namespace CPTester
 
             // 0 tries the driver first and 1 tries the serial port first; whichever fallback works
             // is saved as the new preference so the next start tries it first.
-            int portal = FormMain.mGenSetAccess.GetConfigInt("GENERAL", "MagtekComm", 0);
+            int commPreference = FormMain.mGenSetAccess.GetConfigInt("GENERAL", "MagtekComm", 0);
 
-            if (portal == 0)
+            if (commPreference == 0)
             {
                 if (InitialiseMcp())
                     return true;
@@ -566,6 +566,7 @@ namespace CPTester
                 Marshal.Copy(readerContext, 0, hpContext, 14);
                 ret = McpSet(handle, hpContext);
                 Marshal.Copy(hpContext, readerContext, 0, 14);
+                readerContext[9] = 0;
 
                 if (ret == IntPtr.Zero)
                 {
@@ -1433,7 +1434,7 @@ namespace CPTester
             {           // Switch card mode
                 int mode = 0;
                 // A missing or non-numeric mode leaves 0, which selects the internal card.
-                int.TryParse(items[1], out mode);
+                int.TryParse(items.Length > 1 ? items[1] : string.Empty, out mode);
                 SetCardMode(mode);
             }
             return string.Empty;

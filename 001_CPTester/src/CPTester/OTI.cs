@@ -45,7 +45,7 @@ namespace CPTester
         /// </summary>
         private byte[] pollCommand = new byte[] { 0xDF, 0x7E, 1, 4 };
         private int reStartCounter;
-        private bool shutUpImSleeping;
+        private bool isSleeping;
         private bool saturn6000;
         private int mifareAuthBlock;
         private byte[] mifareLastKey = new byte[6];
@@ -98,18 +98,18 @@ namespace CPTester
             if (x1 >= 0 && x1 != tryFirst)
                 FormMain.mGenSetAccess.SetConfigString("GENERAL", "OTIPort", portList[x1], true);
             reStartCounter = 0;
-            shutUpImSleeping = false;
+            isSleeping = false;
         }
 
         public override void EnterSleep() {
             base.EnterSleep();
-            shutUpImSleeping = true;
+            isSleeping = true;
             Close();
         }
 
         public override void WakeUp() {
             base.WakeUp();
-            shutUpImSleeping = false;
+            isSleeping = false;
             // Each GetReaderStatus call counts this down, and ReStart runs when it reaches zero.
             // Until then the reader reports no card.
             reStartCounter = 10; //Allow a few seconds for the reader to wake up and respond on its Bluetooth link.
@@ -276,6 +276,7 @@ namespace CPTester
             do {
                 GetCommByte();
                 if (Environment.TickCount > timeLimit) {
+                    commState = 0;
                     return true;
                 }
             } while (commState != 6);
@@ -677,7 +678,7 @@ namespace CPTester
                     mifareAuthBlock = sector - 1;
                     break;
                 case MifareCommands.MF_Authenticate:
-                    if ((block >> 4) != mifareAuthBlock)
+                    if ((block >> 2) != mifareAuthBlock)
                         MifareCommand(MifareCommands.MF_LoadKey, (block >> 2) + 1, mifareKeyMode, mifareLastKey);
                     cmd = new byte[4];
                     cmd[0] = 0xB0;
@@ -810,10 +811,7 @@ namespace CPTester
                             // Turns the frame into GET RESPONSE 00 C0 00 00 Le, with Le taken from
                             // SW2 on each round. Data is collected without the intermediate status
                             // words. Only the final status word is appended at the end.
-                            send[3] = 0;
-                            send[4] = 0xC0;
-                            send[5] = 0;
-                            send[6] = 0;
+                            send = new byte[] { 0xDF, 0x11, 5, 0, 0xC0, 0, 0, 0 };
                             while (recd[recdPtr].value.Length > 1 && (recd[recdPtr].value[recd[recdPtr].value.Length - 2] == 0x61 || recd[recdPtr].value[recd[recdPtr].value.Length - 2] == 0x6c)) {
                                 send[7] = recd[recdPtr].value[recd[recdPtr].value.Length - 1];
                                 OTICommand(OTICommands.DO, send, out result);
@@ -856,7 +854,7 @@ namespace CPTester
         /// reported.
         /// </summary>
         public override ReaderStatus GetReaderStatus() {
-            if (shutUpImSleeping)
+            if (isSleeping)
                 return ReaderStatus.RS_NoCard;    //Just to keep Saturn 5000 quiet while its too late to be awake.
             if (reStartCounter > 0) {
                 if (--reStartCounter == 0)
