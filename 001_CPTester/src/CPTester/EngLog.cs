@@ -684,31 +684,31 @@ namespace CPTester
 			}
 			for (int i=begin; i < end; i++)
 			{
-				byte[] bish = (byte[])raw[i];
+				byte[] apdu = (byte[])raw[i];
 
 				if (fullHeader)
 				{
-					if (bish[0] == 0xff)
+					if (apdu[0] == 0xff)
 					{
 						i++;
 						continue;
 					}
-					if (bish.Length < 5)
+					if (apdu.Length < 5)
 					{
-						bish = new byte[5];
+						apdu = new byte[5];
 						for (rAPDU=0; rAPDU < ((byte[])raw[i]).Length; rAPDU++)
 						{
-							bish[rAPDU] = ((byte[])raw[i])[rAPDU];
+							apdu[rAPDU] = ((byte[])raw[i])[rAPDU];
 						}
 					}
-					cid = bish[1];
+					cid = apdu[1];
 					locSB.Append("<APDU Name=\"");
-					switch (bish[1])
+					switch (apdu[1])
 					{
 						case 0xa4:	// SELECT
 							locSB.Length = 0;
 							locSB.Append("<APDU Name=\"Select ");
-							if (bish.Length > 5 && bish[5] == 0xa0)	// 'ADF'
+							if (apdu.Length > 5 && apdu[5] == 0xa0)	// 'ADF'
 							{
 								locSB.Append("Application");
 							}
@@ -743,14 +743,14 @@ namespace CPTester
 							break;
 					}
 					locSB.Append("\"><Command>");
-					term = bish[4] + 5;
-					if (term > bish.Length)
+					term = apdu[4] + 5;
+					if (term > apdu.Length)
 					{
-						term = bish.Length;
+						term = apdu.Length;
 					}
 					for (rAPDU = 0; rAPDU < term; rAPDU++)
 					{
-						locSB.AppendFormat("{0,2:X2}", bish[rAPDU]);
+						locSB.AppendFormat("{0,2:X2}", apdu[rAPDU]);
 					}
 					locSB.AppendLine("</Command>");
 					fullHeader = false;
@@ -758,27 +758,27 @@ namespace CPTester
 				else	// Response APDU
 				{
 					// Test for 'select next' to ignore the response - SW6283
-					if (cid == 0xa4 && bish.Length == 2)
+					if (cid == 0xa4 && apdu.Length == 2)
 					{
-						if (bish[0] == 0x62 && bish[1] == 0x83)
+						if (apdu[0] == 0x62 && apdu[1] == 0x83)
 						{
 							if (i < end-2)
 							{
-								byte[] checky = (byte[])raw[i+1];
-								if (checky.Length > 1 && checky[1] == 0xc0)
+								byte[] nextCommand = (byte[])raw[i+1];
+								if (nextCommand.Length > 1 && nextCommand[1] == 0xc0)
 								{
 									i += 2;
-									bish = (byte[])raw[i];
-									bish[bish.Length - 2] = 0x62;
-									bish[bish.Length - 1] = 0x83;
+									apdu = (byte[])raw[i];
+									apdu[apdu.Length - 2] = 0x62;
+									apdu[apdu.Length - 1] = 0x83;
 								}
 							}
 						}
 					}
 					locSB.Append("<Response>");
-					for (rAPDU = 0; rAPDU < bish.Length; rAPDU++)
+					for (rAPDU = 0; rAPDU < apdu.Length; rAPDU++)
 					{
-						locSB.AppendFormat("{0,2:X2}", bish[rAPDU]);
+						locSB.AppendFormat("{0,2:X2}", apdu[rAPDU]);
 					}
 					locSB.AppendLine("</Response>\n</APDU>");
 					fullHeader = true;
@@ -1739,8 +1739,8 @@ namespace CPTester
 						{
 							if (i < end-2)
 							{
-								byte[] checky = (byte[])raw[i+1];
-								if (checky[1] == 0xc0)
+								byte[] nextCommand = (byte[])raw[i+1];
+								if (nextCommand[1] == 0xc0)
 								{
 									i += 2;
 									checker = (byte[])raw[i];
@@ -1820,37 +1820,37 @@ namespace CPTester
 			}
 			for (int i=begin; i < end; i++)
 			{
-				byte[] bish = (byte[])raw[i];
+				byte[] apdu = (byte[])raw[i];
 
 				if (fullHeader)
 				{
-					if (bish[0] == 0xff)
+					if (apdu[0] == 0xff)
 					{
 						i++;
 						continue;
 					}
-					if (bish.Length < 5)
+					if (apdu.Length < 5)
 					{
-						bish = new byte[5];
+						apdu = new byte[5];
 						for (rAPDU=0; rAPDU < ((byte[])raw[i]).Length; rAPDU++)
 						{
-							bish[rAPDU] = ((byte[])raw[i])[rAPDU];
+							apdu[rAPDU] = ((byte[])raw[i])[rAPDU];
 						}
 					}
 					locSB.Append("     <CMD NAME=\"");
-					cid = bish[1];
-					switch (bish[1])
+					cid = apdu[1];
+					switch (apdu[1])
 					{
 						case 0xa4:	// SELECT
 							locSB.Length = 0;
 							locSB.Append("     <CMD NAME=\"Select ");
-							if (bish.Length > 5 && bish[5] == 0xa0)	// 'ADF'
+							if (apdu.Length > 5 && apdu[5] == 0xa0)	// 'ADF'
 							{
 								locSB.Append("ADF");
 							}
 							else	// PSE or PPSE
 							{
-								locSB.Append((bish[5] == 0x32) ? "PPSE" : "PSE");
+								locSB.Append((apdu[5] == 0x32) ? "PPSE" : "PSE");
 							}
 							break;
 						case 0xb2:	// Read Record
@@ -1858,32 +1858,32 @@ namespace CPTester
 							break;
 						case 0xa8:	// Get Processing Options
 							locSB.Append("Get Processing");
-							if (pdolInfo != null && bish.Length > 8)
+							if (pdolInfo != null && apdu.Length > 8)
 							{
 								// Creat a bundle for the PDOL information.
 								// In 00 a8 00 00 02 83 00 08 80 A0 00 00 00 04 60 00 00 we need only
 								// extract '80 A0 00 00 00 04 60 00'
-								term = bish[4] + 5;
-								if (term > bish.Length)
+								term = apdu[4] + 5;
+								if (term > apdu.Length)
 								{
-									term = bish.Length;
+									term = apdu.Length;
 								}
 								for (rAPDU = 7; rAPDU < term; rAPDU++)
 								{
-									pdolInfo = pdolInfo + string.Format("{0,2:X2}", bish[rAPDU]);
+									pdolInfo = pdolInfo + string.Format("{0,2:X2}", apdu[rAPDU]);
 								}
 								for (int ctx = 0; ctx < apduIndex.Length; ctx++)
 								{
-									byte[] spiff = (byte[])raw[i + apduIndex[ctx]];
-									term = spiff[4] + 5;
-									if (term > spiff.Length)
+									byte[] commandApdu = (byte[])raw[i + apduIndex[ctx]];
+									term = commandApdu[4] + 5;
+									if (term > commandApdu.Length)
 									{
-										term = spiff.Length;
+										term = commandApdu.Length;
 									}
 									pdolInfo = pdolInfo + "|";
 									for (rAPDU = 7; rAPDU < term; rAPDU++)
 									{
-										pdolInfo = pdolInfo + string.Format("{0,2:X2}", spiff[rAPDU]);
+										pdolInfo = pdolInfo + string.Format("{0,2:X2}", commandApdu[rAPDU]);
 									}
 								}
 								appSelect = true;
@@ -1916,20 +1916,20 @@ namespace CPTester
 					// Should we truncate the command data to 8 bytes?
 					if (pdolData)
 					{
-						term = bish.Length > 7 ? 7 : bish.Length - 1;
+						term = apdu.Length > 7 ? 7 : apdu.Length - 1;
 						pdolData = false;
 					}
 					else
 					{
-						term = bish[4] + 5;
+						term = apdu[4] + 5;
 					}
-					if (term > bish.Length)
+					if (term > apdu.Length)
 					{
-						term = bish.Length;
+						term = apdu.Length;
 					}
 					for (rAPDU = 0; rAPDU < term; rAPDU++)
 					{
-						locSB.AppendFormat("{0,2:X2}", bish[rAPDU]);
+						locSB.AppendFormat("{0,2:X2}", apdu[rAPDU]);
 					}
 					locSB.AppendLine("\">");
 					fullHeader = false;
@@ -1937,19 +1937,19 @@ namespace CPTester
 				else	// Response APDU
 				{
 					// Test for 'select next' to ignore the response - SW6283
-					if (cid == 0xa4 && bish.Length == 2)
+					if (cid == 0xa4 && apdu.Length == 2)
 					{
-						if (bish[0] == 0x62 && bish[1] == 0x83)
+						if (apdu[0] == 0x62 && apdu[1] == 0x83)
 						{
 							if (i < end-2)
 							{
-								byte[] checky = (byte[])raw[i+1];
-								if (checky.Length > 1 && checky[1] == 0xc0)
+								byte[] nextCommand = (byte[])raw[i+1];
+								if (nextCommand.Length > 1 && nextCommand[1] == 0xc0)
 								{
 									i += 2;
-									bish = (byte[])raw[i];
-									bish[bish.Length - 2] = 0x62;
-									bish[bish.Length - 1] = 0x83;
+									apdu = (byte[])raw[i];
+									apdu[apdu.Length - 2] = 0x62;
+									apdu[apdu.Length - 1] = 0x83;
 								}
 							}
 						}
@@ -1957,18 +1957,18 @@ namespace CPTester
 					if (appSelect)
 					{
 						locSB.Append("      <R-APDU TRANSACTION_CONTEXT_ID=\"" + apps[index].transContext + "\">");
-						for (rAPDU = 0; rAPDU < bish.Length; rAPDU++)
+						for (rAPDU = 0; rAPDU < apdu.Length; rAPDU++)
 						{
-							locSB.AppendFormat("{0,2:X2}", bish[rAPDU]);
+							locSB.AppendFormat("{0,2:X2}", apdu[rAPDU]);
 						}
 						locSB.AppendLine("</R-APDU>");
 						for (term = 0; term < apduIndex.Length; term++)
 						{
 							locSB.Append("      <R-APDU TRANSACTION_CONTEXT_ID=\"" + apps[index+term+1].transContext + "\">");
-							bish = (byte[])raw[i + apduIndex[term]];
-							for (rAPDU = 0; rAPDU < bish.Length; rAPDU++)
+							apdu = (byte[])raw[i + apduIndex[term]];
+							for (rAPDU = 0; rAPDU < apdu.Length; rAPDU++)
 							{
-								locSB.AppendFormat("{0,2:X2}", bish[rAPDU]);
+								locSB.AppendFormat("{0,2:X2}", apdu[rAPDU]);
 							}
 							locSB.AppendLine("</R-APDU>");
 						}
@@ -1977,9 +1977,9 @@ namespace CPTester
 					else
 					{
 						locSB.Append("      <R-APDU>");
-						for (rAPDU = 0; rAPDU < bish.Length; rAPDU++)
+						for (rAPDU = 0; rAPDU < apdu.Length; rAPDU++)
 						{
-							locSB.AppendFormat("{0,2:X2}", bish[rAPDU]);
+							locSB.AppendFormat("{0,2:X2}", apdu[rAPDU]);
 						}
 						locSB.AppendLine("</R-APDU>\n     </CMD>");
 					}
@@ -2125,38 +2125,38 @@ namespace CPTester
 			}
 			for (int i=begin; i < end; i++)
 			{
-				byte[] bish = (byte[])raw[i];
+				byte[] apdu = (byte[])raw[i];
 
 				if (fullHeader)
 				{
-					if (bish[0] == 0xff)
+					if (apdu[0] == 0xff)
 					{
 						i++;
 						continue;
 					}
-					if (bish.Length < 5)
+					if (apdu.Length < 5)
 					{
-						bish = new byte[5];
+						apdu = new byte[5];
 						for (rAPDU = 0; rAPDU < ((byte[])raw[i]).Length; rAPDU++)
 						{
-							bish[rAPDU] = ((byte[])raw[i])[rAPDU];
+							apdu[rAPDU] = ((byte[])raw[i])[rAPDU];
 						}
 					}
 					locSB.Append("<command>\n<apdu>");
-					cid = bish[1];
-					if (bish[1] == 0xa4 && !psnMode)	// SELECT
+					cid = apdu[1];
+					if (apdu[1] == 0xa4 && !psnMode)	// SELECT
 					{
 						locSB.Length = 0;
 						locSB.Append("<command>\n<apdu>");
 					}
-					term = bish[4] + 5;
-					if (term > bish.Length)
+					term = apdu[4] + 5;
+					if (term > apdu.Length)
 					{
-						term = bish.Length;
+						term = apdu.Length;
 					}
 					for (rAPDU = 0; rAPDU < term; rAPDU++)
 					{
-						locSB.AppendFormat("{0,2:X2}", bish[rAPDU]);
+						locSB.AppendFormat("{0,2:X2}", apdu[rAPDU]);
 					}
 					locSB.AppendLine("</apdu>");
 					fullHeader = false;
@@ -2164,30 +2164,30 @@ namespace CPTester
 				else	// Response APDU
 				{
 					// Test for 'select next' to ignore the response - SW6283
-					if (cid == 0xa4 && bish.Length == 2)
+					if (cid == 0xa4 && apdu.Length == 2)
 					{
-						if (bish[0] == 0x62 && bish[1] == 0x83)
+						if (apdu[0] == 0x62 && apdu[1] == 0x83)
 						{
 							if (i < end-2)
 							{
-								byte[] checky = (byte[])raw[i+1];
-								if (checky.Length > 1 && checky[1] == 0xc0)
+								byte[] nextCommand = (byte[])raw[i+1];
+								if (nextCommand.Length > 1 && nextCommand[1] == 0xc0)
 								{
 									i += 2;
-									bish = (byte[])raw[i];
-									bish[bish.Length - 2] = 0x62;
-									bish[bish.Length - 1] = 0x83;
+									apdu = (byte[])raw[i];
+									apdu[apdu.Length - 2] = 0x62;
+									apdu[apdu.Length - 1] = 0x83;
 								}
 							}
 						}
 					}
 					locSB.Append("<response>");
-					term = bish.Length - 2;
+					term = apdu.Length - 2;
 					for (rAPDU = 0; rAPDU < term; rAPDU++)
 					{
-						locSB.AppendFormat("{0,2:X2}", bish[rAPDU]);
+						locSB.AppendFormat("{0,2:X2}", apdu[rAPDU]);
 					}
-					locSB.AppendFormat("</response>\n<status>{0,2:X2}{1,2:X2}</status>\n</command>\n", bish[term], bish[term+1]);
+					locSB.AppendFormat("</response>\n<status>{0,2:X2}{1,2:X2}</status>\n</command>\n", apdu[term], apdu[term+1]);
 					fullHeader = true;
 				}
 			}
