@@ -127,10 +127,8 @@ namespace CPTester
             }
 
             BigInteger cipherBig = new BigInteger(cipherData);
-
-            // Reverses back to big-endian. After this, cipherData's length is the length used to
-            // bound the result.
-            Array.Reverse(cipherData);
+            // cipherData is a copy, so it is not reversed back. Its length, with any zero byte
+            // appended, bounds the result.
 
             BigInteger expBig = GetBig(exp);
             BigInteger keymodBig = GetBig(keymod);

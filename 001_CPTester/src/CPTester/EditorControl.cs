@@ -441,9 +441,10 @@ namespace CPTester
 
 			found = 0;
 			selLength = 0;
+			bool selIsNumber = false;
 			if( sel != null )
 			{
-				int.TryParse( sel.Trim(), out found );
+				selIsNumber = int.TryParse( sel.Trim(), out found );
 				selLength = sel.Trim().Length;
 			}
 
@@ -515,7 +516,7 @@ namespace CPTester
 					{
 						int num = 0;
 						if( ( codes[ind] == sel.Trim() )
-							|| ( int.TryParse( codes[ind], out num ) && int.TryParse( sel.Trim(), out found ) && ( found == num ) ) )
+							|| ( selIsNumber && int.TryParse( codes[ind], out num ) && ( found == num ) ) )
 						{
 							combo.SelectedIndex = ind;
 							selected = true;
