@@ -554,6 +554,40 @@ namespace CPTester.Tests
 			}
 		}
 
+		// The contactless card as the export writes it: its applications with their transaction contexts
+		string[] ExportedApplications(string script)
+		{
+			FormMain.engineeringLog.Open();
+			Tcl("reader activate; SetCPVRecordMode PPSE; card Select [makebinary 325041592E5359532E4444463031]; " + script);
+			FormMain.engineeringLog.Close();
+			FormMain.engineeringLog.ExportMCImageFile(App("image.xml"));
+			XmlDocument image = new XmlDocument();
+			image.Load(App("image.xml"));
+			return image.SelectNodes("//CONTACTLESS/APPLICATION").Cast<XmlElement>().Select(a => string.Join(" ", a.SelectNodes(".//TRANSACTION_CONTEXT")
+				.Cast<XmlElement>().Select(c => c.GetAttribute("ID") + "=" + c["PDOL_DATA"].InnerText))).ToArray();
+		}
+
+		[Fact]
+		public void CardImageExportListsEachApplicationWithItsTransactionContexts()
+		{
+			FormMain.currentReader = FormMain.readerSets[1] = new CardReaderSet(Simulator(true), null, 1);
+			FormMain.userlogin = new UserLogin();	// as the start leaves it
+			try
+			{
+				// A context application with no last one after it
+				Assert.Equal(new[] { "POS=0826" }, ExportedApplications("SetCPVRecordMode APP2; card Select [makebinary A0000000031010]; card GetProcOptions [makebinary 0826]"));
+				// Its contexts go with the first application, the last one is not listed again
+				Assert.Equal(new[] { "POS=0826 ATM=0978" }, ExportedApplications("set transcon {}; SetCPVRecordMode APP2; card Select [makebinary A0000000031010]; card GetProcOptions [makebinary 0826];"
+					+ "set transcon {L ATM}; SetCPVRecordMode APP10; card Select [makebinary A0000000031010]; card GetProcOptions [makebinary 0978]"));
+			}
+			finally
+			{
+				FormMain.userlogin = null;
+				FormMain.currentReader = null;
+				FormMain.readerSets = new CardReaderSet[2];
+			}
+		}
+
 		[Fact]
 		public void ReportCommands()
 		{

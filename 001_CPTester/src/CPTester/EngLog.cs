@@ -1796,7 +1796,7 @@ namespace CPTester
 			{
 				begin = apps[index].begin;
 				rAPDU = pdolCount - 1;
-				while (rAPDU > 0 && rAPDU > apps.Length && apps[rAPDU].end > raw.Count)
+				while (rAPDU > 0 && (index + rAPDU >= apps.Length || apps[index + rAPDU].end > raw.Count))
 				{
 					rAPDU--;
 				}
@@ -2457,7 +2457,9 @@ namespace CPTester
 							op.WriteLine("     <TRANSACTION_CONTEXT ID=\"" + contactless.appInfo[b+i].transContext + "\" TYPE=\"STATIC\">");
 							op.WriteLine("      <PDOL_DATA>" + contexts[i] + "</PDOL_DATA>\n     </TRANSACTION_CONTEXT>");
 						}
+						b += i - 1;	// The last ++ get dropped on the break
 						op.WriteLine("    </TRANSACTION_CONTEXT_LIST>");
+						pdolInfo = string.Empty;
 					}
 					op.WriteLine(transacSB);
 					op.WriteLine("   </APPLICATION>");
