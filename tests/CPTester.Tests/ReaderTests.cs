@@ -135,7 +135,14 @@ namespace CPTester.Tests
 		public void ReaderSetupSavesTheSimulatorsAndTheStartOpensThemAgain()
 		{
 			Permissions.authorisations |= (uint)(cpvAuths.CardSim | cpvAuths.Contactless);
+			// A reader added, then Cancel with the changes not saved: the list is as it was.
 			FormReaderSetupDefault setup = new FormReaderSetupDefault();
+			AddMenu(setup).Single(m => m.Text == CCardReader.strReaderName[(int)R.CT_CARD_SIM_CONTACT]).PerformClick();
+			ToolsTests.When(f => f.GetType().Name == "MessageBoxForm", f => f.DialogResult = DialogResult.No);
+			Find<Button>(setup, "buttonClose").PerformClick();
+			Assert.Empty(FormMain.cardReader);
+
+			setup = new FormReaderSetupDefault();
 			ListBox list = Find<ListBox>(setup, "listBoxConnected");
 			AddMenu(setup).Single(m => m.Text == CCardReader.strReaderName[(int)R.CT_CARD_SIM_CONTACTLESS]).PerformClick();
 			AddMenu(setup).Single(m => m.Text == CCardReader.strReaderName[(int)R.CT_CARD_SIM_CONTACT]).PerformClick();

@@ -54,7 +54,7 @@ namespace CPTester
 			AssignText();
 
 			// Snapshot of the selection and the reader list taken before any edit, so Cancel can
-			// put both back. Only this constructor takes it.
+			// put both back.
 			initialReaders = new int[FormMain.selectedReaders.Length];
 			Array.Copy(FormMain.selectedReaders, initialReaders, FormMain.selectedReaders.Length);
 
@@ -483,7 +483,7 @@ namespace CPTester
             if (!first_time)
             {
                 UpdateConnectedList2();
-                altered = false;
+                altered = true;
             }
             else
             {
