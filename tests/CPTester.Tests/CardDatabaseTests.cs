@@ -3,6 +3,7 @@
 // the shipped SavedCards\DBaseInfo.xml on the PostgreSQL database that .ci/setup starts.
 using System;
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -140,6 +141,45 @@ namespace CPTester.Tests
 			NewApp("");
 			OpenSql();
 			CardStoreJob(() => new CSqlCardDatabase(FormMain.msMelveRelDir));
+
+			// Where the decimal separator is a comma the SQL still gets the dates as numbers
+			InCommaCulture(() =>
+			{
+				CSqlCardDatabase db = OpenSql();
+				db.AddGroup("General");
+				SaveCard(db, "General", "4111111111111111", "<cardtest>one</cardtest>", 45000.25);
+				Assert.Equal("<cardtest>one</cardtest>", File.ReadAllText(db.GetCardPathInGroupWithPANAndDS("General", "4111111111111111", 45000.25)));
+				db.DeleteElementInGroupWithPanAndDS("General", "4111111111111111", 45000.25);
+				Assert.Empty(db.GetCardsFromGroup("General"));
+			});
+		}
+
+		// Runs the store's work under a culture with a comma decimal separator; no SQL error is shown
+		static void InCommaCulture(Action act)
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			int errors = 0;
+			Timer timer = new Timer { Interval = 50 };
+			timer.Tick += delegate
+			{
+				foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Text == "SQL error").ToArray())
+				{
+					errors++;
+					f.Close();
+				}
+			};
+			timer.Start();
+			try
+			{
+				act();
+			}
+			finally
+			{
+				timer.Dispose();
+				CultureInfo.CurrentCulture = culture;
+			}
+			Assert.Equal(0, errors);
 		}
 
 		[Fact]
@@ -188,7 +228,7 @@ namespace CPTester.Tests
 			sql.AddGroup("General");
 			sql.AddCardToGroup("General", "1", double.Parse(old), "", "", "", "", "SavedCard00001.xml");
 			sql.AddCardToGroup("General", "2", double.Parse(recent), "", "", "", "", "SavedCard00002.xml");
-			sql = new CSqlCardDatabase(FormMain.msMelveRelDir);
+			InCommaCulture(() => sql = new CSqlCardDatabase(FormMain.msMelveRelDir));
 			Assert.Equal(new[] { "SavedCard00002.xml" }, sql.GetPathsFromGroup("General"));
 			Assert.False(File.Exists(dir + "SavedCard00001.xml"));
 			Assert.True(File.Exists(dir + "SavedCard00002.xml"));

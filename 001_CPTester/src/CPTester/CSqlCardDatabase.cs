@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.Xml;
 using System.Collections;
 using System.Data.Odbc;
+using System.Globalization;
 
 namespace CPTester
 {
@@ -259,9 +260,7 @@ namespace CPTester
         {
             string path = SQLGetCardPath[0].Replace("##GROUP##", EscapeValue(group));
             path = path.Replace("##CARDID##", EscapeValue(pan));
-            // double.ToString uses the current culture, so where the decimal separator is a comma
-            // the date text sent to SQL changes.
-            path = path.Replace("##DATE##", datestored.ToString());
+            path = path.Replace("##DATE##", datestored.ToString(CultureInfo.InvariantCulture));
 
             // A failed or empty lookup still returns the save directory plus a trailing backslash.
             return FormMain.msMelveRelDir + "\\" + GetSingleRow(path);
@@ -279,7 +278,7 @@ namespace CPTester
         {
             string command = SQLSaveCard[0].Replace("##GROUP##", EscapeValue(group));
             command = command.Replace("##CARDID##", EscapeValue(PAN));
-            command = command.Replace("##DATE##", date.ToString());
+            command = command.Replace("##DATE##", date.ToString(CultureInfo.InvariantCulture));
             command = command.Replace("##INFO1##", EscapeValue(info1));
             command = command.Replace("##INFO2##", EscapeValue(info2));
             command = command.Replace("##INFO3##", EscapeValue(info3));
@@ -309,14 +308,14 @@ namespace CPTester
         public override object GetCardInGroupWithPanAndDS(string group, string PAN, double DS)
         {
             // Builds the opaque card key that AmendCardData later splits apart.
-            return group + "|" + PAN + "|" + DS.ToString();
+            return group + "|" + PAN + "|" + DS.ToString(CultureInfo.InvariantCulture);
         }
 
         public override void DeleteElementInGroupWithPanAndDS(string group, string PAN, double DS)
         {
             String sql = SQLDeleteCard[0].Replace("##GROUP##", EscapeValue(group));
             sql = sql.Replace("##CARDID##", EscapeValue(PAN));
-            sql = sql.Replace("##DATE##", DS.ToString());
+            sql = sql.Replace("##DATE##", DS.ToString(CultureInfo.InvariantCulture));
 
             Execute(sql);
         }
@@ -332,14 +331,14 @@ namespace CPTester
             for (int i = 0; i < groups.Length; ++i)
             {
                 string sql = SQLOldFileList[0].Replace("##GROUP##", EscapeValue(groups[i]));
-                sql = sql.Replace("##DATE##", when.ToString());
+                sql = sql.Replace("##DATE##", when.ToString(CultureInfo.InvariantCulture));
                 string[] names = GetMultipleRows(sql);
                 for (int j = 0; j < names.Length; ++j)
                 {
                     oldnames.Add(names[j]);
                 }
                 sql = SQLPurge[0].Replace("##GROUP##", EscapeValue(groups[i]));
-                sql = sql.Replace("##DATE##", when.ToString());
+                sql = sql.Replace("##DATE##", when.ToString(CultureInfo.InvariantCulture));
                 Execute(sql);
             }
             return (string[])oldnames.ToArray(typeof(string));
