@@ -2,6 +2,7 @@
 // restore, version 2 import, the scenario history on PostgreSQL, and the rules they rest on.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data.Odbc;
 using System.IO;
 using System.Linq;
@@ -286,6 +287,12 @@ namespace CPTester.Tests
 			Menu(loader, "Empty", "delete");
 			Assert.True(Directory.Exists(folder + "\\Lab"));
 			Assert.False(Directory.Exists(folder + "\\Empty"));
+
+			// The root folder is not offered for delete, cut or an access code
+			Find<TreeView>(loader, "treeView1").SelectedNode = Find<TreeView>(loader, "treeView1").Nodes[0];
+			typeof(ProfileLoader).GetMethod("contextMenuStrip1_Opening", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(loader, new object[] { null, new CancelEventArgs() });
+			ToolStripItemCollection items = ((ContextMenuStrip)typeof(ProfileLoader).GetField("contextMenuStrip1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(loader)).Items;
+			Assert.Equal(new[] { false, false, false }, new[] { items[1].Enabled, items[2].Enabled, items[5].Enabled });
 		}
 
 		[Fact]
@@ -302,6 +309,12 @@ namespace CPTester.Tests
 			Menu(loader, "B", "paste");
 			Assert.True(File.Exists(root + "\\Terminals\\B\\A\\pay.xrt"));
 			Assert.Contains("<![CDATA[B\\A\\pay.xrt]]>", File.ReadAllText(profile));
+
+			// A folder can't go into its own subfolder: that is reported and nothing moves
+			Confirm(DialogResult.OK);
+			Menu(loader, "B", "moveCut");
+			Menu(loader, "A", "paste");
+			Assert.True(File.Exists(root + "\\Terminals\\B\\A\\pay.xrt"));
 		}
 
 		// A folder's access code shows in the tree; a grade ending P<code> sees only that folder.

@@ -516,7 +516,16 @@ namespace CPTester
                     string sPath = sDir.FullName;
                     // The folder keeps its own name under the destination.
                     string dPath = dDir.FullName + "\\" + sDir.Name;
-                    Directory.Move(sPath, dPath); // This moves the drag node directory to the dest node dir
+                    try
+                    {
+                        Directory.Move(sPath, dPath); // This moves the drag node directory to the dest node dir
+                    }
+                    catch (IOException ex)
+                    {
+                        // Into one of its own subfolders, or onto a folder of the same name
+                        MessageBox.Show(ex.Message, "Copy/Move", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        return;
+                    }
 
                     // The tree is rebuilt straight after the move, because the nodes and tags
                     // still point at the old path.
@@ -784,9 +793,8 @@ namespace CPTester
                 // changed here.
                 nodes[0].Text = "New Folder in \"" + fname + "\"";
 
-                // A node labelled "TestProfiles" is the label newFolderToolStripMenuItem_Click
-                // gives the root. For that node, delete, cut and copy are disabled.
-                if (node.Text == "TestProfiles")
+                // For the root, delete, cut and copy are disabled.
+                if (node.Parent == null)
                 {
                     nodes[1].Text = "Delete";
                     nodes[1].Enabled = false;
@@ -835,7 +843,7 @@ namespace CPTester
 
                 }
 
-                if (node.ImageIndex == 0 && node.Text != "TestProfiles")
+                if (node.ImageIndex == 0 && node.Parent != null)
                 {
                     nodes[5].Enabled = true;
                     nodes[5].Text = "Assign an Access Code to \"" + node.Text + "\"";
