@@ -150,6 +150,16 @@ namespace CPTester.Tests
 			editor = new StageEditor(stage);
 			Assert.Contains(editor.PrintLines(), l => l[0] == "9F02 Amount, Authorised" && l[1] == "250");
 			Assert.Contains(editor.PrintLines(), l => l[0] == "Perform CDA" && l[1] == "Yes");
+
+			// A layout in a folder of the scripts has its tables there; a selection of -1 prints blank
+			Directory.CreateDirectory(dir + "/scripts/sub");
+			File.WriteAllText(dir + "/scripts/sub/codes.txt", "01 First\n02 Second\nEND\n");
+			File.WriteAllText(dir + "/scripts/sub/tbl.xml", "<editor><header><name>Tables</name></header><page><title>Codes</title>\n"
+				+ "<item><legend>Code</legend><tclVar>code</tclVar><type>List</type><table>codes.txt</table></item>\n"
+				+ "<item><legend>Pick</legend><tclVar>pick</tclVar><type>Selection</type><choices>a|b</choices></item>\n</page></editor>");
+			stage = new StageDefinition(StageDefinition.StageType.Terminal, "tst.tcl", "sub\\tbl.xml");
+			stage.criteriaScript = "set code {L 02}; set pick {S -1}";
+			Assert.Equal(new[] { "Codes", "Code|02 Second", "Pick|" }, ((System.Collections.ArrayList)new StagePrintData(stage).pageList[0]).Cast<string>());
 		}
 
 		[Fact]

@@ -46,9 +46,9 @@ namespace CPTester
             text_in = File.OpenText(FormMain.m_sTclPath + @"\" + profile.editor);
             xr = XmlReader.Create(text_in);
 
-            // The directory of the editor file, found at the last '\\', '/' or ':', is where table
-            // files named in the editor are read from. A separator at index 0 or no separator
-            // falls back to m_sTclPath.
+            // The directory of the editor file under m_sTclPath, found at the last '\\', '/' or
+            // ':', is where table files named in the editor are read from. A separator at index 0
+            // or no separator falls back to m_sTclPath.
             linepos = profile.editor.LastIndexOf('\\');
             if (linepos < 0)
             {
@@ -60,7 +60,7 @@ namespace CPTester
             }
             if (linepos > 0)
             {
-                homeDir = profile.editor.Substring(0, linepos + 1);
+                homeDir = FormMain.m_sTclPath + @"\" + profile.editor.Substring(0, linepos + 1);
             }
             else
             {
@@ -243,8 +243,8 @@ namespace CPTester
 
                                         // A selection value is an index into the '|'-separated
                                         // choices; a non-number or an index out of range prints
-                                        // blank, and a negative number throws.
-                                        if (int.TryParse(value, out count) && count < options.Length)
+                                        // blank.
+                                        if (int.TryParse(value, out count) && count >= 0 && count < options.Length)
                                         {
                                             item += "|" + options[count];
                                         }
