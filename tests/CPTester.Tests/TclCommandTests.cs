@@ -428,7 +428,12 @@ namespace CPTester.Tests
 				Assert.Equal("Yes|No", d.Controls["OK"].Text + "|" + d.Controls["Cancel"].Text);
 				Press(d, "Cancel");
 			}));
+			// The answer is logged, so a replay has it
+			program.form.treeViewDetailedResults.Nodes.Clear();
+			program.form.holdcard = true;
 			Assert.Equal("1", Answer("userconfirm {Card removed?}", d => Press(d, "OK")));
+			program.form.holdcard = false;
+			Assert.Equal(new[] { "User Choice", " - Card removed?\n\t1" }, Lines());
 
 			// progress sets the bar on the window
 			ProgressBar bar = (ProgressBar)program.form.Controls.Find("progressBarTest", true)[0];
@@ -448,11 +453,11 @@ namespace CPTester.Tests
 			Assert.Equal(new Size(5, 1), program.form.pictureBoxReader1.Image.Size);
 
 			// A replay answers with the recording's answers, in order, and shows nothing
-			string inputs = string.Concat(new[] { "4321", "", "", "2", "-1" }.Select(i => "<command user=\"Data\"><prompt>p</prompt><input>" + i + "</input></command>\n"));
+			string inputs = string.Concat(new[] { "4321", "", "", "2", "-1", "1" }.Select(i => "<command user=\"Data\"><prompt>p</prompt><input>" + i + "</input></command>\n"));
 			FormMain.tcl.StartSimulation("<cardtest><chip><atr><cold>3B00</cold></atr>\n" + inputs + "</chip></cardtest>");
 			try
 			{
-				Assert.Equal("4321||||2|-1|", Tcl("return \"[userinput a]|[userinput b]|[userinput c]|[progress 90]|[userchoice d {x y}]|[userchoice e {x y}]|[userchoice f {x y}]\""));
+				Assert.Equal("4321||||2|-1|1|", Tcl("return \"[userinput a]|[userinput b]|[userinput c]|[progress 90]|[userchoice d {x y}]|[userchoice e {x y}]|[userconfirm g]|[userchoice f {x y}]\""));
 			}
 			finally
 			{

@@ -2287,7 +2287,7 @@ namespace CPTester
                     else
                         braced = false;
                     
-                    end = start + 1;
+                    end = start;
                 }
 
                 while ( startItem )
@@ -2296,7 +2296,8 @@ namespace CPTester
                         end++;
 
                     items.Add(list.Substring(start, end - start));
-                    start = end;
+                    // A braced item's closing brace is passed over
+                    start = braced ? end + 1 : end;
                     startItem = false;
                 }
             }
@@ -2544,7 +2545,7 @@ namespace CPTester
 
 			if (simMode)
 			{
-			    tcl.SetTclResult(nextUserChoice);
+			    tcl.SetTclResult(GetSimUserInput(tcl.GetParam(objv[1]), true));
 			    return 0;
 			}
 
@@ -2619,6 +2620,7 @@ namespace CPTester
 			    tcl.SetTclResult(1);
 			else
 			    tcl.SetTclResult(0);
+			FormMain.engineeringLog.UserInput(msg.Text, true, (dialogue.DialogResult == DialogResult.OK) ? "1" : "0");
 		    
             FormMain.m_bRefresh=true;
             return 0;
