@@ -974,9 +974,9 @@ namespace CPTester
 					{
 						if( val.Length > 2 )
 						{
-							if( int.TryParse( val.Substring( 2 ), out index ) )
+							// A stored index outside the item range falls back to the first choice.
+							if( int.TryParse( val.Substring( 2 ), out index ) && index >= 0 && index < combo.Items.Count )
 							{
-								// A stored index outside the item range is passed on unchecked.
 								combo.SelectedIndex = index;
 							}
 							else
