@@ -299,7 +299,8 @@ namespace CPTester.Tests
 			Assert.False(Directory.Exists(folder + "\\Empty"));
 
 			// The root folder is not offered for delete, cut or an access code
-			Find<TreeView>(loader, "treeView1").SelectedNode = Find<TreeView>(loader, "treeView1").Nodes[0];
+			TreeView tree = Find<TreeView>(loader, "treeView1");
+			tree.SelectedNode = tree.Nodes[0];
 			typeof(ProfileLoader).GetMethod("contextMenuStrip1_Opening", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(loader, new object[] { null, new CancelEventArgs() });
 			ToolStripItemCollection items = ((ContextMenuStrip)typeof(ProfileLoader).GetField("contextMenuStrip1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(loader)).Items;
 			Assert.Equal(new[] { false, false, false }, new[] { items[1].Enabled, items[2].Enabled, items[5].Enabled });

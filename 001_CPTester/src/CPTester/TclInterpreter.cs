@@ -638,7 +638,6 @@ namespace CPTester
             simMode = true;	// Set up for card commands replays
             simCardPresent = true;
             nextUserInput = 0;
-            nextUserChoice = 0;
             simText = new StringReader(xmlSimData);
             xmlReader = XmlReader.Create(simText);
             if (xmlReader.ReadToFollowing("atr"))
@@ -5630,7 +5629,6 @@ namespace CPTester
         private static string xmlhashmode = "RSA";
 
 		private static int nextUserInput=0;
-        private static int nextUserChoice = 0;
 
         /************************************************
 		 * Report Data gets assigned to structures for HTM, RTF and PDF reports
