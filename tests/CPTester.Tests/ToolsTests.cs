@@ -301,6 +301,8 @@ namespace CPTester.Tests
 				+ "<fci><prim><tag>84</tag><value>A0000000031010</value></prim></fci></application></chip></cardsim>");
 			FormMainTests.RunStart(app, (uint)(cpvAuths.Cat | cpvAuths.CardSim), form =>
 			{
+				// the card loop is held, so the card is the utility's and no scenario starts on it
+				form.suspendReaderPolling = true;
 				((CSimReader)FormMain.cardReader[0]).InsertCard(Path.Combine(app, "card.xml"));
 				Menu(form, "tclUtility");
 				Find<ComboBox>(FormMain.tclUtil, "commandCombo").Text = "return \"[hexstring [reader activate]]|[hexstring [card Select [makebinary A0000000031010]]]\"";
